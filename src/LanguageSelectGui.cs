@@ -1,0 +1,185 @@
+using MagickaServerUtil.Data;
+using System;
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Start screen that fills a grid with one entry per Language value and stores the checked language
+/// as the default before loading the main menu.
+/// </summary>
+public class LanguageSelectGui : MonoBehaviour
+{
+    [Serializable]
+    public class LanguageName
+    {
+        [SerializeField]
+        private Language _lang;
+        [SerializeField]
+        private string _name;
+        [SerializeField]
+        private UIFont _font;
+        public Language Lang
+        {
+            get
+            {
+                return this._lang;
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return this._name;
+            }
+        }
+
+        public UIFont Font
+        {
+            get
+            {
+                return this._font;
+            }
+        }
+
+    }
+
+    [SerializeField]
+    private UIGrid _grid;
+    [SerializeField]
+    private GameObject _entryPrefab;
+    [SerializeField]
+    private LanguageSelectGui.LanguageName[] _names;
+    private int currentLanguage;
+    private string GetNameForLang(Language lang)
+    {
+        LanguageSelectGui.LanguageName[] names = this._names;
+        for (int i = 0; i < names.Length; i++)
+        {
+            LanguageSelectGui.LanguageName languageName = names[i];
+            if (languageName.Lang == lang)
+            {
+                return languageName.Name;
+            }
+        }
+        return lang.ToString();
+    }
+
+    /// <summary>
+    /// Finds a language from its display label. Unmatched names, including fallback names made by
+    /// ToString, give language 0.
+    /// </summary>
+    private Language GetLangForName(string name)
+    {
+        LanguageSelectGui.LanguageName[] names = this._names;
+        for (int i = 0; i < names.Length; i++)
+        {
+            LanguageSelectGui.LanguageName languageName = names[i];
+            if (languageName.Name == name)
+            {
+                return languageName.Lang;
+            }
+        }
+        return (Language)0;
+    }
+
+    private UIFont GetFontForLang(Language lang)
+    {
+        LanguageSelectGui.LanguageName[] names = this._names;
+        for (int i = 0; i < names.Length; i++)
+        {
+            LanguageSelectGui.LanguageName languageName = names[i];
+            if (languageName.Lang == lang)
+            {
+                return languageName.Font;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// The prefab itself becomes the first entry and is checked, and each further entry is a clone
+    /// of it. The sprite under the "Image" child is named after the enum value.
+    /// </summary>
+    private void Start()
+    {
+        base.gameObject.SetActiveRecursively(true);
+        int num = 0;
+        Array values = Enum.GetValues(typeof(Language));
+        IEnumerator enumerator = values.GetEnumerator();
+        try
+        {
+            while (enumerator.MoveNext())
+            {
+                object current = enumerator.Current;
+                Language lang = (Language)current;
+                GameObject gameObject = null;
+                if (num == 0)
+                {
+                    gameObject = this._entryPrefab;
+                }
+                else
+                {
+                    gameObject = (GameObject)UnityEngine.Object.Instantiate(this._entryPrefab);
+                }
+                gameObject.transform.position = this._entryPrefab.transform.position;
+                gameObject.transform.parent = this._entryPrefab.transform.parent;
+                gameObject.transform.localScale = this._entryPrefab.transform.localScale;
+                UILabel componentInChildren = gameObject.GetComponentInChildren<UILabel>();
+                componentInChildren.text = this.GetNameForLang(lang);
+                UIFont fontForLang = this.GetFontForLang(lang);
+                if (fontForLang != null)
+                {
+                    componentInChildren.font = fontForLang;
+                }
+                ((UISprite)((Transform)gameObject.transform.FindChild("Image")).GetComponent(typeof(UISprite))).spriteName = lang.ToString();
+                if (num == 0)
+                {
+                    gameObject.GetComponent<UICheckbox>().isChecked = true;
+                }
+                num++;
+            }
+        }
+        finally
+        {
+            IDisposable disposable;
+            if ((disposable = (enumerator as IDisposable)) != null)
+            {
+                disposable.Dispose();
+            }
+        }
+        this._grid.Reposition();
+    }
+
+    /// <summary>
+    /// Turns off every child but keeps this object active so the coroutine can run. The level loads
+    /// one frame later.
+    /// </summary>
+    private void Deactivate()
+    {
+        base.gameObject.SetActiveRecursively(false);
+        base.gameObject.active = true;
+        GameSettings.DefaultLanguage = this.currentLanguage;
+        base.StartCoroutine(this.LoadLevel());
+    }
+
+    private IEnumerator LoadLevel()
+    {
+        yield return null;
+        Application.LoadLevel("LoadMainMenu");
+    }
+
+    private void GUI_SelectClicked()
+    {
+        this.Deactivate();
+    }
+
+    /// <summary>
+    /// Called on checkbox changes. The language is read back from the entry's label text, so entry
+    /// labels must match the configured names.
+    /// </summary>
+    private void OnCheck()
+    {
+        this.currentLanguage = (int)this.GetLangForName(UICheckbox.current.GetComponentInChildren<UILabel>().text);
+    }
+}

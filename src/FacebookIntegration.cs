@@ -11,7 +11,7 @@ using UnityEngine;
 
 public class FacebookIntegration : MonoBehaviour
 {
-    private const String _url = "http://203.0.113.10:80";
+    private static readonly String _url = Environment.GetEnvironmentVariable("FRIEND_BACKEND_URL") ?? "http://203.0.113.10:80";
 
     private List<FacebookFriend> facebookFriends = new List<FacebookFriend>();
     private String myFacebookId = null;

@@ -36,10 +36,10 @@ public class WaitForPlayersGui : MonoBehaviour
     private void SetupItem(GameObject item, NetworkUserId id)
     {
         UILabel label = item.GetComponentInChildren<UILabel>();
-        label.text = id.Profile.Buddy.ReplaceWithFacebookBuddy().Nick;
+        label.text = Utility.ReplaceWithFacebookBuddy(id.Profile.Buddy).Nick;
         // `_networkColors` is indexed by the network user index, so it needs an entry for every
         // index that `GetUserId` can return.
-        label.color = id.Profile.Buddy.Id.Id.IsFacebookFriend() ? Utility.FacebookColor : _networkColors[id.Index];
+        label.color = Utility.IsFacebookFriend(id.Profile.Buddy.Id.Id) ? Utility.FacebookColor : _networkColors[id.Index];
 
         var equips = id.Profile.GetActiveEquips();
         ItemIdEquip robe = null;

@@ -221,8 +221,8 @@ public class WorldChatGui : MonoBehaviour
             {
                 if (user.Profile.Buddy != null)
                 {
-                    name = user.Profile.Buddy.ReplaceWithFacebookBuddy().Nick;
-                    if (user.Profile.Buddy.Id.Id.IsFacebookFriend())
+                    name = Utility.ReplaceWithFacebookBuddy(user.Profile.Buddy).Nick;
+                    if (Utility.IsFacebookFriend(user.Profile.Buddy.Id.Id))
                     {
                         chatColor = Utility.FacebookColorS;
                     }

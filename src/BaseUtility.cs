@@ -1,0 +1,6 @@
+/// <summary>
+/// Base of the game's static helper classes.
+/// </summary>
+public class BaseUtility
+{
+}

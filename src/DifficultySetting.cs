@@ -1,0 +1,5 @@
+public enum DifficultySetting
+{
+    Normal,
+    Hard
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A running effect that can be stopped.
+/// </summary>
+public interface IBaseEffect
+{
+    void StopEffect();
+}

@@ -1,0 +1,4 @@
+public interface ISound
+{
+    void Stop();
+}

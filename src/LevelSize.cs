@@ -1,0 +1,7 @@
+public enum LevelSize
+{
+    Small,
+    Medium,
+    Large,
+    Survival
+}

@@ -1,0 +1,8 @@
+public enum StoreError
+{
+    NoError,
+    Failed,
+    Cancelled,
+    InProgress,
+    NotSupported
+}

@@ -2,8 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Sells money packs for real money through Services.Store. A pack reported bought adds its money
-/// to the profile, which is saved at once. Closing tells OnDone whether the money changed.
+/// Sells money packs for real money through Services.Store. A pack reported bought, even after
+/// closing, adds its money to the profile, which is saved at once. Closing tells OnDone whether
+/// the money changed.
 /// </summary>
 public class AlchemyStore : MonoBehaviour
 {
@@ -22,7 +23,6 @@ public class AlchemyStore : MonoBehaviour
 
     private AlchemyStore.OnDoneFunc onDone;
     private bool changed;
-    private bool active;
 
     /// <summary>
     /// A new store from the prefab under the GUI root, hidden until activated.
@@ -41,9 +41,7 @@ public class AlchemyStore : MonoBehaviour
     {
         this.onDone = onDone;
         this.changed = false;
-        this.active = true;
         NGUITools.SetActive(base.gameObject, true);
-        Services.Store.PurchaseEvent += this.OnPurchase;
         Services.PushBackAction(new Action(this.GUI_Close));
         this.UpdateMoney();
         Utility.GUIResetList(this._packList.transform);
@@ -86,7 +84,7 @@ public class AlchemyStore : MonoBehaviour
             this.changed = true;
             this.UpdateMoney();
         }
-        else if (error != StoreError.Cancelled)
+        else if (error == StoreError.Failed || error == StoreError.NotSupported)
         {
             Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch(FailedText), null);
         }
@@ -99,7 +97,7 @@ public class AlchemyStore : MonoBehaviour
 
     private void GUI_Close()
     {
-        this.Close();
+        Services.PopBackAction(new Action(this.GUI_Close));
         NGUITools.SetActive(base.gameObject, false);
         if (this.onDone != null)
         {
@@ -107,18 +105,14 @@ public class AlchemyStore : MonoBehaviour
         }
     }
 
-    private void Close()
+    private void Awake()
     {
-        if (this.active)
-        {
-            this.active = false;
-            Services.Store.PurchaseEvent -= this.OnPurchase;
-            Services.PopBackAction(new Action(this.GUI_Close));
-        }
+        Services.Store.PurchaseEvent += this.OnPurchase;
     }
 
     private void OnDestroy()
     {
-        this.Close();
+        Services.Store.PurchaseEvent -= this.OnPurchase;
+        Services.PopBackAction(new Action(this.GUI_Close));
     }
 }

@@ -11,7 +11,6 @@ public class BaseGraphics : MonoBehaviour
         Idle,
         Move,
         Cast,
-        Hit,
         Die
     }
 

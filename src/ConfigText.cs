@@ -1,10 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// Sets its label's text from a text id, or raw.
+/// Sets its label's text from a text id, or raw. A label given a text id fetches it at start.
 /// </summary>
 public class ConfigText : MonoBehaviour
 {
+    [SerializeField]
+    private string _textId;
+
     public string String
     {
         set
@@ -26,6 +29,14 @@ public class ConfigText : MonoBehaviour
         set
         {
             base.GetComponent<UILabel>().color = value;
+        }
+    }
+
+    private void Start()
+    {
+        if (!string.IsNullOrEmpty(this._textId))
+        {
+            this.String = this._textId;
         }
     }
 }

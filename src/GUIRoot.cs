@@ -20,7 +20,7 @@ public class GUIRoot : MonoBehaviour
 
     // Indexed by Anchor; a missing anchor is the root itself.
     [SerializeField]
-    private Transform[] _anchors;
+    private Transform[] _anchors = new Transform[0];
 
     public T AttachPrefab<T>(T prefab, GUIRoot.Anchor anchor) where T : Component
     {
@@ -37,7 +37,7 @@ public class GUIRoot : MonoBehaviour
         Vector3 position = transform.localPosition;
         Vector3 scale = transform.localScale;
         int index = (int)anchor;
-        transform.parent = this._anchors != null && index < this._anchors.Length && this._anchors[index] != null ? this._anchors[index] : base.transform;
+        transform.parent = index < this._anchors.Length && this._anchors[index] != null ? this._anchors[index] : base.transform;
         transform.localPosition = position;
         transform.localScale = scale;
     }

@@ -9,6 +9,7 @@ public class KillableBase : MonoBehaviour
     [SerializeField]
     private float _maxHealth = 100.0f;
 
+    // Below zero until the first damage: full health.
     private float health = -1;
 
     public event Action OnKilled;

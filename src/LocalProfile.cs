@@ -417,7 +417,7 @@ public class LocalProfile : IServerProfile, IPeerProfile
     private void Base64Decode(string data)
     {
         BinaryReader reader = new BinaryReader(new MemoryStream(Convert.FromBase64String(data)));
-        StaticDatabase database = Services.StaticDatabase ?? new StaticDatabase();
+        StaticDatabase database = new StaticDatabase();
         reader.ReadByte();
         bool[] flags = Utility.ReadByteFlags(reader);
         this.money = reader.ReadInt32();

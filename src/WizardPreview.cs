@@ -2,16 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A wizard shown in menus wearing a set of equips: one sprite per slot, the robe tinted with the
-/// player's colour in network play.
+/// A wizard shown in menus wearing a set of equips, one sprite per slot.
 /// </summary>
 public class WizardPreview : MonoBehaviour
 {
     // Indexed by EquipableItem.ItemType.
     [SerializeField]
-    private UISprite[] _slots;
-    [SerializeField]
-    private Color[] _playerColors;
+    private UISprite[] _slots = new UISprite[0];
 
     private readonly Dictionary<EquipableItem.ItemType, EquipableItem> items = new Dictionary<EquipableItem.ItemType, EquipableItem>();
 
@@ -43,7 +40,7 @@ public class WizardPreview : MonoBehaviour
     }
 
     /// <summary>
-    /// Wears exactly equips. wizardIndex -1 is the local player outside network play.
+    /// Wears exactly equips (wizardIndex: the player's network slot, -1 outside network play).
     /// </summary>
     public void ApplyEquips(IList<ItemIdEquip> equips, int wizardIndex, bool animate)
     {
@@ -55,12 +52,6 @@ public class WizardPreview : MonoBehaviour
         for (int i = 0; i < this._slots.Length; i++)
         {
             this.UpdateSlot((EquipableItem.ItemType)i);
-        }
-        int robe = (int)EquipableItem.ItemType.Robe;
-        if (robe < this._slots.Length && this._slots[robe] != null)
-        {
-            bool colored = wizardIndex >= 0 && this._playerColors != null && wizardIndex < this._playerColors.Length;
-            this._slots[robe].color = colored ? this._playerColors[wizardIndex] : Color.white;
         }
         if (animate)
         {

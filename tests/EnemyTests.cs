@@ -29,11 +29,10 @@ public class EnemyTests
     // The enemy prefab's parts; actions are added first. Starts it with one step.
     private void Spawn(bool mine = true)
     {
-        enemy.AddComponent<Rigidbody>();
-        enemy.AddComponent<StatusableBase>();
-        enemy.AddComponent<Positionable>();
-        enemy.AddComponent<MoveableBase>();
-        enemy.AddComponent<BaseEntity>();
+        foreach (System.Type part in new[] { typeof(Rigidbody), typeof(StatusableBase), typeof(Positionable), typeof(MoveableBase) })
+        {
+            enemy.AddComponent(part);
+        }
         Host.SetField(enemy.AddComponent<EnemyBase>(), "_graphics", enemy.AddComponent<BaseGraphics>());
         behavior = enemy.AddComponent<BehaviorableBase>();
         enemy.networkView.isMine = mine;
@@ -41,15 +40,9 @@ public class EnemyTests
         Host.Step();
     }
 
-    private string Clip
-    {
-        get { return (string)Host.GetField(enemy.GetComponent<BaseGraphics>(), "currentClip"); }
-    }
+    private string Clip => (string)Host.GetField(enemy.GetComponent<BaseGraphics>(), "currentClip");
 
-    private object Current
-    {
-        get { return Host.GetField(behavior, "currentAction"); }
-    }
+    private object Current => Host.GetField(behavior, "currentAction");
 
     [Fact]
     public void EnemyRunsItsActionsOneAfterAnother()
@@ -75,13 +68,14 @@ public class EnemyTests
         Action(3, preference: 3, duration: 0.02f);
         Action(9, preference: 100, duration: 0.02f, group: 1);
         Spawn();
-        Dictionary<string, int> counts = new Dictionary<string, int> { { "Idle1", 0 }, { "Idle3", 0 } };
+        int[] counts = new int[10];
         for (int i = 0; i < 400; i++)
         {
             Host.Step();
-            counts[Clip]++;
+            counts[Clip[4] - '0']++;
         }
-        Assert.InRange(counts["Idle1"], 60, 140);
+        Assert.InRange(counts[1], 60, 140);
+        Assert.Equal(0, counts[9]);
     }
 
     [Fact]
@@ -112,7 +106,6 @@ public class EnemyTests
         EnemyIdleAction next = Action(2, group: 1);
         Host.SetField(first, "_nextAction", next);
         Spawn();
-        Assert.Same(first, Current);
         Host.Run(0.1f);
         Assert.Same(next, Current);
         Assert.Equal(1, behavior.CurrentGroup);

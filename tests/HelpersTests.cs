@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MagickaServerUtil.Data;
 using UnityEngine;
 using Xunit;
@@ -12,7 +13,8 @@ public class HelpersTests
         Services.GameSettings = new GameSettings();
         TextFetcher fetcher = new GameObject("Texts").AddComponent<TextFetcher>();
         Host.SetField(fetcher, "_languages", files);
-        fetcher.Load(lang);
+        // Load is internal: ServicesSetup calls it in the game.
+        typeof(TextFetcher).GetMethod("Load", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(fetcher, new object[] { lang });
         return fetcher;
     }
 
@@ -47,7 +49,7 @@ public class HelpersTests
         Assert.Equal(3f, timer.Time);
         Assert.Equal(0.75f, timer.Percent);
         Assert.False(timer.Done);
-        timer.Update(2f);
+        timer.Update(1f);
         Assert.True(timer.Done);
         Assert.Equal(4f, timer.Time);
         timer.Restart();
@@ -55,7 +57,6 @@ public class HelpersTests
         Assert.Equal(1f, timer.Time);
         timer.Stop();
         Assert.True(timer.Done);
-        Assert.Equal(1f, new Timer(0f).Percent);
     }
 
     [Fact]

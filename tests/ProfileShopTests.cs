@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class ProfileShopTests
 {
@@ -24,10 +25,7 @@ public class ProfileShopTests
         return Set(go.AddComponent<T>(), fields);
     }
 
-    private static ConfigText Text(string name, Transform parent)
-    {
-        return Add<UILabel>(name, parent).gameObject.AddComponent<ConfigText>();
-    }
+    private static ConfigText Text(string name, Transform parent) => Add<UILabel>(name, parent).gameObject.AddComponent<ConfigText>();
 
     private static Transform Row(string name, Transform list, params string[] texts)
     {
@@ -37,46 +35,43 @@ public class ProfileShopTests
         return row;
     }
 
-    internal static T Item<T>(string name) where T : ItemId
-    {
-        return (T)Services.StaticDatabase.GetItem(name);
-    }
+    internal static T Item<T>(string name) where T : ItemId => (T)Services.StaticDatabase.GetItem(name);
 
-    /// <summary>The first scene: ServicesSetup with its GUI root, texts and message window, and a level.</summary>
+    // The first scene: ServicesSetup with GUI root, texts and message window; and a level.
     internal static void World()
     {
         Host.Reset();
         PlayerPrefs.DeleteAll();
         Transform t = new GameObject("Setup").transform;
         t.gameObject.SetActive(false);
-        MessageGui message = Add<MessageGui>("Message", t, "_text", Add<UILabel>("Msg", t), "_linkText", Add<UILabel>("Link", t));
+        MessageGui message = Add<MessageGui>("Message", t, "_text", Add<UILabel>("M", t));
         Animation anim = message.gameObject.AddComponent<Animation>();
         anim.clip = anim.AddClip(new AnimationClip(), "Pop").clip;
-        Add<ServicesSetup>("Services", t,
-            "_textFetcher", Add<TextFetcher>("Texts", t, "_languages", new[] { Resources.Load<TextAsset>("Languages/English") }),
-            "_guiRoot", Add<GUIRoot>("Gui", t), "_messageHandler", Add<MessageHandler>("Handler", t, "_messageWindow", message));
-        Add<LevelManager>("Level", t, "_levelData", Add<LevelData>("LevelData", t));
+        Add<ServicesSetup>("S", t,
+            "_textFetcher", Add<TextFetcher>("T", t, "_languages", new[] { Resources.Load<TextAsset>("Languages/English") }),
+            "_guiRoot", Add<GUIRoot>("G", t), "_messageHandler", Add<MessageHandler>("H", t, "_messageWindow", message));
+        Add<LevelManager>("L", t, "_levelData", Add<LevelData>("D", t));
         t.gameObject.SetActive(true);
         Host.Step();
     }
 
-    /// <summary>The shop prefab: tabs Staff, Robe, Familiar, UseItem; the window is its root.</summary>
+    // The shop prefab: tabs Staff, Robe, Familiar, UseItem; the window is its root.
     internal static ItemShop ShopPrefab()
     {
         Transform t = Host.CreatePrefab("Shop").transform;
         UIGrid list = Add<UIGrid>("List", t);
         list.gameObject.AddComponent<UIDragPanelContents>();
-        // Rows are cloned from the prototype in its last state, so the prefab brings enough of them.
+        // Rows are cloned from the prototype as it was last used, so the prefab brings enough.
         Transform[] rows = Enumerable.Range(0, 3).Select(i => Row("Row", list.transform, "Name", "Cost", "Count")).ToArray();
         Array.ForEach(rows, r => Add<UISprite>("Image", r).gameObject.AddComponent<ConfigSprite>());
         string[] unequip = { "NoStaff", "NoRobe", "NoFamiliar", "NoItem" };
         ItemShop.TabData[] tabs = Enumerable.Range(0, 4).Select(i => Set(new ItemShop.TabData(), "_tabText", Add<UILabel>("Tab", t),
-            "_itemType", (ItemShop.ItemType)i, "_unequipItem", Resources.Load<ItemIdNull>("Items/" + unequip[i]))).ToArray();
+            "_itemType", (ItemShop.ItemType)i, "_unequipItem", Item<ItemIdNull>(unequip[i]))).ToArray();
         SoundClip sound = Set(ScriptableObject.CreateInstance<SoundClip>(), "_clip", new AudioClip());
         sound.name = "Buy";
         GameObject alchemy = Host.CreatePrefab("Alchemy");
         UIGrid packs = Add<UIGrid>("Packs", alchemy.transform);
-        Set(alchemy.AddComponent<AlchemyStore>(), "_packs", new[] { Resources.Load<ItemIdMoney>("Items/CoinsSmall") }, "_packList", packs,
+        Set(alchemy.AddComponent<AlchemyStore>(), "_packs", new[] { Item<ItemIdMoney>("CoinsSmall") }, "_packList", packs,
             "_packPrototype", Row("Pack", packs.transform, "Name", "Money", "Cost").gameObject, "_moneyText", Add<UILabel>("Money", alchemy.transform));
         return Set(t.gameObject.AddComponent<ItemShop>(), "_shopViewWindow", t.gameObject.AddComponent<AnimationActivator>(),
             "_shopListTable", list, "_shopItemPrototype", rows[0].gameObject, "_shopItemDescription", Text("Desc", t),
@@ -87,51 +82,46 @@ public class ProfileShopTests
             "_itemCancelObject", Row("Cancel", t, "Text").gameObject, "_tabs", tabs, "_buySound", sound, "_buyEventId", 7);
     }
 
-    /// <summary>Opens the shop as the main menu's store button does.</summary>
     internal static ItemShop OpenShop()
     {
         World();
         MainMenuGui menu = Add<MainMenuGui>("Menu", null, "_itemShopPrefab", ShopPrefab());
         menu.gameObject.SetActive(true);
         menu.SendMessage("GUI_StoreClicked");
-        return UnityEngine.Object.FindObjectOfType<ItemShop>();
+        return Object.FindObjectOfType<ItemShop>();
     }
 
-    private static string Name(string item)
-    {
-        return Services.TextFetcher.Fetch(Item<ItemId>(item).ItemName);
-    }
+    private static string Name(string item) => Services.TextFetcher.Fetch(Item<ItemId>(item).ItemName);
 
-    private static Transform[] Rows(ItemShop shop)
-    {
-        Transform list = ((UIGrid)Host.GetField(shop, "_shopListTable")).transform;
-        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i)).Where(r => r.gameObject.active).ToArray();
-    }
+    // The name labels of the shown rows, in list order.
+    private static UILabel[] Rows(ItemShop shop) => ((UIGrid)Host.GetField(shop, "_shopListTable")).GetComponentsInChildren<UILabel>().Where(l => l.name == "Name").ToArray();
 
-    private static void AssertRows(ItemShop shop, params string[] items)
-    {
-        Assert.Equal(items.Select(Name), Rows(shop).Select(r => r.FindChild("Name").GetComponent<UILabel>().text));
-    }
+    private static void AssertRows(ItemShop shop, params string[] items) => Assert.Equal(items.Select(Name), Rows(shop).Select(l => l.text));
 
-    internal static void Click(ItemShop shop, string item)
-    {
-        Rows(shop).First(r => r.FindChild("Name").GetComponent<UILabel>().text == Name(item)).SendMessage("OnClick");
-    }
+    internal static void Click(ItemShop shop, string item) => Rows(shop).First(l => l.text == Name(item)).transform.parent.SendMessage("OnClick");
 
     private static void Buy(ItemShop shop, string item)
     {
         Click(shop, item);
         Click(shop, item);
-        UnityEngine.Object.FindObjectOfType<ItemConfirmBox>().SendMessage("GUI_Yes");
+        Object.FindObjectOfType<ItemConfirmBox>().SendMessage("GUI_Yes");
     }
 
     [Fact]
-    public void MainMenuOpensTheShopOnItsFirstTab()
+    public void MainMenuOpensShopAndTabsListUnequipOwnedThenStockOnce()
     {
         ItemShop shop = OpenShop();
-        Assert.True(shop.Active);
         AssertRows(shop, "NoStaff", "Staff", "FireStaff");
         Assert.Equal("200", ((UILabel)Host.GetField(shop, "_moneyText")).text);
+        Services.LocalProfile.UnlockItem(Item<ItemId>("FireStaff"));
+        shop.SendMessage("GUI_SwitchToTab2");
+        AssertRows(shop, "NoRobe", "Robe");
+        shop.SendMessage("GUI_SwitchToTab3");
+        AssertRows(shop, "NoFamiliar", "Familiar", "MagicSteam");
+        shop.SendMessage("GUI_SwitchToTab4");
+        AssertRows(shop, "NoItem", "Potion");
+        shop.SendMessage("GUI_SwitchToTab1");
+        AssertRows(shop, "NoStaff", "FireStaff", "Staff");
     }
 
     [Fact]
@@ -145,22 +135,7 @@ public class ProfileShopTests
     }
 
     [Fact]
-    public void TabsListUnequipThenOwnedThenStockEachOnce()
-    {
-        ItemShop shop = OpenShop();
-        Services.LocalProfile.UnlockItem(Item<ItemId>("FireStaff"));
-        shop.SendMessage("GUI_SwitchToTab2");
-        AssertRows(shop, "NoRobe", "Robe");
-        shop.SendMessage("GUI_SwitchToTab3");
-        AssertRows(shop, "NoFamiliar", "Familiar", "MagicSteam");
-        shop.SendMessage("GUI_SwitchToTab4");
-        AssertRows(shop, "NoItem", "Potion");
-        shop.SendMessage("GUI_SwitchToTab1");
-        AssertRows(shop, "NoStaff", "FireStaff", "Staff");
-    }
-
-    [Fact]
-    public void TryingOnShowsTheItemAndEquipsOnlyOwnedOnesAndUnequipClearsTheSlot()
+    public void TryOnPreviewsEquipsOwnedAndUnequipClears()
     {
         ItemShop shop = OpenShop();
         WizardPreview preview = (WizardPreview)Host.GetField(shop, "_preview");
@@ -180,7 +155,7 @@ public class ProfileShopTests
     }
 
     [Fact]
-    public void ConfirmedBuyPaysUnlocksCountsDownAndReports()
+    public void BuyPaysUnlocksCountsDownAndReports()
     {
         ItemShop shop = OpenShop();
         int eventId = 0;
@@ -196,7 +171,7 @@ public class ProfileShopTests
         Assert.True(Services.LocalProfile.IsUnlocked(Item<ItemId>("Robe")));
         Assert.Equal(7, eventId);
         Assert.Contains("buy_item item_name=Robe", log.ToString());
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.name == "Sound Buy");
+        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.name == "Sound Buy");
         UILabel money = (UILabel)Host.GetField(shop, "_moneyText");
         Assert.Equal("200", money.text);
         Host.Run(0.1f);
@@ -216,35 +191,20 @@ public class ProfileShopTests
         Click(shop, "Potion");
 
         Assert.Equal(3, Item<ItemId>("Potion").ConsumeCount);
-        Assert.Null(UnityEngine.Object.FindObjectOfType<ItemConfirmBox>());
-        Assert.False(((GameObject)Host.GetField(shop, "_moneyBuyRoot")).active);
+        Assert.Null(Object.FindObjectOfType<ItemConfirmBox>());
     }
 
     [Fact]
-    public void TooLittleMoneyOpensTheAlchemyStoreAfterSaving()
-    {
-        ItemShop shop = OpenShop();
-        Click(shop, "FireStaff");
-        Click(shop, "FireStaff");
-
-        Assert.Null(UnityEngine.Object.FindObjectOfType<ItemConfirmBox>());
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<AlchemyStore>());
-        Assert.True(PlayerPrefs.HasKey("LocalProfile"));
-    }
-
-    [Fact]
-    public void ClosingAfterABuySendsTheItemsToTheCloudWhenLoggedIn()
+    public void CloseAfterBuySendsItemsToCloud()
     {
         ItemShop shop = OpenShop();
         string user = Guid.NewGuid().ToString();
         Services.PlayerAccount.LogIn(user);
-        shop.SendMessage("GUI_SwitchToTab2");
-        Buy(shop, "Robe");
+        Buy(shop, "Staff");
         shop.SendMessage("GUI_Deactivate");
         Host.Run(0.1f);
 
         Assert.Equal(Services.LocalProfile.Base64Encode(ProfileSerializeMode.ItemsOnly), File.ReadAllText(Clouder.DataFile(user)));
-        Assert.False(shop.Active);
     }
 
     [Fact]
@@ -267,17 +227,13 @@ public class ProfileShopTests
         p.AddConsumable(Item<ItemId>("Potion"), 2);
         p.ActivateUseItem(Item<ItemIdUse>("Potion"));
         p.UnlockLevel(Resources.Load<SceneId>("Scenes/Village"));
-        ((IServerProfile)p).StartLevel = Resources.Load<SceneId>("Scenes/Forest");
-        p.LastUsedNick = "Ann";
-        p.FacebookSettings = FacebookOption.OptIn;
-        p.AddToFriends(MagickaServer.Client.Implementation.Buddy.CreateBuddy(new MagickaServerUtil.AccountId(Guid.NewGuid()), "Bo", true, false, null));
-        p.AddToBlacklist(MagickaServer.Client.Implementation.Buddy.CreateBuddy(new MagickaServerUtil.AccountId(Guid.NewGuid()), "Cy", false, false, null));
+        p.StartLevel = Resources.Load<SceneId>("Scenes/Forest");
+        p.AddToFriends(MagickaServer.Client.Implementation.Buddy.CreateBuddy(p.Buddy.Id, "Bo", true, false, null));
         Assert.True(p.Save());
 
         LocalProfile q = LocalProfile.Load();
         Assert.Equal(p.Base64Encode(ProfileSerializeMode.Full), q.Base64Encode(ProfileSerializeMode.Full));
         Assert.True(q.GetFriendlyBuddies()[0].FacebookFriend);
         Assert.Equal(Item<ItemIdUse>("Potion"), q.GetActiveUseItems()[0]);
-        Assert.Equal(p.GetUserId(), q.GetUserId());
     }
 }

@@ -1,6 +1,5 @@
 // Stands in for the Unity engine (no rendering): Component, Behaviour and the built-in components.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine;
@@ -12,14 +11,10 @@ public class Component : Object
 
     public GameObject gameObject => this.owner;
     public Transform transform => this.owner.transform;
-    public string tag { get => this.owner.tag; set => this.owner.tag = value; }
     public Rigidbody rigidbody => this.owner.rigidbody;
     public Animation animation => this.owner.animation;
     public Renderer renderer => this.owner.renderer;
-    public Collider collider => this.owner.collider;
-    public AudioSource audio => this.owner.audio;
     public NetworkView networkView => this.owner.networkView;
-    public bool CompareTag(string tag) => this.owner.tag == tag;
     public T GetComponent<T>() where T : Component => this.owner.GetComponent<T>();
     public Component GetComponent(Type type) => this.owner.GetComponent(type);
     public T[] GetComponents<T>() where T : Component => this.owner.GetComponents<T>();
@@ -27,11 +22,6 @@ public class Component : Object
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component => this.owner.GetComponentsInChildren<T>(includeInactive);
     public void SendMessage(string methodName) => this.owner.SendMessage(methodName);
     public void SendMessage(string methodName, object value) => this.owner.SendMessage(methodName, value);
-
-    // Per-step work of built-in components (animation time, rigidbody motion).
-    internal virtual void EngineStep(float dt)
-    {
-    }
 }
 
 public class Behaviour : Component
@@ -48,7 +38,7 @@ public class Behaviour : Component
                 this.enabledFlag = value;
                 if (this.owner != null && this.owner.live && this.awoken)
                 {
-                    Host.Invoke(this, value ? "OnEnable" : "OnDisable", null, false);
+                    Host.Invoke(this, value ? "OnEnable" : "OnDisable");
                 }
             }
         }
@@ -56,14 +46,9 @@ public class Behaviour : Component
 }
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-public sealed class RequireComponent : Attribute
+public sealed class RequireComponent(Type requiredComponent) : Attribute
 {
-    public Type m_Type0;
-
-    public RequireComponent(Type requiredComponent)
-    {
-        this.m_Type0 = requiredComponent;
-    }
+    public Type m_Type0 = requiredComponent;
 }
 
 [AttributeUsage(AttributeTargets.Field)]
@@ -74,23 +59,12 @@ public sealed class SerializeField : Attribute
 public class Collider : Component
 {
     public bool enabled { get; set; } = true;
-    public bool isTrigger { get; set; }
-    public virtual Bounds bounds => new Bounds(this.transform.position, this.transform.lossyScale);
 }
 
 public class BoxCollider : Collider
 {
     public Vector3 center { get; set; }
     public Vector3 size { get; set; } = Vector3.one;
-
-    public override Bounds bounds
-    {
-        get
-        {
-            Vector3 s = Vector3.Scale(this.size, this.transform.lossyScale);
-            return new Bounds(this.transform.TransformPoint(this.center), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
-        }
-    }
 }
 
 public class Renderer : Component
@@ -98,36 +72,20 @@ public class Renderer : Component
     private Bounds? _bounds;
 
     public bool enabled { get; set; } = true;
-    public Material material { get; set; }
-    public Material sharedMaterial { get => this.material; set => this.material = value; }
 
     // World bounds: set by a host, else a unit mesh at the transform.
     public Bounds bounds { get => this._bounds ?? new Bounds(this.transform.position, this.transform.lossyScale); set => this._bounds = value; }
 }
 
+// No gravity or collisions: each step the body moves by its velocity.
 public class Rigidbody : Component
 {
     public Vector3 velocity { get; set; }
-    public bool isKinematic { get; set; }
-    public bool useGravity { get; set; }
-    public float mass { get; set; } = 1f;
-    public Vector3 position { get => this.transform.position; set => this.transform.position = value; }
-    public void AddForce(Vector3 force) => this.velocity += force * (Time.fixedDeltaTime / this.mass);
-
-    // No gravity or collisions: the body moves by its velocity.
-    internal override void EngineStep(float dt)
-    {
-        if (!this.isKinematic)
-        {
-            this.transform.position += this.velocity * dt;
-        }
-    }
 }
 
 public sealed class AnimationClip : Object
 {
     public float length { get; set; } = 1f;
-    public bool loop { get; set; }
 }
 
 public sealed class AnimationState
@@ -135,19 +93,16 @@ public sealed class AnimationState
     public AnimationClip clip { get; internal set; }
     public string name { get; internal set; }
     public float time { get; set; }
-    public float speed { get; set; } = 1f;
     public bool enabled { get; set; }
     public float length => this.clip.length;
-    public float normalizedTime { get => this.time / this.length; set => this.time = value * this.length; }
 }
 
-// Plays clips in time only: a clip plays for its length, a looping one until stopped.
-public sealed class Animation : Behaviour, IEnumerable
+// Keeps clips and states; timing is the caller's (NGUI's ActiveAnimation uses the clip length).
+public sealed class Animation : Behaviour
 {
     private readonly List<AnimationState> _states = new List<AnimationState>();
 
     public AnimationClip clip { get; set; }
-    public bool isPlaying => this._states.Exists(s => s.enabled);
 
     public AnimationState this[string name]
     {
@@ -168,45 +123,22 @@ public sealed class Animation : Behaviour, IEnumerable
     }
 
     public AnimationClip GetClip(string name) => this[name]?.clip;
-    public int GetClipCount() => this._states.Count;
-    public bool IsPlaying(string name) => this[name]?.enabled == true;
     public bool Play() => this.clip != null && this.Play(this.clip.name);
 
     public bool Play(string animation)
     {
-        AnimationState s = this[animation];
-        this.Stop();
-        if (s != null)
-        {
-            s.enabled = true;
-        }
-        return s != null;
+        AnimationState state = this[animation];
+        this._states.ForEach(s => s.enabled = s == state);
+        return state != null;
     }
-
-    public void Stop() => this._states.ForEach(s => { s.enabled = false; s.time = 0f; });
 
     public void Sample()
     {
-    }
-
-    public IEnumerator GetEnumerator() => this._states.GetEnumerator();
-
-    internal override void EngineStep(float dt)
-    {
-        foreach (AnimationState s in this.enabled ? this._states : new List<AnimationState>())
-        {
-            if (s.enabled && !s.clip.loop && (s.time += dt * s.speed) >= s.length)
-            {
-                s.enabled = false;
-                s.time = 0f;
-            }
-        }
     }
 }
 
 public class Material : Object
 {
-    public Color color { get; set; } = Color.white;
 }
 
 public class TextAsset : Object
@@ -227,15 +159,14 @@ public class ScriptableObject : Object
     public static ScriptableObject CreateInstance(Type type)
     {
         ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-        Host.Invoke(so, "Awake", null, false);
-        Host.Invoke(so, "OnEnable", null, false);
+        Host.Invoke(so, "Awake");
+        Host.Invoke(so, "OnEnable");
         return so;
     }
 }
 
 public sealed class AudioClip : Object
 {
-    public float length { get; set; }
 }
 
 public class AudioSource : Behaviour
@@ -250,7 +181,5 @@ public class AudioSource : Behaviour
 
 public sealed class Camera : Behaviour
 {
-    public static Camera main => Array.Find(FindObjectsOfType<Camera>(), c => c.enabled);
-    public bool orthographic { get; set; } = true;
     public float orthographicSize { get; set; } = 1f;
 }

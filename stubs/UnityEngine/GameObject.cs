@@ -1,6 +1,7 @@
 // Stands in for the Unity engine (no rendering): GameObject with the Unity 3/4 `active` API.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine;
@@ -33,12 +34,8 @@ public sealed class GameObject : Object
     public Rigidbody rigidbody => this.GetComponent<Rigidbody>();
     public Animation animation => this.GetComponent<Animation>();
     public Renderer renderer => this.GetComponent<Renderer>();
-    public Collider collider => this.GetComponent<Collider>();
-    public AudioSource audio => this.GetComponent<AudioSource>();
     public NetworkView networkView => this.GetComponent<NetworkView>();
     public int layer { get; set; }
-    public string tag { get; set; } = "Untagged";
-    public bool CompareTag(string tag) => this.tag == tag;
 
     // Unity 3: reads as activeInHierarchy, writes the object's own flag.
     public bool active { get => this.activeInHierarchy; set => this.SetActive(value); }
@@ -53,10 +50,7 @@ public sealed class GameObject : Object
 
     public void SetActiveRecursively(bool state)
     {
-        foreach (Transform t in this.GetComponentsInChildren<Transform>(true))
-        {
-            t.gameObject.selfActive = state;
-        }
+        this.Tree(true).ToList().ForEach(go => go.selfActive = state);
         Host.Refresh(this);
     }
 
@@ -87,56 +81,28 @@ public sealed class GameObject : Object
     }
 
     public T GetComponent<T>() where T : Component => (T)this.GetComponent(typeof(T));
-    public Component GetComponent(Type type) => this.components.Find(c => type.IsInstanceOfType(c) && !c.destroyed);
-    public T[] GetComponents<T>() where T : Component => Array.ConvertAll(this.GetComponents(typeof(T)), c => (T)c);
-    public Component[] GetComponents(Type type) => this.components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
+    public Component GetComponent(Type type) => this.components.Find(type.IsInstanceOfType);
+    public T[] GetComponents<T>() where T : Component => this.components.OfType<T>().ToArray();
 
-    // Unity 3/4: active objects only (self included) unless includeInactive.
-    public T GetComponentInChildren<T>() where T : Component
-    {
-        T[] all = this.GetComponentsInChildren<T>();
-        return all.Length > 0 ? all[0] : null;
-    }
+    // Unity 3/4: active objects only (self first) unless includeInactive.
+    public T GetComponentInChildren<T>() where T : Component => this.GetComponentsInChildren<T>().FirstOrDefault();
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component => this.Tree(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
+    private IEnumerable<GameObject> Tree(bool all) => all || this.activeInHierarchy ? this.transform.children.SelectMany(c => c.gameObject.Tree(all)).Prepend(this) : Enumerable.Empty<GameObject>();
 
-    public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component
-    {
-        List<T> found = new List<T>();
-        Collect(this.transform, includeInactive, found);
-        return found.ToArray();
-    }
+    public void SendMessage(string methodName) => this.Send(methodName);
+    public void SendMessage(string methodName, object value) => this.Send(methodName, value);
 
-    private static void Collect<T>(Transform t, bool includeInactive, List<T> found) where T : Component
-    {
-        if (includeInactive || t.gameObject.activeInHierarchy)
-        {
-            found.AddRange(t.gameObject.GetComponents<T>());
-            for (int i = 0; i < t.childCount; i++)
-            {
-                Collect(t.GetChild(i), includeInactive, found);
-            }
-        }
-    }
-
-    public void SendMessage(string methodName) => this.Send(methodName, null, false);
-    public void SendMessage(string methodName, object value) => this.Send(methodName, value, true);
-
-    // Calls the method (any access) on every MonoBehaviour of this object.
-    internal void Send(string methodName, object value, bool hasValue)
+    // On every MonoBehaviour: the method (any access) taking the value, else taking nothing.
+    private void Send(string methodName, params object[] args)
     {
         foreach (Component c in this.components.ToArray())
         {
-            if (c is MonoBehaviour && !c.destroyed)
+            if (c is MonoBehaviour)
             {
-                Host.Invoke(c, methodName, value, hasValue);
+                Host.Invoke(c, methodName, Host.Find(c.GetType(), methodName, args) != null ? args : new object[0]);
             }
         }
     }
 
-    public static GameObject Find(string name) => Host.objects.Find(go => go.live && Matches(go.transform, name.TrimStart('/')));
-
-    private static bool Matches(Transform t, string path)
-    {
-        int slash = path.LastIndexOf('/');
-        return slash < 0 ? t.name == path : t.name == path.Substring(slash + 1) && t.parent != null && Matches(t.parent, path.Substring(0, slash));
-    }
+    public static GameObject Find(string name) => Host.objects.Find(go => go.live && go.name == name);
 }

@@ -9,11 +9,7 @@ public struct Vector2
     public float x;
     public float y;
 
-    public Vector2(float x, float y)
-    {
-        this.x = x;
-        this.y = y;
-    }
+    public Vector2(float x, float y) => (this.x, this.y) = (x, y);
 
     public static Vector2 zero => new Vector2(0f, 0f);
     public static Vector2 one => new Vector2(1f, 1f);
@@ -25,9 +21,8 @@ public struct Vector2
     public void Normalize() => this = this.normalized;
     public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-    public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-    public static float Angle(Vector2 from, Vector2 to) => Mathf.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
+    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp(t, 0f, 1f);
+    public static float Angle(Vector2 a, Vector2 b) => Mathf.Abs(Mathf.Atan2(a.x * b.y - a.y * b.x, Dot(a, b))) * Mathf.Rad2Deg;
     public static Vector2 MoveTowards(Vector2 a, Vector2 b, float maxDelta) => Vector3.MoveTowards(a, b, maxDelta);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -39,8 +34,6 @@ public struct Vector2
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
     public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-    public override bool Equals(object other) => other is Vector2 v && this.x == v.x && this.y == v.y;
-    public override int GetHashCode() => HashCode.Combine(this.x, this.y);
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", this.x, this.y);
 }
 
@@ -50,25 +43,13 @@ public struct Vector3
     public float y;
     public float z;
 
-    public Vector3(float x, float y, float z)
-    {
-        this.x = x;
-        this.y = y;
-        this.z = z;
-    }
-
-    public Vector3(float x, float y) : this(x, y, 0f)
-    {
-    }
+    public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 
     public static Vector3 zero => new Vector3(0f, 0f, 0f);
     public static Vector3 one => new Vector3(1f, 1f, 1f);
     public static Vector3 up => new Vector3(0f, 1f, 0f);
-    public static Vector3 down => new Vector3(0f, -1f, 0f);
     public static Vector3 right => new Vector3(1f, 0f, 0f);
-    public static Vector3 left => new Vector3(-1f, 0f, 0f);
     public static Vector3 forward => new Vector3(0f, 0f, 1f);
-    public static Vector3 back => new Vector3(0f, 0f, -1f);
     public float sqrMagnitude => this.x * this.x + this.y * this.y + this.z * this.z;
     public float magnitude => Mathf.Sqrt(this.sqrMagnitude);
     public Vector3 normalized => this.magnitude > 1e-5f ? this / this.magnitude : zero;
@@ -76,10 +57,8 @@ public struct Vector3
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp(t, 0f, 1f);
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-    public static float Angle(Vector3 from, Vector3 to) => Mathf.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
-    public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 
     public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
     {
@@ -96,8 +75,6 @@ public struct Vector3
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
     public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
     public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-    public override bool Equals(object other) => other is Vector3 v && this.x == v.x && this.y == v.y && this.z == v.z;
-    public override int GetHashCode() => HashCode.Combine(this.x, this.y, this.z);
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", this.x, this.y, this.z);
 }
 
@@ -108,13 +85,7 @@ public struct Quaternion
     public float z;
     public float w;
 
-    public Quaternion(float x, float y, float z, float w)
-    {
-        this.x = x;
-        this.y = y;
-        this.z = z;
-        this.w = w;
-    }
+    public Quaternion(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
 
     public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -142,7 +113,6 @@ public struct Quaternion
             float ez = free ? Mathf.Atan2(2f * (this.x * this.y + this.w * this.z), 1f - 2f * (this.x * this.x + this.z * this.z)) : 0f;
             return new Vector3(Mathf.Repeat(Mathf.Asin(sx) * Mathf.Rad2Deg, 360f), Mathf.Repeat(ey * Mathf.Rad2Deg, 360f), Mathf.Repeat(ez * Mathf.Rad2Deg, 360f));
         }
-        set => this = Euler(value);
     }
 
     public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
@@ -158,7 +128,6 @@ public struct Quaternion
         return v + q.w * t + Vector3.Cross(u, t);
     }
 
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", this.x, this.y, this.z, this.w);
 }
 
 public struct Color
@@ -168,34 +137,19 @@ public struct Color
     public float b;
     public float a;
 
-    public Color(float r, float g, float b, float a = 1f)
-    {
-        this.r = r;
-        this.g = g;
-        this.b = b;
-        this.a = a;
-    }
+    public Color(float r, float g, float b, float a = 1f) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
     public static Color white => new Color(1f, 1f, 1f);
     public static Color black => new Color(0f, 0f, 0f);
     public static Color red => new Color(1f, 0f, 0f);
     public static Color green => new Color(0f, 1f, 0f);
     public static Color blue => new Color(0f, 0f, 1f);
-    public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f);
     public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-    public static Color grey => gray;
     public static Color clear => new Color(0f, 0f, 0f, 0f);
-    public static Color Lerp(Color a, Color b, float t) => a + (b - a) * Mathf.Clamp01(t);
-    public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-    public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-    public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
     public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-    public static bool operator ==(Color a, Color b) => a.Equals(b);
-    public static bool operator !=(Color a, Color b) => !a.Equals(b);
+    public static bool operator ==(Color a, Color b) => a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
+    public static bool operator !=(Color a, Color b) => !(a == b);
     public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-    public override bool Equals(object other) => other is Color c && this.r == c.r && this.g == c.g && this.b == c.b && this.a == c.a;
-    public override int GetHashCode() => HashCode.Combine(this.r, this.g, this.b, this.a);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", this.r, this.g, this.b, this.a);
 }
 
 public struct Color32
@@ -205,13 +159,7 @@ public struct Color32
     public byte b;
     public byte a;
 
-    public Color32(byte r, byte g, byte b, byte a)
-    {
-        this.r = r;
-        this.g = g;
-        this.b = b;
-        this.a = a;
-    }
+    public Color32(byte r, byte g, byte b, byte a) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
     public static implicit operator Color32(Color c) => new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
     private static byte B(float f) => (byte)Mathf.Clamp(Mathf.RoundToInt(f * 255f), 0, 255);
@@ -220,20 +168,15 @@ public struct Color32
 public struct Mathf
 {
     public const float PI = 3.14159274f;
-    public const float Infinity = float.PositiveInfinity;
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
     public static readonly float Epsilon = float.Epsilon;
 
     public static float Sin(float f) => (float)Math.Sin(f);
-    public static float Cos(float f) => (float)Math.Cos(f);
-    public static float Tan(float f) => (float)Math.Tan(f);
     public static float Asin(float f) => (float)Math.Asin(f);
-    public static float Acos(float f) => (float)Math.Acos(f);
-    public static float Atan(float f) => (float)Math.Atan(f);
+    public static float Cos(float f) => (float)Math.Cos(f);
     public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
     public static float Sqrt(float f) => (float)Math.Sqrt(f);
-    public static float Pow(float f, float p) => (float)Math.Pow(f, p);
     public static float Abs(float f) => Math.Abs(f);
     public static int Abs(int i) => Math.Abs(i);
     public static float Min(float a, float b) => a < b ? a : b;
@@ -241,21 +184,14 @@ public struct Mathf
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Floor(float f) => (float)Math.Floor(f);
-    public static float Ceil(float f) => (float)Math.Ceiling(f);
-    public static float Round(float f) => (float)Math.Round(f);
     public static int FloorToInt(float f) => (int)Math.Floor(f);
-    public static int CeilToInt(float f) => (int)Math.Ceiling(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
-    public static float Clamp01(float v) => Clamp(v, 0f, 1f);
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
+    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp(t, 0f, 1f);
     public static float Repeat(float t, float length) => t - Floor(t / length) * length;
-    public static float PingPong(float t, float length) => length - Abs(Repeat(t, length * 2f) - length);
     public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-    public static float DeltaAngle(float a, float b) => Repeat(b - a + 180f, 360f) - 180f;
     public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), 1.1210388E-44f);
 }
 
@@ -263,9 +199,7 @@ public sealed class Random
 {
     private static System.Random rng = new System.Random();
 
-    public static int seed { set => rng = new System.Random(value); }
     public static float value => (float)rng.NextDouble();
-    public static Vector2 insideUnitCircle => Quaternion.Euler(0f, 0f, Range(0f, 360f)) * Vector3.right * Mathf.Sqrt(value);
     public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
     public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 }
@@ -281,9 +215,7 @@ public struct Bounds
         this.extents = size * 0.5f;
     }
 
-    public Vector3 size { get => this.extents * 2f; set => this.extents = value * 0.5f; }
-    public Vector3 min => this.center - this.extents;
-    public Vector3 max => this.center + this.extents;
+    public Vector3 size => this.extents * 2f;
 
     public bool Contains(Vector3 p)
     {

@@ -11,13 +11,13 @@ public class MonoBehaviour : Behaviour
     internal readonly List<Coroutine> routines = new List<Coroutine>();
     internal readonly List<KeyValuePair<float, string>> invokes = new List<KeyValuePair<float, string>>();
 
-    // Runs to the first yield now; stopped when the object is deactivated or destroyed.
+    // Runs to the first yield now; stops when the object is deactivated or destroyed.
     public Coroutine StartCoroutine(IEnumerator routine)
     {
         Coroutine co = new Coroutine(routine);
         if (!this.gameObject.live)
         {
-            Debug.LogError("Coroutine couldn't be started because the game object '" + this.name + "' is inactive!");
+            Debug.LogError("Coroutine not started: " + this.name + " is inactive");
             co.done = true;
             return co;
         }
@@ -37,23 +37,16 @@ public class MonoBehaviour : Behaviour
 
     public void Invoke(string methodName, float time) => this.invokes.Add(new KeyValuePair<float, string>(Time.time + time, methodName));
     public void CancelInvoke() => this.invokes.Clear();
-    public void CancelInvoke(string methodName) => this.invokes.RemoveAll(i => i.Value == methodName);
-    public bool IsInvoking(string methodName) => this.invokes.Exists(i => i.Value == methodName);
-    public static void print(object message) => Debug.Log(message);
 
-    internal void RunInvokes()
+    internal void RunInvokesAndCoroutines()
     {
         foreach (KeyValuePair<float, string> i in this.invokes.ToArray())
         {
             if (i.Key <= Time.time + 1e-5f && this.invokes.Remove(i) && this.gameObject.live)
             {
-                Host.Invoke(this, i.Value, null, false);
+                Host.Invoke(this, i.Value);
             }
         }
-    }
-
-    internal void RunCoroutines()
-    {
         foreach (Coroutine co in this.routines.ToArray())
         {
             if (this.gameObject.live && !this.destroyed)
@@ -69,30 +62,20 @@ public class YieldInstruction
 {
 }
 
-public sealed class WaitForSeconds : YieldInstruction
+public sealed class WaitForSeconds(float seconds) : YieldInstruction
 {
-    internal readonly float seconds;
-
-    public WaitForSeconds(float seconds)
-    {
-        this.seconds = seconds;
-    }
+    internal readonly float seconds = seconds;
 }
 
-public sealed class Coroutine : YieldInstruction
+public sealed class Coroutine(IEnumerator routine) : YieldInstruction
 {
-    internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+    internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>(new[] { routine });
     private object _wait;
     private float _until;
     private int _frame = -1;
     internal bool done;
 
-    internal Coroutine(IEnumerator routine)
-    {
-        this.stack.Push(routine);
-    }
-
-    // Resumed once per step: yield null, WaitForSeconds, a nested IEnumerator, a Coroutine or an AsyncOperation.
+    // Once per step: null, WaitForSeconds, nested IEnumerator, Coroutine, AsyncOperation.
     internal void Resume()
     {
         if (this.done || this._frame == Time.frameCount || this._wait is Coroutine co && !co.done || this._wait is AsyncOperation op && !op.isDone || this._until > Time.time + 1e-5f)

@@ -7,11 +7,11 @@ namespace UnityEngine;
 
 public enum RPCMode
 {
-    Server = 0,
-    Others = 1,
-    OthersBuffered = 5,
-    All = 2,
-    AllBuffered = 6
+    Server,
+    Others,
+    OthersBuffered,
+    All,
+    AllBuffered
 }
 
 public enum NetworkStateSynchronization
@@ -25,27 +25,26 @@ public enum NetworkPeerType
 {
     Disconnected,
     Server,
-    Client,
-    Connecting
+    Client
 }
 
 public enum NetworkDisconnection
 {
-    LostConnection = 20,
-    Disconnected = 19
+    LostConnection,
+    Disconnected
 }
 
 public enum ConnectionTesterStatus
 {
-    Error = -2,
-    Undetermined = -1,
-    PublicIPIsConnectable = 1,
-    PublicIPPortBlocked = 2,
-    PublicIPNoServerStarted = 3,
-    LimitedNATPunchthroughPortRestricted = 4,
-    LimitedNATPunchthroughSymmetric = 5,
-    NATpunchthroughFullCone = 6,
-    NATpunchthroughAddressRestrictedCone = 7
+    Error,
+    Undetermined,
+    PublicIPIsConnectable,
+    PublicIPPortBlocked,
+    PublicIPNoServerStarted,
+    LimitedNATPunchthroughPortRestricted,
+    LimitedNATPunchthroughSymmetric,
+    NATpunchthroughFullCone,
+    NATpunchthroughAddressRestrictedCone
 }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -53,51 +52,12 @@ public sealed class RPC : Attribute
 {
 }
 
-public struct NetworkPlayer
+public readonly record struct NetworkPlayer(int index)
 {
-    private readonly int _index;
-
-    public NetworkPlayer(int index)
-    {
-        this._index = index;
-    }
-
-    public string ipAddress => "127.0.0.1";
-    public static bool operator ==(NetworkPlayer a, NetworkPlayer b) => a._index == b._index;
-    public static bool operator !=(NetworkPlayer a, NetworkPlayer b) => a._index != b._index;
-    public override bool Equals(object other) => other is NetworkPlayer p && p == this;
-    public override int GetHashCode() => this._index;
-    public override string ToString() => this._index.ToString();
+    public override string ToString() => this.index.ToString();
 }
 
-public struct NetworkViewID
-{
-    private static int nextId;
-    private readonly int _id;
-
-    internal NetworkViewID(NetworkPlayer owner)
-    {
-        this._id = ++nextId;
-        this.owner = owner;
-    }
-
-    public NetworkPlayer owner { get; }
-    public bool isMine => this.owner == Network.player;
-    public override string ToString() => "ViewID " + this._id;
-}
-
-public struct NetworkMessageInfo
-{
-    public NetworkMessageInfo(double timestamp, NetworkView view = null)
-    {
-        this.timestamp = timestamp;
-        this.networkView = view;
-    }
-
-    public double timestamp { get; }
-    public NetworkView networkView { get; }
-    public NetworkPlayer sender => default(NetworkPlayer);
-}
+public readonly record struct NetworkMessageInfo(double timestamp, NetworkView networkView = null);
 
 // Values in order: written when isWriting; read back in the same order when isReading.
 public sealed class BitStream
@@ -136,12 +96,13 @@ public sealed class BitStream
 
 public sealed class NetworkView : Behaviour
 {
+    private static int nextId;
+
     public bool isMine { get; set; } = true;
     public int group { get; set; }
     public NetworkStateSynchronization stateSynchronization { get; set; } = NetworkStateSynchronization.ReliableDeltaCompressed;
-    public NetworkViewID viewID { get; set; } = new NetworkViewID(Network.player);
-    public Component observed { get; set; }
-    public NetworkPlayer owner => this.viewID.owner;
+    public int viewID { get; set; } = ++nextId;
+    public NetworkPlayer owner { get; set; } = Network.player;
 
     // Recorded for the host; All/AllBuffered (and Server on the server) also run here.
     public void RPC(string name, RPCMode mode, params object[] args)
@@ -153,28 +114,16 @@ public sealed class NetworkView : Behaviour
         }
     }
 
-    // Invokes the [RPC] method of that name on the view's object; a last NetworkMessageInfo parameter is filled in.
+    // The view's object's [RPC] method; a last NetworkMessageInfo parameter is filled in.
     internal static void Deliver(NetworkView view, string name, object[] args)
     {
-        args = args ?? new object[0];
+        object[] withInfo = new List<object>(args) { new NetworkMessageInfo(Network.time, view) }.ToArray();
         foreach (MonoBehaviour mb in view.GetComponents<MonoBehaviour>())
         {
-            for (Type t = mb.GetType(); t != null; t = t.BaseType)
+            MethodInfo m = Host.Find(mb.GetType(), name, args) ?? Host.Find(mb.GetType(), name, withInfo);
+            if (m != null && m.IsDefined(typeof(RPC)))
             {
-                MethodInfo m = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
-                    x => x.Name == name && x.IsDefined(typeof(RPC)) && (x.GetParameters().Length == args.Length || x.GetParameters().Length == args.Length + 1 && x.GetParameters()[args.Length].ParameterType == typeof(NetworkMessageInfo)));
-                if (m != null)
-                {
-                    ParameterInfo[] ps = m.GetParameters();
-                    object[] call = new object[ps.Length];
-                    for (int i = 0; i < ps.Length; i++)
-                    {
-                        object a = i < args.Length ? args[i] : new NetworkMessageInfo(Network.time, view);
-                        call[i] = a == null || ps[i].ParameterType.IsInstanceOfType(a) ? a : Convert.ChangeType(a, ps[i].ParameterType);
-                    }
-                    Host.Call(mb, m, call);
-                    break;
-                }
+                Host.Call(mb, m, m.GetParameters().Length == args.Length ? args : withInfo);
             }
         }
     }
@@ -187,8 +136,6 @@ public sealed class Network
     public static double time => Time.time;
     public static NetworkPeerType peerType { get; set; }
     public static NetworkPlayer player { get; set; }
-    public static NetworkPlayer[] connections { get; set; } = new NetworkPlayer[0];
-    public static bool isMessageQueueRunning { get; set; } = true;
     public static bool isServer => peerType == NetworkPeerType.Server;
     public static bool isClient => peerType == NetworkPeerType.Client;
 
@@ -199,18 +146,10 @@ public sealed class Network
         return testFrame == Time.frameCount ? ConnectionTesterStatus.Undetermined : Host.ConnectionTestResult;
     }
 
-    public static NetworkViewID AllocateViewID() => new NetworkViewID(player);
-
-    public static void SetSendingEnabled(int group, bool enabled)
-    {
-    }
-
     internal static void Reset()
     {
         peerType = NetworkPeerType.Disconnected;
         player = default(NetworkPlayer);
-        connections = new NetworkPlayer[0];
-        isMessageQueueRunning = true;
         testFrame = -1;
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine;
@@ -15,26 +16,10 @@ public class Object
     internal bool destroyPending;
     internal bool dying;
 
-    public string name
-    {
-        get => this is Component c ? c.owner._name : this._name;
-        set
-        {
-            if (this is Component c)
-            {
-                c.owner._name = value;
-            }
-            else
-            {
-                this._name = value;
-            }
-        }
-    }
+    private Object Holder => this is Component c ? c.owner : this;
+    public string name { get => this.Holder._name; set => this.Holder._name = value; }
 
     public int GetInstanceID() => this._id;
-    public override string ToString() => this.name + " (" + this.GetType().FullName + ")";
-    public override bool Equals(object other) => other is Object o ? this == o : other == null && this.destroyed;
-    public override int GetHashCode() => this._id;
 
     // A destroyed object compares equal to null, as in Unity.
     public static bool operator ==(Object x, Object y)
@@ -57,65 +42,32 @@ public class Object
         }
     }
 
-    public static void Destroy(Object obj, float t) => Host.delayedDestroys.Add(new KeyValuePair<float, Object>(Time.time + t, obj));
-    public static void DestroyImmediate(Object obj) => Host.DestroyNow(obj);
-
-    public static void DontDestroyOnLoad(Object target)
-    {
-        GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-        if (go != null)
-        {
-            go.transform.root.gameObject.keepOnLoad = true;
-        }
-    }
-
-    public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-
-    public static Object FindObjectOfType(Type type)
-    {
-        Object[] all = FindObjectsOfType(type);
-        return all.Length > 0 ? all[0] : null;
-    }
-
-    public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
+    public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).transform.root.gameObject.keepOnLoad = true;
 
     // Objects and components of active scene objects only.
-    public static Object[] FindObjectsOfType(Type type)
-    {
-        List<Object> found = new List<Object>();
-        foreach (GameObject go in Host.objects)
-        {
-            if (go.live)
-            {
-                found.Add(go);
-                found.AddRange(go.components);
-            }
-        }
-        return found.FindAll(o => type.IsInstanceOfType(o) && !o.destroyed).ToArray();
-    }
-
+    public static Object[] FindObjectsOfType(Type type) => Host.objects.FindAll(go => go.live).SelectMany(go => go.components.Prepend<Object>(go)).Where(type.IsInstanceOfType).ToArray();
+    public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+    public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+    public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
     public static Object Instantiate(Object original) => Cloner.Clone(original, null, Quaternion.identity);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, position, rotation);
-    public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, Quaternion.identity);
 }
 
 // Deep copy as Unity's Instantiate: hierarchy, components, fields; references into the copy remapped.
 internal static class Cloner
 {
     private const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+    private static readonly Type[] Engine = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(object) };
 
     internal static Object Clone(Object original, Vector3? position, Quaternion rotation)
     {
-        if (original == null)
-        {
-            throw new ArgumentException("The Object you want to instantiate is null.");
-        }
         GameObject src = original as GameObject ?? (original as Component)?.gameObject;
         Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
         List<Component> from = new List<Component>();
         Object copy = src == null ? (Object)Activator.CreateInstance(original.GetType(), true) : CloneObject(src, null, map, from);
         if (src == null)
         {
+            map[original] = copy;
             CopyFields(original, copy, map);
         }
         from.ForEach(c => CopyFields(c, (Component)map[c], map));
@@ -134,7 +86,7 @@ internal static class Cloner
 
     private static GameObject CloneObject(GameObject src, Transform parent, Dictionary<object, object> map, List<Component> from)
     {
-        GameObject go = new GameObject(src.name, src.selfActive, parent) { layer = src.layer, tag = src.tag };
+        GameObject go = new GameObject(src.name, src.selfActive, parent) { layer = src.layer };
         map[src] = go;
         Transform st = src.transform;
         map[st] = go.transform;
@@ -159,10 +111,10 @@ internal static class Cloner
         return go;
     }
 
-    // Every field below the engine's own classes, private ones too; delegates and readonly fields keep the new object's value.
+    // Fields below the engine classes, private too; delegates and readonly fields are left.
     private static void CopyFields(object src, object dst, Dictionary<object, object> map, int depth = 0)
     {
-        for (Type t = src.GetType(); t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Transform) && t != typeof(GameObject) && t != typeof(object); t = t.BaseType)
+        for (Type t = src.GetType(); Array.IndexOf(Engine, t) < 0; t = t.BaseType)
         {
             foreach (FieldInfo f in t.GetFields(All))
             {
@@ -181,21 +133,12 @@ internal static class Cloner
             return Remap(v, map);
         }
         Type type = v.GetType();
-        if (v is Array arr && arr.Rank == 1)
+        if (v is IList list && (type.IsSZArray || type.IsGenericType))
         {
-            Array a = (Array)arr.Clone();
-            for (int i = 0; i < a.Length; i++)
+            IList l = type.IsSZArray ? (IList)((Array)v).Clone() : (IList)Activator.CreateInstance(type);
+            for (int i = 0; i < list.Count; i++)
             {
-                a.SetValue(Remap(a.GetValue(i), map), i);
-            }
-            return a;
-        }
-        if (v is IList list && type.IsGenericType)
-        {
-            IList l = (IList)Activator.CreateInstance(type);
-            foreach (object o in list)
-            {
-                l.Add(Remap(o, map));
+                _ = type.IsSZArray ? l[i] = Remap(list[i], map) : l.Add(Remap(list[i], map));
             }
             return l;
         }

@@ -1,103 +1,51 @@
-// Stands in for the Unity engine (no rendering): PlayerPrefs kept in a file in Application.persistentDataPath.
+// Stands in for the Unity engine (no rendering): PlayerPrefs in a file in Application.persistentDataPath, written on each change.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text.Json;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public sealed class PlayerPrefs
 {
-    public sealed class PlayerPrefs
+    private static Dictionary<string, string> values;
+
+    private static string FilePath => Path.Combine(Application.persistentDataPath, "prefs.json");
+    private static Dictionary<string, string> Values => values ?? Load();
+
+    internal static Dictionary<string, string> Load()
     {
-        private static Dictionary<string, string[]> values;
+        return values = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+    }
 
-        private static string FilePath
-        {
-            get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); }
-        }
+    public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
 
-        private static Dictionary<string, string[]> Values
-        {
-            get
-            {
-                if (values == null)
-                {
-                    Load();
-                }
-                return values;
-            }
-        }
+    // Kept as the type letter and the text.
+    private static void Set(string key, string type, string value)
+    {
+        Values[key] = type + value;
+        Save();
+    }
 
-        internal static void Load()
-        {
-            string path = FilePath;
-            values = File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(path)) : new Dictionary<string, string[]>();
-        }
+    private static string Get(string key, string type) => Values.TryGetValue(key, out string v) && v.StartsWith(type) ? v.Substring(1) : null;
 
-        public static void Save()
-        {
-            File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
-        }
+    public static void SetInt(string key, int value) => Set(key, "i", value.ToString(CultureInfo.InvariantCulture));
+    public static void SetFloat(string key, float value) => Set(key, "f", value.ToString("R", CultureInfo.InvariantCulture));
+    public static void SetString(string key, string value) => Set(key, "s", value ?? "");
+    public static int GetInt(string key, int defaultValue = 0) => Get(key, "i") is string v ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
+    public static float GetFloat(string key, float defaultValue = 0f) => Get(key, "f") is string v ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
+    public static string GetString(string key, string defaultValue = "") => Get(key, "s") ?? defaultValue;
+    public static bool HasKey(string key) => Values.ContainsKey(key);
 
-        private static void Set(string key, string type, string value)
-        {
-            Values[key] = new[] { type, value };
-            Save();
-        }
+    public static void DeleteKey(string key)
+    {
+        Values.Remove(key);
+        Save();
+    }
 
-        private static string Get(string key, string type)
-        {
-            return Values.TryGetValue(key, out string[] v) && v[0] == type ? v[1] : null;
-        }
-
-        public static void SetInt(string key, int value)
-        {
-            Set(key, "i", value.ToString(CultureInfo.InvariantCulture));
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Set(key, "f", value.ToString("R", CultureInfo.InvariantCulture));
-        }
-
-        public static void SetString(string key, string value)
-        {
-            Set(key, "s", value ?? "");
-        }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            string v = Get(key, "i");
-            return v != null ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            string v = Get(key, "f");
-            return v != null ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            return Get(key, "s") ?? defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key))
-            {
-                Save();
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
+    public static void DeleteAll()
+    {
+        Values.Clear();
+        Save();
     }
 }

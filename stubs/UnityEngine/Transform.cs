@@ -6,7 +6,7 @@ namespace UnityEngine;
 
 public class Transform : Component, IEnumerable
 {
-    private readonly List<Transform> _children = new List<Transform>();
+    internal readonly List<Transform> children = new List<Transform>();
     private Transform _parent;
 
     public Vector3 localPosition { get; set; }
@@ -37,31 +37,29 @@ public class Transform : Component, IEnumerable
 
     internal void AttachTo(Transform parent)
     {
-        this._parent?._children.Remove(this);
+        this._parent?.children.Remove(this);
         this._parent = parent;
-        parent?._children.Add(this);
+        parent?.children.Add(this);
     }
 
     private static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0f ? a.x : a.x / b.x, b.y == 0f ? a.y : a.y / b.y, b.z == 0f ? a.z : a.z / b.z);
 
     public Transform root => this._parent == null ? this : this._parent.root;
-    public int childCount => this._children.Count;
-    public int GetChildCount() => this._children.Count;
-    public Transform GetChild(int index) => this._children[index];
+    public int childCount => this.children.Count;
+    public int GetChildCount() => this.children.Count;
+    public Transform GetChild(int index) => this.children[index];
     public Transform FindChild(string name) => this.Find(name);
-    public IEnumerator GetEnumerator() => this._children.ToArray().GetEnumerator();
+    public IEnumerator GetEnumerator() => this.children.ToArray().GetEnumerator();
 
     public Transform Find(string name)
     {
         Transform t = this;
         foreach (string part in name.Split('/'))
         {
-            t = t?._children.Find(c => c.name == part);
+            t = t?.children.Find(c => c.name == part);
         }
         return t;
     }
-
-    public bool IsChildOf(Transform parent) => this == parent || this._parent != null && this._parent.IsChildOf(parent);
 
     public Vector3 position
     {
@@ -78,14 +76,8 @@ public class Transform : Component, IEnumerable
     public Vector3 lossyScale => this._parent == null ? this.localScale : Vector3.Scale(this._parent.lossyScale, this.localScale);
     public Vector3 eulerAngles { get => this.rotation.eulerAngles; set => this.rotation = Quaternion.Euler(value); }
     public Vector3 localEulerAngles { get => this.localRotation.eulerAngles; set => this.localRotation = Quaternion.Euler(value); }
-    public Vector3 right => this.rotation * Vector3.right;
-    public Vector3 up => this.rotation * Vector3.up;
-    public Vector3 forward => this.rotation * Vector3.forward;
     public Vector3 TransformPoint(Vector3 p) => this.position + this.rotation * Vector3.Scale(this.lossyScale, p);
     public Vector3 InverseTransformPoint(Vector3 p) => Div(Quaternion.Inverse(this.rotation) * (p - this.position), this.lossyScale);
-    public Vector3 TransformDirection(Vector3 d) => this.rotation * d;
     public void Translate(Vector3 translation) => this.position += this.rotation * translation;
-    public void Translate(float x, float y, float z) => this.Translate(new Vector3(x, y, z));
     public void Rotate(Vector3 eulerAngles) => this.localRotation = this.localRotation * Quaternion.Euler(eulerAngles);
-    public void Rotate(float x, float y, float z) => this.Rotate(new Vector3(x, y, z));
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine;
@@ -19,7 +20,6 @@ public static class Host
     private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
     internal static readonly List<GameObject> objects = new List<GameObject>();
     internal static readonly List<Object> pendingDestroys = new List<Object>();
-    internal static readonly List<KeyValuePair<float, Object>> delayedDestroys = new List<KeyValuePair<float, Object>>();
     internal static readonly List<AsyncOperation> loads = new List<AsyncOperation>();
     internal static string pendingLevel;
     private static readonly Dictionary<(Type, string), MethodInfo[]> methods = new Dictionary<(Type, string), MethodInfo[]>();
@@ -38,7 +38,6 @@ public static class Host
         }
         objects.Clear();
         pendingDestroys.Clear();
-        delayedDestroys.Clear();
         loads.Clear();
         pendingLevel = null;
         Time.Reset();
@@ -55,7 +54,7 @@ public static class Host
         PlayerPrefs.Load();
     }
 
-    // A prefab asset: never active in the scene, kept over level loads; Instantiate makes live copies.
+    // A prefab: never live, kept over level loads; Instantiate makes live copies.
     public static GameObject CreatePrefab(string name) => new GameObject(name, true, null) { prefab = true };
 
     public static void Run(float seconds, float step = 0.02f)
@@ -66,80 +65,54 @@ public static class Host
         }
     }
 
+    // Start, FixedUpdate, Update, Invoke and coroutines, LateUpdate, destroys, a level load.
     public static void Step(float seconds = 0.02f)
     {
         Time.Advance(seconds);
         Input.BeginFrame();
-        List<Component> all = new List<Component>();
-        objects.FindAll(go => go.live).ForEach(go => all.AddRange(go.components));
-        foreach (Component c in all)
+        List<Component> components = objects.FindAll(go => go.live).SelectMany(go => go.components).ToList();
+        components.OfType<Rigidbody>().ToList().ForEach(r => r.transform.position += r.velocity * seconds);
+        List<MonoBehaviour> all = components.OfType<MonoBehaviour>().ToList();
+        Each(all, mb => !mb.started && mb.enabledFlag, mb =>
         {
-            if (c is MonoBehaviour mb && Ready(mb, false) && !mb.started)
+            mb.started = true;
+            if (Invoke(mb, "Start") is IEnumerator e)
             {
-                mb.started = true;
-                if (Invoke(mb, "Start", null, false) is IEnumerator e)
-                {
-                    mb.StartCoroutine(e);
-                }
+                mb.StartCoroutine(e);
             }
-            else if (!(c is MonoBehaviour) && !c.destroyed && c.owner.live)
-            {
-                c.EngineStep(seconds);
-            }
-        }
-        Phase(all, "FixedUpdate");
-        Phase(all, "Update");
-        foreach (Component c in all)
-        {
-            if (c is MonoBehaviour mb && !mb.destroyed && mb.owner.live)
-            {
-                mb.RunInvokes();
-                mb.RunCoroutines();
-            }
-        }
-        Phase(all, "LateUpdate");
-        foreach (KeyValuePair<float, Object> d in delayedDestroys.FindAll(d => d.Key <= Time.time + 1e-5f))
-        {
-            delayedDestroys.Remove(d);
-            Object.Destroy(d.Value);
-        }
+        });
+        Each(all, Enabled, mb => Invoke(mb, "FixedUpdate"));
+        Each(all, Enabled, mb => Invoke(mb, "Update"));
+        Each(all, mb => true, mb => mb.RunInvokesAndCoroutines());
+        Each(all, Enabled, mb => Invoke(mb, "LateUpdate"));
         while (pendingDestroys.Count > 0)
         {
             Object[] list = pendingDestroys.ToArray();
             pendingDestroys.Clear();
             Array.ForEach(list, DestroyNow);
         }
-        foreach (AsyncOperation op in loads.ToArray())
-        {
-            if (op.Tick())
-            {
-                loads.Remove(op);
-                pendingLevel = op.level;
-            }
-        }
+        loads.FindAll(op => op.Tick()).ForEach(op => pendingLevel = op.level);
+        loads.RemoveAll(op => op.isDone);
         if (pendingLevel != null)
         {
             string level = pendingLevel;
             pendingLevel = null;
-            foreach (GameObject go in objects.FindAll(go => go.transform.parent == null && !go.keepOnLoad && !go.prefab))
-            {
-                DestroyNow(go);
-            }
+            objects.FindAll(go => go.transform.parent == null && !go.keepOnLoad && !go.prefab).ForEach(DestroyNow);
             Application.loadedLevelName = level;
             SceneBuilder?.Invoke(level);
         }
         Input.EndFrame();
     }
 
-    private static bool Ready(MonoBehaviour mb, bool started) => !mb.destroyed && mb.owner.live && mb.enabledFlag && mb.awoken && (mb.started || !started);
+    private static bool Enabled(MonoBehaviour mb) => mb.enabledFlag && mb.started;
 
-    private static void Phase(List<Component> all, string message)
+    private static void Each(List<MonoBehaviour> all, Predicate<MonoBehaviour> when, Action<MonoBehaviour> action)
     {
-        foreach (Component c in all)
+        foreach (MonoBehaviour mb in all)
         {
-            if (c is MonoBehaviour mb && Ready(mb, true))
+            if (!mb.destroyed && mb.owner.live && mb.awoken && when(mb))
             {
-                Invoke(mb, message, null, false);
+                action(mb);
             }
         }
     }
@@ -161,10 +134,9 @@ public static class Host
                 {
                     Wake(c);
                 }
-                else if (c is Behaviour b && b.enabledFlag && b.awoken)
+                else
                 {
-                    Invoke(b, "OnDisable", null, false);
-                    (b as MonoBehaviour)?.StopAllCoroutines();
+                    Disable(c);
                 }
             }
         }
@@ -179,11 +151,11 @@ public static class Host
         if (!c.awoken)
         {
             c.awoken = true;
-            Invoke(c, "Awake", null, false);
+            Invoke(c, "Awake");
         }
         if (c is Behaviour b && b.enabledFlag && c.owner.live && !c.destroyed)
         {
-            Invoke(c, "OnEnable", null, false);
+            Invoke(c, "OnEnable");
         }
     }
 
@@ -213,51 +185,55 @@ public static class Host
         }
         else if (obj is ScriptableObject)
         {
-            Invoke(obj, "OnDisable", null, false);
-            Invoke(obj, "OnDestroy", null, false);
+            Invoke(obj, "OnDisable");
+            Invoke(obj, "OnDestroy");
         }
         obj.destroyed = !(obj is Transform);
         obj.dying = false;
     }
 
+    private static void Disable(Component c)
+    {
+        if (c is Behaviour b && b.enabledFlag && b.awoken)
+        {
+            Invoke(b, "OnDisable");
+        }
+        (c as MonoBehaviour)?.StopAllCoroutines();
+    }
+
     private static void Kill(Component c, bool wasLive)
     {
-        if (wasLive && c is Behaviour b && b.enabledFlag && b.awoken)
+        if (wasLive)
         {
-            Invoke(b, "OnDisable", null, false);
+            Disable(c);
         }
         if (c.awoken)
         {
-            Invoke(c, "OnDestroy", null, false);
+            Invoke(c, "OnDestroy");
         }
-        (c as MonoBehaviour)?.StopAllCoroutines();
         (c as MonoBehaviour)?.CancelInvoke();
         c.destroyed = true;
     }
 
-    // Calls a method by name (any access); with an argument a one-parameter overload is preferred.
-    // As in Unity, an exception is logged and the loop goes on.
-    internal static object Invoke(object target, string name, object arg, bool hasArg)
+    // Calls the method of that name (any access) taking these arguments, if there is one.
+    internal static object Invoke(object target, string name, params object[] args)
     {
-        Type type = target.GetType();
+        MethodInfo m = Find(target.GetType(), name, args);
+        return m == null ? null : Call(target, m, args);
+    }
+
+    internal static MethodInfo Find(Type type, string name, object[] args)
+    {
         if (!methods.TryGetValue((type, name), out MethodInfo[] found))
         {
             List<MethodInfo> list = new List<MethodInfo>();
             for (Type t = type; t != null; t = t.BaseType)
             {
-                list.AddRange(Array.FindAll(t.GetMethods(Any | BindingFlags.DeclaredOnly), m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition));
+                list.AddRange(Array.FindAll(t.GetMethods(Any | BindingFlags.DeclaredOnly), m => m.Name == name && !m.IsGenericMethodDefinition));
             }
             methods[(type, name)] = found = list.ToArray();
         }
-        MethodInfo zero = Array.Find(found, m => m.GetParameters().Length == 0);
-        MethodInfo one = Array.Find(found, m => m.GetParameters().Length == 1 && (!hasArg || (arg == null ? !m.GetParameters()[0].ParameterType.IsValueType : m.GetParameters()[0].ParameterType.IsInstanceOfType(arg))));
-        MethodInfo pick = hasArg ? one ?? zero : zero ?? one;
-        if (pick == null)
-        {
-            return null;
-        }
-        Type pt = pick.GetParameters().Length == 1 ? pick.GetParameters()[0].ParameterType : null;
-        return Call(target, pick, pt == null ? null : new[] { arg ?? (pt.IsValueType ? Activator.CreateInstance(pt) : null) });
+        return Array.Find(found, m => m.GetParameters().Length == args.Length && Array.TrueForAll(m.GetParameters(), p => args[p.Position] == null ? !p.ParameterType.IsValueType : p.ParameterType.IsInstanceOfType(args[p.Position])));
     }
 
     internal static object Call(object target, MethodInfo m, object[] args)
@@ -273,43 +249,27 @@ public static class Host
         }
     }
 
-    private static MemberInfo Member(object target, string name)
+    private static FieldInfo Field(object target, string name)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            MemberInfo m = (MemberInfo)t.GetField(name, Any | BindingFlags.DeclaredOnly) ?? t.GetProperty(name, Any | BindingFlags.DeclaredOnly);
-            if (m != null)
+            if (t.GetField(name, Any | BindingFlags.DeclaredOnly) is FieldInfo f)
             {
-                return m;
+                return f;
             }
         }
         throw new ArgumentException("No field " + name + " on " + target.GetType().Name);
     }
 
-    // A field (private/serialized too) by name, through base classes; numbers are converted to the field's type.
+    // A field by name (any access, through base classes); numbers converted.
     public static void SetField(object target, string name, object value)
     {
-        MemberInfo m = Member(target, name);
-        Type ft = (m as FieldInfo)?.FieldType ?? ((PropertyInfo)m).PropertyType;
-        if (value != null && !ft.IsInstanceOfType(value))
-        {
-            value = ft.IsEnum ? Enum.ToObject(ft, value) : Convert.ChangeType(value, ft);
-        }
-        if (m is FieldInfo f)
-        {
-            f.SetValue(target, value);
-        }
-        else
-        {
-            ((PropertyInfo)m).SetValue(target, value);
-        }
+        FieldInfo f = Field(target, name);
+        Type ft = f.FieldType;
+        f.SetValue(target, value == null || ft.IsInstanceOfType(value) ? value : ft.IsEnum ? Enum.ToObject(ft, value) : Convert.ChangeType(value, ft));
     }
 
-    public static object GetField(object target, string name)
-    {
-        MemberInfo m = Member(target, name);
-        return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
-    }
+    public static object GetField(object target, string name) => Field(target, name).GetValue(target);
 
     public static void SetTouches(params Touch[] touches) => Input.touchList = touches ?? new Touch[0];
     public static void PressKey(KeyCode key) => Input.pressed.Add(key);
@@ -319,15 +279,7 @@ public static class Host
     {
         foreach (MonoBehaviour mb in view.GetComponents<MonoBehaviour>())
         {
-            for (Type t = mb.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod("OnSerializeNetworkView", Any | BindingFlags.DeclaredOnly, new[] { typeof(BitStream), typeof(NetworkMessageInfo) });
-                if (m != null)
-                {
-                    Call(mb, m, new object[] { stream, new NetworkMessageInfo(Network.time, view) });
-                    break;
-                }
-            }
+            Invoke(mb, "OnSerializeNetworkView", stream, new NetworkMessageInfo(Network.time, view));
         }
     }
 }

@@ -184,9 +184,9 @@ public class TextFetcher : MonoBehaviour
                         }
                         else
                         {
-                            // An index with no matching value keeps the '%', and its digits stay
-                            // in the output because charCount was set.
+                            // An index with no matching value is written back with its digits.
                             builder.Append(VariableToken);
+                            charCount = 0;
                         }
                     }
                     else

@@ -14,7 +14,7 @@ public class Timer
     {
         this.timer = this.timeTarget = time;
         // The epsilon avoids dividing by zero, so a zero-length timer reads as 100% done.
-        this.timeScale = 1f / Mathf.Max(time, float.Epsilon);
+        this.timeScale = 1f / Mathf.Max(time, 1e-6f);
     }
 
     public void SetTime(float time)

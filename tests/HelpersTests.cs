@@ -38,7 +38,7 @@ public class HelpersTests
         TextFetcher texts = Fetcher(Language.English, new TextAsset("x } one\r\nX } two\r\n# x } three\r\ny } %0 and %1|100% %2\r\n", "English"));
         Assert.Equal("one", texts.Fetch("x"));
         Assert.Equal("missing", texts.Fetch("missing"));
-        Assert.Equal("a and b\n100% %", texts.Fetch("y", "a", "b"));
+        Assert.Equal("a and b\n100% %2", texts.Fetch("y", "a", "b"));
     }
 
     [Fact]
@@ -57,6 +57,7 @@ public class HelpersTests
         Assert.Equal(1f, timer.Time);
         timer.Stop();
         Assert.True(timer.Done);
+        Assert.Equal(1f, new Timer(0f).Percent);
     }
 
     [Fact]

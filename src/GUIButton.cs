@@ -112,7 +112,7 @@ public class GUIButton : MonoBehaviour
                     NGUITools.SetActive(_disabled.gameObject, false);
                 }
             }
-            else if (_fadeObject == null)
+            else if (_fadeObject == null || value)
             {
                 NGUITools.SetActive(gameObject, value);
             }

@@ -580,7 +580,7 @@ public class ItemShop : MonoBehaviour
         {
             if (!Services.LocalProfile.Save())
             {
-                Services.MessageHandler.ShowMessage("store_cantsave", null);
+                Services.MessageHandler.ShowMessage(Services.TextFetcher.Fetch("store_cantsave", new object[0]), null);
                 return;
             }
             if (this.alchemyStore == null)

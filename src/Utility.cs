@@ -179,6 +179,7 @@ public class Utility : BaseUtility
         newOne.transform.position = prototype.transform.position;
         newOne.transform.parent = prototype.transform.parent;
         newOne.transform.localScale = prototype.transform.localScale;
+        NGUITools.SetActive(newOne, true);
         return newOne;
     }
 

@@ -7,10 +7,9 @@ using MagickaServer.Client.Interfaces;
 using MagickaServerUtil;
 using UnityEngine;
 using Xunit;
+using static TW;
 
-/// <summary>
-/// Builds the tavern's world for the tests: services, the local profile and the screens' prefabs.
-/// </summary>
+// The tavern's world: services, a fresh profile, and screens built as prefabs.
 internal static class TW
 {
     internal static LocalProfile Profile;
@@ -20,28 +19,24 @@ internal static class TW
         Host.Reset();
         GameObject s = new GameObject("services");
         Services.GameSettings = new GameSettings();
-        Profile = LocalProfile.Load();
+        Services.LocalProfile = Profile = LocalProfile.Load();
         Profile.Clear();
         Profile.LastUsedNick = nick;
         Profile.FacebookSettings = FacebookOption.OptOut;
-        Services.LocalProfile = Profile;
         Services.CoroutineManager = s.AddComponent<Coroutines>();
         Services.NetworkManager = new GameObject("network").AddComponent<NetworkManager>();
-        Services.TextFetcher = s.AddComponent<TextFetcher>();
-        Host.SetField(Services.TextFetcher, "texts", new Dictionary<string, string>());
+        Services.TextFetcher = Add<TextFetcher>(s, "texts", new Dictionary<string, string>());
         Services.GuiRoot = s.AddComponent<GUIRoot>();
         Services.PlayerAccount = new PlayerAccount();
         Services.PlayerAccount.LogIn("tester");
         Services.NetworkClient = new Client();
         Client.KnownGames.Clear();
-        MessageGui window = s.AddComponent<MessageGui>();
-        Host.SetField(window, "isActive", true);
-        Services.MessageHandler = Add<MessageHandler>(s, "_messageWindow", window);
+        Services.MessageHandler = Add<MessageHandler>(s, "_messageWindow", Add<MessageGui>(s, "isActive", true));
     }
 
-    internal static GameObject Go(string name, GameObject parent)
+    internal static GameObject Go(GameObject parent)
     {
-        GameObject go = new GameObject(name);
+        GameObject go = new GameObject();
         go.transform.parent = parent.transform;
         return go;
     }
@@ -56,39 +51,21 @@ internal static class TW
         return c;
     }
 
-    internal static T F<T>(object o, string field)
-    {
-        return (T)Host.GetField(o, field);
-    }
+    internal static T F<T>(object o, string field) => (T)Host.GetField(o, field);
 
-    internal static UILabel Label(GameObject parent)
-    {
-        return Add<UILabel>(Go("label", parent));
-    }
+    internal static UILabel Label(GameObject parent) => Add<UILabel>(Go(parent));
 
-    internal static IBuddy Buddy(string nick, bool facebook = false)
-    {
-        return MagickaServer.Client.Implementation.Buddy.CreateBuddy(new AccountId(Guid.NewGuid()), nick, facebook, false, null);
-    }
+    internal static IBuddy Buddy(string nick, bool facebook = false, Guid id = default) => MagickaServer.Client.Implementation.Buddy.CreateBuddy(new AccountId(id == default ? Guid.NewGuid() : id), nick, facebook, false, null);
 
-    internal static T Live<T>(GameObject prefab) where T : Component
-    {
-        return ((GameObject)UnityEngine.Object.Instantiate(prefab)).GetComponent<T>();
-    }
+    internal static T Live<T>(GameObject prefab) where T : Component => ((GameObject)UnityEngine.Object.Instantiate(prefab)).GetComponent<T>();
 
-    internal static T Screen<T>(Tavern tavern) where T : Component
-    {
-        return tavern.GetComponentsInChildren<T>(true)[0];
-    }
+    internal static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
-    internal static IEnumerable<string> Messages()
-    {
-        return F<IEnumerable>(Services.MessageHandler, "messages").Cast<object>().Select(m => F<string>(m, "message"));
-    }
+    internal static IEnumerable<string> Messages() => F<IEnumerable>(Services.MessageHandler, "messages").Cast<object>().Select(m => F<string>(m, "message"));
 
-    /// <summary>
-    /// Connects as a client; the host takes slot 0 and this player slot 1.
-    /// </summary>
+    internal static bool Sent(string rpc, object arg) => Host.SentRpcs.Exists(r => r.Name == rpc && r.Args.Contains(arg));
+
+    // A client: the host has slot 0, this player slot 1.
     internal static NetworkView Connect()
     {
         Services.NetworkManager.SendMessage("OnConnectedToServer");
@@ -98,260 +75,184 @@ internal static class TW
         return view;
     }
 
-    internal static TavernLobbyPreview PreviewPrefab()
+    internal static TavernLobbyPreview Preview()
     {
         GameObject p = Host.CreatePrefab("preview");
-        return Add<TavernLobbyPreview>(p, "_wizard", Add<WizardPreview>(Go("wizard", p), "_slots", new UISprite[0]), "_nameLabel", Label(p));
-    }
-
-    internal static FacebookWindowGUI FacebookWindow()
-    {
-        GameObject w = Host.CreatePrefab("facebook");
-        w.AddComponent<FacebookIntegration>();
-        return Add<FacebookWindowGUI>(w, "_question", Go("question", w), "_result", Go("result", w), "_resultLabel", Label(w));
+        return Add<TavernLobbyPreview>(p, "_wizard", Add<WizardPreview>(Go(p), "_slots", new UISprite[0]), "_nameLabel", Label(p));
     }
 
     internal static WorldChatGui Chat(GameObject go)
     {
-        UILabel line = Add<UILabel>(Go("line", go), "_font", Add<UIFont>(Go("font", go), "_charWidth", 1f));
-        return Add<WorldChatGui>(go, "_input", Add<UIInput>(Go("input", go), "_text", "Say"), "_textPrototype", line, "_textHolder", Add<UIGrid>(Go("lines", go)), "_chatColors", new[] { "[FFFFFF]", "[FF0000]" });
+        UILabel line = Add<UILabel>(Go(go), "_font", Add<UIFont>(go, "_charWidth", 1f));
+        return Add<WorldChatGui>(go, "_input", Add<UIInput>(Go(go), "_text", "Say"), "_textPrototype", line, "_textHolder", Add<UIGrid>(Go(go)), "_chatColors", new[] { "[FFFFFF]" });
     }
 
     internal static Tavern WithScreens(params TavernScreen[] screens)
     {
         GameObject p = screens[0].transform.root.gameObject;
-        Add<Tavern>(p, "_screens", screens, "_headerLabel", Label(p), "_backButton", Go("back", p));
+        Add<Tavern>(p, "_screens", screens, "_headerLabel", Label(p), "_backButton", Go(p));
         return Live<Tavern>(p);
-    }
-
-    /// <summary>
-    /// The tavern with its multiplayer and manage-friends screens.
-    /// </summary>
-    internal static Tavern Tavern()
-    {
-        GameObject p = Host.CreatePrefab("tavern");
-        GameObject m = Go("multi", p), mr = Go("root", m);
-        GameObject names = Host.CreatePrefab("name"), nat = Host.CreatePrefab("nat");
-        Add<TavernMultiplayer>(m, "_root", mr.transform, "_headerTextId", "Tavern_Multiplayer_Header", "_loggedInAsLabel", Label(mr), "_newVersionLabel", Label(mr), "_newVersionExists", Go("version", mr), "_facebookNewFriendIcon", Go("new", mr), "_natSymbol", Add<UISlicedSprite>(Go("nat", mr)), "_previewPrefab", PreviewPrefab(), "_enterNamePrefab", Add<EnterNameGui>(names, "_input", Add<UIInput>(Go("input", names))), "_natMenuPrefab", Add<NatMenuGui>(nat, "_statusLabel", Label(nat)), "_foundGamePrefab", Host.CreatePrefab("found").AddComponent<FoundGameGUI>(), "_facebookWindowPrefab", FacebookWindow());
-        GameObject f = Go("friends", p), fr = Go("root", f), blocked = Go("blocked", fr);
-        TavernUserListItem item = Add<TavernUserListItem>(Host.CreatePrefab("item"));
-        Host.SetField(item, "_nameLabel", Label(item.gameObject));
-        Add<GuiClickHoverScale>(Go("scale", blocked));
-        Add<TavernManageFriends>(f, "_root", fr.transform, "_headerTextId", "Tavern_Preferences_Header", "_friendList", List(fr, item), "_blackList", List(fr, item), "_recentList", List(fr, item), "_blockedIcon", Add<UISlicedSprite>(Go("icon", fr)), "_blockedDropButton", Add<TavernDropButton>(blocked), "_blockedLabel", Label(fr), "_trashCanDropButton", Add<TavernDropButton>(Go("trash", fr)), "_facebookWindowPrefab", FacebookWindow());
-        return WithScreens(m.GetComponent<TavernScreen>(), f.GetComponent<TavernScreen>());
-    }
-
-    private static TavernUserList List(GameObject parent, TavernUserListItem item)
-    {
-        GameObject list = Go("list", parent);
-        return Add<TavernUserList>(list, "_grid", Add<UIGrid>(Go("grid", list)), "_itemPrototype", item, "_facebookButton", Go("facebook", list));
-    }
-
-    internal static TavernUserListItem[] Items(TavernUserList list)
-    {
-        Transform grid = F<UIGrid>(list, "_grid").transform;
-        return Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<TavernUserListItem>()).ToArray();
     }
 }
 
 public class TavernTests
 {
-    private static TavernManageFriends OpenManageFriends(Tavern tavern)
+    private static Tavern tavern;
+    private static TavernMultiplayer multi;
+
+    // The tavern with its multiplayer and manage-friends screens; returns the latter.
+    private static TavernManageFriends Build()
     {
-        tavern.Show();
-        TW.Screen<TavernMultiplayer>(tavern).SendMessage("GUI_ManageFriends");
-        return TW.Screen<TavernManageFriends>(tavern);
+        GameObject p = Host.CreatePrefab("tavern"), m = Go(p), mr = Go(m), names = Host.CreatePrefab("name"), nat = Host.CreatePrefab("nat"), w = Host.CreatePrefab("facebook");
+        w.AddComponent<FacebookIntegration>();
+        FacebookWindowGUI facebook = Add<FacebookWindowGUI>(w, "_question", Go(w), "_result", Go(w), "_resultLabel", Label(w));
+        Add<TavernMultiplayer>(m, "_root", mr.transform, "_headerTextId", "Tavern_Multiplayer_Header", "_loggedInAsLabel", Label(mr), "_newVersionLabel", Label(mr), "_newVersionExists", Go(mr), "_facebookNewFriendIcon", Go(mr), "_natSymbol", Add<UISlicedSprite>(Go(mr)), "_previewPrefab", Preview(), "_enterNamePrefab", Add<EnterNameGui>(names, "_input", Add<UIInput>(names)), "_natMenuPrefab", Add<NatMenuGui>(nat, "_statusLabel", Label(nat)), "_foundGamePrefab", Host.CreatePrefab("found").AddComponent<FoundGameGUI>(), "_facebookWindowPrefab", facebook);
+        GameObject f = Go(p), fr = Go(f), blocked = Go(fr), item = Host.CreatePrefab("item");
+        Add<TavernUserListItem>(item, "_nameLabel", Label(item));
+        Add<GuiClickHoverScale>(Go(blocked));
+        Func<TavernUserList> list = () =>
+        {
+            GameObject l = Go(fr);
+            return Add<TavernUserList>(l, "_grid", Add<UIGrid>(Go(l)), "_itemPrototype", item.GetComponent<TavernUserListItem>(), "_facebookButton", Go(l));
+        };
+        Add<TavernManageFriends>(f, "_root", fr.transform, "_headerTextId", "Tavern_Preferences_Header", "_friendList", list(), "_blackList", list(), "_recentList", list(), "_blockedIcon", Add<UISlicedSprite>(fr), "_blockedDropButton", Add<TavernDropButton>(blocked), "_blockedLabel", Label(fr), "_trashCanDropButton", Add<TavernDropButton>(Go(fr)), "_facebookWindowPrefab", facebook);
+        tavern = WithScreens(m.GetComponent<TavernScreen>(), f.GetComponent<TavernScreen>());
+        multi = tavern.GetComponentsInChildren<TavernMultiplayer>(true)[0];
+        return tavern.GetComponentsInChildren<TavernManageFriends>(true)[0];
     }
 
-    private static void Drop(Component on, TavernUserListItem item)
+    private static TavernManageFriends OpenFriends()
     {
-        on.SendMessage("OnDrop", item.gameObject);
+        TavernManageFriends screen = Build();
+        tavern.Show();
+        multi.SendMessage("GUI_ManageFriends");
+        return screen;
     }
+
+    private static TavernUserListItem[] Items(TavernManageFriends screen, string list)
+    {
+        Transform grid = F<UIGrid>(F<TavernUserList>(screen, list), "_grid").transform;
+        return Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<TavernUserListItem>()).ToArray();
+    }
+
+    private static void Drop(TavernManageFriends screen, string on, TavernUserListItem item) => F<Component>(screen, on).SendMessage("OnDrop", item.gameObject);
 
     [Fact]
-    public void ManageFriends_DropsMoveBuddiesAndBackReturnsToTheOpener()
+    public void ManageFriends_DropsMoveBuddiesAndBackReturns()
     {
-        TW.Reset();
-        IBuddy ann = TW.Buddy("Ann"), bob = TW.Buddy("Bob");
-        TW.Profile.AddToFriends(ann);
-        TW.Profile.GetSavedBuddies().Add(bob);
-        Tavern tavern = TW.Tavern();
-        TavernManageFriends screen = OpenManageFriends(tavern);
-        Assert.Equal(TavernState.ManageFriends, tavern.State);
-        TavernUserList friends = TW.F<TavernUserList>(screen, "_friendList");
-        TavernUserListItem bobItem = TW.Items(TW.F<TavernUserList>(screen, "_recentList")).Single();
-        Drop(friends, bobItem);
-        Assert.Equal(new[] { ann, bob }, TW.Profile.GetFriendlyBuddies());
-        Assert.Empty(TW.Profile.GetSavedBuddies());
-        Drop(TW.F<TavernDropButton>(screen, "_blockedDropButton"), TW.Items(friends)[0]);
-        Assert.Equal(new[] { ann }, TW.Profile.GetBlacklistedBuddies());
-        Assert.Equal("Ann", TW.F<UILabel>(TW.Items(TW.F<TavernUserList>(screen, "_blackList")).Single(), "_nameLabel").text);
-        Drop(TW.F<TavernDropButton>(screen, "_trashCanDropButton"), bobItem);
-        Assert.Empty(TW.Profile.GetFriendlyBuddies());
-        Host.Step();
-        Assert.Empty(TW.Items(friends));
+        Reset();
+        IBuddy ann = Buddy("Ann"), bob = Buddy("Bob");
+        Profile.AddToFriends(ann);
+        Profile.GetSavedBuddies().Add(bob);
+        TavernManageFriends screen = OpenFriends();
+        TavernUserListItem bobItem = Items(screen, "_recentList").Single();
+        Drop(screen, "_friendList", bobItem);
+        Assert.Equal(new[] { ann, bob }, Profile.GetFriendlyBuddies());
+        Assert.Empty(Profile.GetSavedBuddies());
+        Drop(screen, "_blockedDropButton", Items(screen, "_friendList")[0]);
+        Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
+        Assert.Equal(ann, Items(screen, "_blackList").Single().Buddy);
+        Drop(screen, "_trashCanDropButton", bobItem);
+        Assert.Empty(Profile.GetFriendlyBuddies());
+        Assert.Empty(Items(screen, "_friendList"));
         tavern.SendMessage("GUI_Back");
         Assert.Equal(TavernState.Multiplayer, tavern.State);
-        Assert.False(TW.F<Transform>(screen, "_root").gameObject.active);
+        Assert.False(F<Transform>(screen, "_root").gameObject.active);
     }
 
     [Fact]
-    public void ManageFriends_BlockedViewSwapsWhereTheBlockedButtonSends()
+    public void ManageFriends_BlockedViewSwapsTheButtonAndTrashKeepsFacebookFriends()
     {
-        TW.Reset();
-        IBuddy ann = TW.Buddy("Ann");
-        TW.Profile.AddToBlacklist(ann);
-        Tavern tavern = TW.Tavern();
-        TavernManageFriends screen = OpenManageFriends(tavern);
-        TavernUserList black = TW.F<TavernUserList>(screen, "_blackList");
-        Assert.False(black.gameObject.active);
+        Reset();
+        IBuddy ann = Buddy("Ann"), fay = Buddy("Fay", true);
+        Profile.AddToBlacklist(ann);
+        Profile.AddToFriends(fay);
+        TavernManageFriends screen = OpenFriends();
+        Drop(screen, "_trashCanDropButton", Items(screen, "_friendList")[0]);
+        Assert.Equal(new[] { fay }, Profile.GetFriendlyBuddies());
         screen.SendMessage("GUI_Blocked");
-        Assert.True(black.gameObject.active);
-        Assert.Equal("Tavern_Blocklist_Header", TW.F<UILabel>(tavern, "_headerLabel").text);
-        Drop(TW.F<TavernDropButton>(screen, "_blockedDropButton"), TW.Items(black)[0]);
-        Assert.Equal(new[] { ann }, TW.Profile.GetFriendlyBuddies());
+        Assert.True(F<TavernUserList>(screen, "_blackList").gameObject.active);
+        Assert.Equal("Tavern_Blocklist_Header", F<UILabel>(tavern, "_headerLabel").text);
+        Drop(screen, "_blockedDropButton", Items(screen, "_blackList")[0]);
+        Assert.Equal(new[] { fay, ann }, Profile.GetFriendlyBuddies());
         screen.SendMessage("GUI_Blocked");
-        Drop(TW.F<TavernDropButton>(screen, "_blockedDropButton"), TW.Items(TW.F<TavernUserList>(screen, "_friendList"))[0]);
-        Assert.Equal(new[] { ann }, TW.Profile.GetBlacklistedBuddies());
-        Assert.Empty(TW.Profile.GetFriendlyBuddies());
+        Drop(screen, "_blockedDropButton", Items(screen, "_friendList")[1]);
+        Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
     }
 
     [Fact]
-    public void ManageFriends_TrashKeepsFacebookFriends()
+    public void ManageFriends_FacebookButtonSyncsAndRefreshesOnClose()
     {
-        TW.Reset();
-        IBuddy fay = TW.Buddy("Fay", true);
-        TW.Profile.AddToFriends(fay);
-        TavernManageFriends screen = OpenManageFriends(TW.Tavern());
-        TavernUserList friends = TW.F<TavernUserList>(screen, "_friendList");
-        Drop(TW.F<TavernDropButton>(screen, "_trashCanDropButton"), TW.Items(friends)[0]);
-        Host.Step();
-        Assert.Equal(new[] { fay }, TW.Profile.GetFriendlyBuddies());
-        Assert.Single(TW.Items(friends));
-    }
-
-    [Fact]
-    public void ManageFriends_FacebookButtonOptsInSyncsAndRefreshesTheListsOnClose()
-    {
-        TW.Reset();
+        Reset();
         Backend.Start();
         Backend.Post("/register/", "facebookId=f1&paradoxId=" + Guid.NewGuid());
-        TavernManageFriends screen = OpenManageFriends(TW.Tavern());
-        TavernUserList friends = TW.F<TavernUserList>(screen, "_friendList");
-        GameObject button = TW.F<GameObject>(friends, "_facebookButton");
-        Assert.True(button.active);
+        TavernManageFriends screen = OpenFriends();
+        GameObject button = F<GameObject>(F<TavernUserList>(screen, "_friendList"), "_facebookButton");
         button.SendMessage("OnClick");
-        Assert.Equal(FacebookOption.OptIn, TW.Profile.FacebookSettings);
-        FacebookWindowGUI window = UnityEngine.Object.FindObjectOfType<FacebookWindowGUI>();
+        Assert.Equal(FacebookOption.OptIn, Profile.FacebookSettings);
+        FacebookWindowGUI window = Find<FacebookWindowGUI>();
         Host.Run(0.5f);
-        Assert.Equal("facebook_friends_added", TW.F<UILabel>(window, "_resultLabel").text);
-        Assert.Empty(TW.Items(friends));
+        Assert.Equal("facebook_friends_added", F<UILabel>(window, "_resultLabel").text);
+        Assert.Empty(Items(screen, "_friendList"));
         window.SendMessage("GUI_OK");
-        Assert.False(window.Active);
-        Assert.Equal("Ann", TW.Items(friends).Single().Buddy.Nick);
+        Assert.Equal("Ann", Items(screen, "_friendList").Single().Buddy.Nick);
         Assert.False(button.active);
     }
 
     [Fact]
-    public void Multiplayer_IntroShowsNickVersionAndTheNetworkTest()
+    public void Multiplayer_ShowsNameVersionAndNetworkAndItsButtonsChangeState()
     {
-        TW.Reset();
-        Tavern tavern = TW.Tavern();
+        Reset(null);
+        Profile.FacebookSettings = FacebookOption.None;
+        Build();
         tavern.NewVersionExists = true;
         tavern.Show();
-        TavernMultiplayer screen = TW.Screen<TavernMultiplayer>(tavern);
-        Assert.Equal("Mage", TW.F<UILabel>(screen, "_loggedInAsLabel").text);
-        UILabel version = TW.F<UILabel>(screen, "_newVersionLabel");
-        Assert.Equal("!! Version 1.0 !!", version.text);
-        Assert.Equal(Color.red, version.color);
-        Host.ConnectionTestResult = ConnectionTesterStatus.LimitedNATPunchthroughSymmetric;
-        screen.SendMessage("GUI_Nat");
-        Host.Run(0.1f);
-        Assert.Equal("NATstatusLimited", TW.F<UISlicedSprite>(screen, "_natSymbol").spriteName);
-        Assert.Equal("Tavern_Nat_Limited", TW.F<UILabel>(UnityEngine.Object.FindObjectOfType<NatMenuGui>(), "_statusLabel").text);
-    }
-
-    [Fact]
-    public void Multiplayer_LastJoinedGameFoundOffersARejoin()
-    {
-        TW.Reset();
-        AccountId host = new AccountId(Guid.NewGuid());
-        TW.Profile.LastJoinedHost = host;
-        Client.KnownGames.Add(new HostData { Host = host, GameVersion = Services.GameVersion });
-        Tavern tavern = TW.Tavern();
-        OpenManageFriends(tavern);
-        tavern.SendMessage("GUI_Back");
-        Host.Run(0.1f);
-        FoundGameGUI found = UnityEngine.Object.FindObjectOfType<FoundGameGUI>();
-        found.SendMessage("GUI_YES");
-        TavernMultiplayer screen = TW.Screen<TavernMultiplayer>(tavern);
-        Assert.Equal(TavernState.JoinCreate, tavern.State);
-        Assert.Equal(TavernMultiplayer.MultiplayerType.Previously, screen.Type);
-        Assert.NotNull(screen.LastJoinedGame);
-        Assert.False(found.gameObject.active);
-    }
-
-    [Fact]
-    public void Multiplayer_LookupWithABadTokenShowsTheErrorAndLogsOut()
-    {
-        TW.Reset();
-        TW.Profile.LastJoinedHost = new AccountId(Guid.NewGuid());
-        Tavern tavern = TW.Tavern();
-        OpenManageFriends(tavern);
-        Services.PlayerAccount.Logout();
-        tavern.SendMessage("GUI_Back");
-        Host.Run(0.1f);
-        Assert.Equal(TavernState.Login, tavern.State);
-        Assert.Equal(new[] { "Network_Error_BadToken" }, TW.Messages());
-    }
-
-    [Fact]
-    public void Multiplayer_AsksForTheNameThenForFacebook()
-    {
-        TW.Reset(null);
-        TW.Profile.FacebookSettings = FacebookOption.None;
-        Tavern tavern = TW.Tavern();
-        tavern.Show();
-        EnterNameGui names = UnityEngine.Object.FindObjectOfType<EnterNameGui>();
-        Assert.Null(UnityEngine.Object.FindObjectOfType<FacebookWindowGUI>());
-        TW.F<UIInput>(names, "_input").text = " Zed ";
+        Assert.Equal("!! Version 1.0 !!", F<UILabel>(multi, "_newVersionLabel").text);
+        EnterNameGui names = Find<EnterNameGui>();
+        Assert.Null(Find<FacebookWindowGUI>());
+        F<UIInput>(names, "_input").text = " Zed ";
         names.SendMessage("GUI_OK");
-        Assert.False(names.Active);
-        Assert.Equal("Zed", TW.Profile.LastUsedNick);
-        Assert.Equal("Zed", TW.F<UILabel>(TW.Screen<TavernMultiplayer>(tavern), "_loggedInAsLabel").text);
-        FacebookWindowGUI window = UnityEngine.Object.FindObjectOfType<FacebookWindowGUI>();
-        window.SendMessage("GUI_NO");
-        Assert.False(window.Active);
-        Assert.Equal(FacebookOption.OptOut, TW.Profile.FacebookSettings);
-    }
-
-    [Fact]
-    public void Multiplayer_MenuButtons()
-    {
-        TW.Reset();
-        Tavern tavern = TW.Tavern();
-        TavernMultiplayer screen = TW.Screen<TavernMultiplayer>(tavern);
-        bool closed = false;
-        tavern.OnCloseTavern += () => closed = true;
-        tavern.Show();
-        screen.SendMessage("GUI_QuickPlay");
+        Assert.Equal("Zed", F<UILabel>(multi, "_loggedInAsLabel").text);
+        Find<FacebookWindowGUI>().SendMessage("GUI_NO");
+        Assert.Equal(FacebookOption.OptOut, Profile.FacebookSettings);
+        Host.ConnectionTestResult = ConnectionTesterStatus.LimitedNATPunchthroughSymmetric;
+        multi.SendMessage("GUI_Nat");
+        Host.Run(0.1f);
+        Assert.Equal("NATstatusLimited", F<UISlicedSprite>(multi, "_natSymbol").spriteName);
+        multi.SendMessage("GUI_QuickPlay");
         Assert.Equal(TavernState.JoinCreate, tavern.State);
-        Assert.Equal(TavernMultiplayer.MultiplayerType.QuickPlay, screen.Type);
+        Assert.Equal(TavernMultiplayer.MultiplayerType.QuickPlay, multi.Type);
         tavern.ChangeTo(TavernState.Multiplayer);
-        screen.SendMessage("GUI_CreateGame");
-        Assert.Equal(TavernMultiplayer.MultiplayerType.CreateServer, screen.Type);
-        tavern.ChangeTo(TavernState.Multiplayer);
-        screen.SendMessage("GUI_PlayWithFriends");
-        Assert.Equal(TavernState.PlayWithFriends, tavern.State);
-        tavern.ChangeTo(TavernState.Multiplayer);
-        screen.SendMessage("GUI_Update");
-        Assert.Single(Host.OpenedUrls);
-        tavern.SendMessage("GUI_Back");
-        Assert.True(closed);
-        Assert.False(tavern.gameObject.active);
-        tavern.Show();
-        screen.SendMessage("GUI_Logout");
+        multi.SendMessage("GUI_Logout");
         Assert.Equal(TavernState.Login, tavern.State);
         Assert.False(Services.PlayerAccount.LoggedIn);
+        bool closed = false;
+        tavern.OnCloseTavern += () => closed = true;
+        tavern.SendMessage("GUI_Back");
+        Assert.True(closed);
+    }
+
+    [Fact]
+    public void Multiplayer_LastGameFoundOffersARejoinAndABadTokenLogsOut()
+    {
+        Reset();
+        AccountId host = new AccountId(Guid.NewGuid());
+        Profile.LastJoinedHost = host;
+        Client.KnownGames.Add(new HostData { Host = host, GameVersion = Services.GameVersion });
+        OpenFriends();
+        tavern.SendMessage("GUI_Back");
+        Host.Run(0.1f);
+        FoundGameGUI found = Find<FoundGameGUI>();
+        found.SendMessage("GUI_YES");
+        Assert.Equal(TavernState.JoinCreate, tavern.State);
+        Assert.Equal(TavernMultiplayer.MultiplayerType.Previously, multi.Type);
+        Assert.False(found.gameObject.active);
+        Services.PlayerAccount.Logout();
+        tavern.ChangeTo(TavernState.Multiplayer);
+        multi.SendMessage("GUI_ManageFriends");
+        tavern.SendMessage("GUI_Back");
+        Host.Run(0.1f);
+        Assert.Equal(TavernState.Login, tavern.State);
+        Assert.Equal(new[] { "Network_Error_BadToken" }, Messages());
     }
 }

@@ -38,9 +38,10 @@ public static class Program
             Print();
             if (Host.QuitRequested)
             {
-                return;
+                break;
             }
         }
+        Host.Quit();
     }
 
     // Each input is followed by half a second of play, as the game keeps running while one types.
@@ -50,7 +51,9 @@ public static class Program
         switch (w[0])
         {
             case "send":
-                GameObject go = GameObject.Find(w[1]);
+                // "Row#2" picks the second active object named Row.
+                string[] named = w[1].Split('#');
+                GameObject go = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == named[0]).Skip(named.Length > 1 ? int.Parse(named[1]) - 1 : 0).FirstOrDefault();
                 if (go == null)
                 {
                     Console.WriteLine("no active object " + w[1]);

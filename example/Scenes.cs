@@ -78,6 +78,9 @@ public static class Scenes
             "_debugMenuPrefab", Window<DebugMenu>("DebugMenu", "debug_title"), "_mainStuffObject", buttons, "_debugRoot", debug,
             "_photonCustomAddressInput", Add<UIInput>(Child("PhotonAddress", debug)), "_debugUnlockLevelsScene", Scene("Village"),
             "_specialDebugScenes", new[] { Scene("Village"), Scene("Forest") });
+        // The menu is a level too: the shop fires its buy event into the level's data.
+        GameObject level = Child("Level", menu);
+        Add<LevelManager>(level, "_levelData", Add<LevelData>(level));
         menu.SetActive(true);
     }
 

@@ -42,6 +42,12 @@ public class ServicesSetup : MonoBehaviour
         Services.IsAvailable = true;
     }
 
+    // The profile is kept when the game closes.
+    private void OnApplicationQuit()
+    {
+        Services.LocalProfile.Save();
+    }
+
     private void Update()
     {
         // The texts follow the settings' language, which the language select screen changes.

@@ -11,7 +11,7 @@ using UnityEngine;
 using Xunit;
 using static TW;
 
-// The friend backend on a free port; the signed-in Facebook user "me" has friends f1 to f4.
+// The friend backend on a free port; the stand-in's Facebook user has friends Olle, Karl and Nils.
 internal static class Backend
 {
     private static readonly string Url = "http://127.0.0.1:" + FreePort();
@@ -22,12 +22,11 @@ internal static class Backend
 
     internal static void Start()
     {
-        string data = Path.Combine(Path.GetTempPath(), "tavern-facebook.json");
-        File.WriteAllText(data, "{\"user\":{\"id\":\"me\"},\"friends\":[{\"id\":\"f1\",\"name\":\"Ann\"},{\"id\":\"f2\",\"name\":\"Bob\"},{\"id\":\"f3\",\"name\":\"Cid\"},{\"id\":\"f4\",\"name\":\"Dan\"}]}");
-        Environment.SetEnvironmentVariable("FACEBOOK_DATA", data);
         FriendBackend.Stop();
         FriendBackend.Start(new Uri(Url).Port);
     }
+
+    internal static void Register(string facebookId, Guid id) => Post("/register/", "facebookId=10000" + facebookId + "&paradoxId=" + id);
 
     internal static string Post(string path, string form) => new HttpClient().PostAsync(Url + path, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result;
 
@@ -56,6 +55,7 @@ public class ChatAndSyncTests
         GameObject p = Host.CreatePrefab("chat");
         Chat(p);
         WorldChatGui chat = Live<WorldChatGui>(p);
+        Host.Step();
         UIInput input = F<UIInput>(chat, "_input");
         input.text = "hi";
         chat.SendMessage("GUI_InputSubmit");
@@ -80,9 +80,9 @@ public class ChatAndSyncTests
         Reset();
         Backend.Start();
         Guid ann = Guid.NewGuid(), bob = Guid.NewGuid();
-        Backend.Post("/register/", "facebookId=f1&paradoxId=" + ann);
-        Backend.Post("/register/", "facebookId=f2&paradoxId=" + bob);
-        Backend.Post("/register/", "facebookId=f3&paradoxId=" + Guid.NewGuid());
+        Backend.Register("0000000001", ann);
+        Backend.Register("5199810030", bob);
+        Backend.Register("5201890002", Guid.NewGuid());
         Profile.AddToFriends(Buddy("Guy"));
         Profile.AddToFriends(Buddy("Old Ann", true, ann));
         Profile.AddToBlacklist(Buddy("Old Bob", true, bob));
@@ -91,9 +91,9 @@ public class ChatAndSyncTests
         Host.Run(0.5f);
         Assert.Equal(1, facebook.Result);
         Assert.Equal(1, facebook.NumFriendsAdded);
-        Assert.Equal(new[] { "Ann", "Cid", "Guy" }, Profile.GetFriendlyBuddies().Select(b => b.Nick).OrderBy(n => n));
-        Assert.Equal("Bob", Profile.GetBlacklistedBuddies().Single(b => b.Id.Id == bob && b.FacebookFriend).Nick);
-        Assert.Equal("me," + Profile.Buddy.Id.Id, Backend.Post("/access/", "facebookIds[0]=me"));
+        Assert.Equal(new[] { "Guy", "Nils Exempel", "Olle Testsson" }, Profile.GetFriendlyBuddies().Select(b => b.Nick).OrderBy(n => n));
+        Assert.Equal("Karl Provsson", Profile.GetBlacklistedBuddies().Single(b => b.Id.Id == bob && b.FacebookFriend).Nick);
+        Assert.Equal("100000000000002," + Profile.Buddy.Id.Id, Backend.Post("/access/", "facebookIds[0]=100000000000002"));
         Profile.ClearAllFacebookFriends();
         facebook.SyncFriends();
         facebook.Cancel();

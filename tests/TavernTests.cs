@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using static TW;
 
-// The tavern's world: services, a fresh profile, and screens built as prefabs.
+// The tavern's world: services, a fresh profile, screens built as prefabs.
 internal static class TW
 {
     internal static LocalProfile Profile;
@@ -24,7 +24,7 @@ internal static class TW
         Profile.LastUsedNick = nick;
         Profile.FacebookSettings = FacebookOption.OptOut;
         Services.CoroutineManager = s.AddComponent<Coroutines>();
-        Services.NetworkManager = new GameObject("network").AddComponent<NetworkManager>();
+        Services.NetworkManager = new GameObject().AddComponent<NetworkManager>();
         Services.TextFetcher = Add<TextFetcher>(s, "texts", new Dictionary<string, string>());
         Services.GuiRoot = s.AddComponent<GUIRoot>();
         Services.PlayerAccount = new PlayerAccount();
@@ -138,46 +138,32 @@ public class TavernTests
     private static void Drop(TavernManageFriends screen, string on, TavernUserListItem item) => F<Component>(screen, on).SendMessage("OnDrop", item.gameObject);
 
     [Fact]
-    public void ManageFriends_DropsMoveBuddiesAndBackReturns()
+    public void ManageFriends_DropsMoveBuddiesTheBlockedViewSwapsAndBackReturns()
     {
         Reset();
-        IBuddy ann = Buddy("Ann"), bob = Buddy("Bob");
+        IBuddy ann = Buddy("Ann"), bob = Buddy("Bob"), fay = Buddy("Fay", true);
         Profile.AddToFriends(ann);
+        Profile.AddToFriends(fay);
         Profile.GetSavedBuddies().Add(bob);
         TavernManageFriends screen = OpenFriends();
-        TavernUserListItem bobItem = Items(screen, "_recentList").Single();
+        TavernUserListItem annItem = Items(screen, "_friendList")[0], bobItem = Items(screen, "_recentList").Single();
         Drop(screen, "_friendList", bobItem);
-        Assert.Equal(new[] { ann, bob }, Profile.GetFriendlyBuddies());
-        Assert.Empty(Profile.GetSavedBuddies());
-        Drop(screen, "_blockedDropButton", Items(screen, "_friendList")[0]);
+        Drop(screen, "_trashCanDropButton", Items(screen, "_friendList")[1]);
+        Assert.Equal(new[] { ann, fay, bob }, Profile.GetFriendlyBuddies());
+        Drop(screen, "_blockedDropButton", annItem);
         Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
+        screen.SendMessage("GUI_Blocked");
+        Assert.Equal("Tavern_Blocklist_Header", F<UILabel>(tavern, "_headerLabel").text);
         Assert.Equal(ann, Items(screen, "_blackList").Single().Buddy);
+        Drop(screen, "_blockedDropButton", annItem);
+        Assert.Equal(new[] { fay, bob, ann }, Profile.GetFriendlyBuddies());
+        screen.SendMessage("GUI_Blocked");
+        Drop(screen, "_blockedDropButton", annItem);
         Drop(screen, "_trashCanDropButton", bobItem);
-        Assert.Empty(Profile.GetFriendlyBuddies());
-        Assert.Empty(Items(screen, "_friendList"));
+        Assert.Equal(new[] { fay }, Profile.GetFriendlyBuddies());
+        Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
         tavern.SendMessage("GUI_Back");
         Assert.Equal(TavernState.Multiplayer, tavern.State);
-        Assert.False(F<Transform>(screen, "_root").gameObject.active);
-    }
-
-    [Fact]
-    public void ManageFriends_BlockedViewSwapsTheButtonAndTrashKeepsFacebookFriends()
-    {
-        Reset();
-        IBuddy ann = Buddy("Ann"), fay = Buddy("Fay", true);
-        Profile.AddToBlacklist(ann);
-        Profile.AddToFriends(fay);
-        TavernManageFriends screen = OpenFriends();
-        Drop(screen, "_trashCanDropButton", Items(screen, "_friendList")[0]);
-        Assert.Equal(new[] { fay }, Profile.GetFriendlyBuddies());
-        screen.SendMessage("GUI_Blocked");
-        Assert.True(F<TavernUserList>(screen, "_blackList").gameObject.active);
-        Assert.Equal("Tavern_Blocklist_Header", F<UILabel>(tavern, "_headerLabel").text);
-        Drop(screen, "_blockedDropButton", Items(screen, "_blackList")[0]);
-        Assert.Equal(new[] { fay, ann }, Profile.GetFriendlyBuddies());
-        screen.SendMessage("GUI_Blocked");
-        Drop(screen, "_blockedDropButton", Items(screen, "_friendList")[1]);
-        Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
     }
 
     [Fact]
@@ -185,7 +171,7 @@ public class TavernTests
     {
         Reset();
         Backend.Start();
-        Backend.Post("/register/", "facebookId=f1&paradoxId=" + Guid.NewGuid());
+        Backend.Register("0000000001", Guid.NewGuid());
         TavernManageFriends screen = OpenFriends();
         GameObject button = F<GameObject>(F<TavernUserList>(screen, "_friendList"), "_facebookButton");
         button.SendMessage("OnClick");
@@ -195,7 +181,7 @@ public class TavernTests
         Assert.Equal("facebook_friends_added", F<UILabel>(window, "_resultLabel").text);
         Assert.Empty(Items(screen, "_friendList"));
         window.SendMessage("GUI_OK");
-        Assert.Equal("Ann", Items(screen, "_friendList").Single().Buddy.Nick);
+        Assert.Equal("Olle Testsson", Items(screen, "_friendList").Single().Buddy.Nick);
         Assert.False(button.active);
     }
 

@@ -54,6 +54,12 @@ public static class Host
         PlayerPrefs.Load();
     }
 
+    // The game closes: every live behaviour gets OnApplicationQuit.
+    public static void Quit()
+    {
+        objects.FindAll(go => go.live).SelectMany(go => go.components).OfType<MonoBehaviour>().ToList().ForEach(mb => Invoke(mb, "OnApplicationQuit"));
+    }
+
     // A prefab: never live, kept over level loads; Instantiate makes live copies.
     public static GameObject CreatePrefab(string name) => new GameObject(name, true, null) { prefab = true };
 

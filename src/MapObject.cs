@@ -7,10 +7,6 @@ public class MapObject : MonoBehaviour
 {
     public bool Visible
     {
-        get
-        {
-            return base.gameObject.active;
-        }
         set
         {
             base.gameObject.SetActiveRecursively(value);

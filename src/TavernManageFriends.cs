@@ -203,9 +203,12 @@ public class TavernManageFriends : TavernScreen
 
     protected override void IntroStarted(TavernScreen previousState)
     {
-        // Every visit starts on the friend view; the blacklist object is deactivated again after
-        // Show.
-        showingBlacklist = false;
+        // Every visit starts on the friend view, with the blocked button wired to match; the
+        // blacklist object is deactivated again after Show.
+        if (showingBlacklist)
+        {
+            GUI_Blocked();
+        }
         UpdateLists();
         // Back returns to whichever screen opened this one, so previousState must not be null
         // here.

@@ -210,7 +210,7 @@ public class WorldChatGui : MonoBehaviour
     private string SetupMessage(string msg, NetworkUserId user)
     {
         string name = null;
-        int consoleIndex = 0;
+        int consoleIndex = user != null ? user.Index : 0;
 
         // `_chatColors` holds NGUI colour tags; `[-]` below ends the colour, so only the name is
         // coloured.
@@ -320,7 +320,7 @@ public class WorldChatGui : MonoBehaviour
             TextHolder label = labels[i];
             if (label.Update(pauseDt))
             {
-                labels.RemoveAt(i);
+                labels.RemoveAt(i--);
 
                 label.label.transform.parent = null;
                 label.Destroy();

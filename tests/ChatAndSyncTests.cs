@@ -65,6 +65,7 @@ public class ChatAndSyncTests
         input.text = "yo";
         chat.SendMessage("GUI_InputSubmit");
         Assert.True(Sent("Chat", "yo"));
+        Assert.Equal(" [FF0000]Mage:[-] yo", Lines(chat)[1]);
         Host.DeliverRpc(view, "Chat", 0, new string('w', 30) + " end");
         // 24 characters a line: the name, the long word in two pieces, " end"; only 3 lines stay.
         Assert.Equal(new[] { new string('w', 23) + "-", "wwwwwww", " end" }, Lines(chat));

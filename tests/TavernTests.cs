@@ -84,7 +84,7 @@ internal static class TW
     internal static WorldChatGui Chat(GameObject go)
     {
         UILabel line = Add<UILabel>(Go(go), "_font", Add<UIFont>(go, "_charWidth", 1f));
-        return Add<WorldChatGui>(go, "_input", Add<UIInput>(Go(go), "_text", "Say"), "_textPrototype", line, "_textHolder", Add<UIGrid>(Go(go)), "_chatColors", new[] { "[FFFFFF]" });
+        return Add<WorldChatGui>(go, "_input", Add<UIInput>(Go(go), "_text", "Say"), "_textPrototype", line, "_textHolder", Add<UIGrid>(Go(go)), "_chatColors", new[] { "[FFFFFF]", "[FF0000]", "[00FF00]", "[0000FF]" });
     }
 
     internal static Tavern WithScreens(params TavernScreen[] screens)
@@ -164,6 +164,7 @@ public class TavernTests
         Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
         tavern.SendMessage("GUI_Back");
         Assert.Equal(TavernState.Multiplayer, tavern.State);
+        Assert.False(F<Transform>(screen, "_root").gameObject.active);
     }
 
     [Fact]

@@ -38,7 +38,11 @@ public class AnimationActivator : MonoBehaviour
         Animation anim = base.animation;
         if (anim == null || anim.clip == null)
         {
-            NGUITools.SetActive(base.gameObject, this.visible);
+            // A shown window is left as it is, so children its owner hid stay hidden.
+            if (base.gameObject.active != this.visible)
+            {
+                NGUITools.SetActive(base.gameObject, this.visible);
+            }
             this.Animation_Done();
             return;
         }

@@ -96,8 +96,11 @@ public class MapViewGui : MonoBehaviour
             // Every listed map starts hidden until chosen.
             mapObject.Visible = false;
             UIEventListener uieventListener = UIEventListener.Add(gameObject.gameObject);
-            // Entries are created inactive here.
-            gameObject.SetActiveRecursively(false);
+            // Clones are made inactive here; the prototype is deactivated at the end.
+            if (num > 0)
+            {
+                gameObject.SetActiveRecursively(false);
+            }
             // Copied into a local so each click handler captures its own map.
             MapObject tMap = mapObject;
             uieventListener.onClick = delegate(GameObject obj)

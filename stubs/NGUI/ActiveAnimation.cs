@@ -15,8 +15,13 @@ public class ActiveAnimation : MonoBehaviour
     public static ActiveAnimation Play(Animation anim, string clipName, Direction playDirection, EnableCondition enableBeforePlay, DisableCondition disableCondition)
     {
         GameObject go = anim.gameObject;
-        if (enableBeforePlay == EnableCondition.EnableThenPlay)
+        // Only an inactive object is enabled, so a shown one keeps what its owner hid.
+        if (!go.active)
         {
+            if (enableBeforePlay != EnableCondition.EnableThenPlay)
+            {
+                return null;
+            }
             NGUITools.SetActive(go, true);
         }
         ActiveAnimation aa = go.GetComponent<ActiveAnimation>();

@@ -19,8 +19,8 @@ public class LevelInfoTests
     {
         World();
         ((Dictionary<string, SceneId.ItemState>)Host.GetField(Services.LocalProfile, "levels"))[level.name] = state;
-        Transform t = Add<UIPanel>("Info", null).transform;
-        UIGrid rewards = Add<UIGrid>("Rewards", t);
+        var t = Add<UIPanel>("Info", null).transform;
+        var rewards = Add<UIGrid>("Rewards", t);
         var proto = Text("Reward", rewards.transform).gameObject.AddComponent<LevelRewardGui>();
         Host.SetField(proto, "_itemName", proto.GetComponent<ConfigText>());
         Host.SetField(proto, "_itemImage", proto.gameObject.AddComponent<UISprite>().gameObject.AddComponent<ConfigSprite>());
@@ -44,7 +44,7 @@ public class LevelInfoTests
     }
 
     [Fact]
-    public void ActivateShowsTheLevelThenTheRowHidesSecretsScalesMoneyAndShiftsIt()
+    public void ActivateShowsLevelThenRowHidesSecretsScalesAndShiftsMoney()
     {
         var level = (SceneId)Object.Instantiate(Scene("Forest"));
         Host.SetField(level, "_size", LevelSize.Survival);
@@ -86,20 +86,22 @@ public class LevelInfoTests
     public void SetMapsListsUnlockedEpisodesAndAClickActivatesTheMap()
     {
         World();
-        AnimationActivator window = Add<AnimationActivator>("Maps", null);
+        ((List<string>)Host.GetField(Services.LocalProfile, "episodes")).Add("Episode2");
+        var window = Add<AnimationActivator>("Maps", null);
         var entry = Text("Entry", window.transform).gameObject;
         entry.AddComponent<UISprite>().gameObject.AddComponent<ConfigSprite>();
         var view = Add<MapViewGui>("View", window.transform, "_window", window, "_mapNamesTable", Add<UIGrid>("Table", window.transform), "_mapNamePrototype", entry);
-        var maps = new[] { "Locked", "Episode1" }.Select(n => Add<MapObject>(n, new GameObject().transform)).ToArray();
+        var maps = new[] { "Episode1", "Locked", "Episode2" }.Select(n => Add<MapObject>(n, new GameObject().transform)).ToArray();
         window.gameObject.SetActive(true);
         var events = new List<object>();
         view.OnActivateMap += events.Add;
         view.OnSwitchToMap += () => events.Add("switch");
-        view.SetMaps(maps, maps[1]);
+        view.SetMaps(maps, maps[0]);
+        view.Deactivate();
         view.Activate();
-        Assert.Equal(new[] { "Episode1" }, window.GetComponentsInChildren<UILabel>().Select(l => l.text));
-        entry.SendMessage("OnClick");
-        Assert.Equal(new object[] { maps[1], "switch" }, events);
+        Assert.Equal(new[] { "Episode1", "Episode2" }, window.GetComponentsInChildren<UILabel>().Select(l => l.text));
+        GameObject.Find("Entry(Clone)").SendMessage("OnClick");
+        Assert.Equal(new object[] { maps[2], "switch" }, events);
     }
 
     [Fact]
@@ -115,14 +117,14 @@ public class LevelInfoTests
         Host.Step();
         string done = "";
         handler.ShowMessage("one", () => done = "one");
-        handler.ShowMessage("two", "Read", "https://example.com/news");
+        handler.ShowMessage("two", "Read", "https://example.com");
         Host.Run(1.1f);
         Services.InvokeBackAction();
         Assert.Equal("one one", done + " " + Label("Text"));
         Host.Run(1.1f);
         Assert.Equal("two", Label("Text"));
         window.SendMessage("GUI_LinkClicked");
-        Assert.Single(Host.OpenedUrls, "https://example.com/news");
+        Assert.Single(Host.OpenedUrls, "https://example.com");
         window.SendMessage("GUI_OkClicked");
         Host.Run(1.1f);
         Assert.False(window.Active || window.gameObject.active);

@@ -7,7 +7,6 @@ using Xunit;
 using static ProfileShopTests;
 using Object = UnityEngine.Object;
 
-// The store button is tested in ProfileShopTests.
 public class MenuTests
 {
     internal static SceneId Scene(string name) => Resources.Load<SceneId>("Scenes/" + name);
@@ -16,9 +15,9 @@ public class MenuTests
     {
         World();
         Services.LocalProfile.StartLevel = start == null ? null : Scene(start);
-        SoundClip sound = ScriptableObject.CreateInstance<SoundClip>();
+        var sound = ScriptableObject.CreateInstance<SoundClip>();
         Host.SetField(sound, "_clip", new AudioClip());
-        MainMenuGui menu = Add<MainMenuGui>("Menu", null, "_startSceneId", Scene("BasicTutorial"), "_tutorialSceneId", Scene("Tutorial"),
+        var menu = Add<MainMenuGui>("Menu", null, "_startSceneId", Scene("BasicTutorial"), "_tutorialSceneId", Scene("Tutorial"),
             "_tavernPrefab", Add<Tavern>("T", null, "_screens", new TavernScreen[0]), "_optionsPrefab", Add<OptionsScreen>("O", null),
             "_debugMenuPrefab", Add<DebugMenu>("D", null), "_ambientSound", sound, "_photonCustomAddressInput", Add<UIInput>("A", null),
             "_debugUnlockLevelsScene", Scene("Village"), "_specialDebugScenes", new[] { Scene("Village"), Scene("Forest") });
@@ -43,7 +42,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void TavernHidesMenuAndAmbientTwoStepsLaterUntilItCloses()
+    public void TavernHidesMenuAndAmbientTwoStepsLaterUntilClosedOptionsAndDebugMenu()
     {
         var menu = Menu();
         menu.SendMessage("GUI_TavernClicked");
@@ -53,21 +52,13 @@ public class MenuTests
         Assert.Equal(0, Playing());
         Services.InvokeBackAction();
         Assert.Equal(1, Playing());
-    }
-
-    [Fact]
-    public void OptionsDebugMenuAndQuit()
-    {
-        var menu = Menu();
         menu.SendMessage("GUI_OptionsClicked");
         menu.SendMessage("GUI_DebugMenu");
+        Assert.True(Object.FindObjectOfType<OptionsScreen>() && Object.FindObjectOfType<DebugMenu>());
         Services.InvokeBackAction();
-        Assert.NotNull(Object.FindObjectOfType<OptionsScreen>());
         Services.InvokeBackAction();
         Host.Step();
-        Assert.Null(Object.FindObjectOfType<OptionsScreen>() ?? (Object)Object.FindObjectOfType<DebugMenu>());
-        menu.SendMessage("GUI_QuitClicked");
-        Assert.True(Host.QuitRequested);
+        Assert.False(Object.FindObjectOfType<OptionsScreen>() || Object.FindObjectOfType<DebugMenu>());
     }
 
     [Fact]
@@ -87,14 +78,16 @@ public class MenuTests
     }
 
     [Fact]
-    public void ServerButtonsSetTheClientAddressAndTellThePlayer()
+    public void ServerButtonsSetTheClientAddressAndTellThePlayerQuitEnds()
     {
         var menu = Menu();
         menu.SendMessage("GUI_ChangePhotonAddressLocalhost");
-        Assert.Equal("Changed Photon server to 127.0.0.1", ((UILabel)Host.GetField(Object.FindObjectOfType<MessageGui>(), "_text")).text);
+        Assert.Equal("Changed Photon server to 127.0.0.1", GameObject.Find("M").GetComponent<UILabel>().text);
         ((UIInput)Host.GetField(menu, "_photonCustomAddressInput")).text = "localhost";
         menu.SendMessage("GUI_PhotonCustomAddress");
         Assert.Equal("localhost:4530", Services.NetworkClient.Address);
+        menu.SendMessage("GUI_QuitClicked");
+        Assert.True(Host.QuitRequested);
     }
 
     [Fact]

@@ -81,6 +81,12 @@ public class GUIButtonTests
         Assert.True(button.gameObject.active);
         Host.Run(0.26f);
         Assert.Equal(1f, sprite.color.a);
+        // Without a disabled object the faded-out button shows again too.
+        Host.SetField(button, "_disabled", null);
+        button.Visible = false;
+        Host.Run(0.14f);
+        button.Visible = true;
+        Assert.True(button.gameObject.active);
     }
 
     [Fact]

@@ -120,7 +120,12 @@ public class HelpersTests
         Assert.Same(prototype, Utility.GUIGetNextListItemObject(list, prototype));
         Assert.Same(spare, Utility.GUIGetNextListItemObject(list, prototype));
         Assert.True(spare.active);
+        // A part the prototype's own row hid comes up again in the clone.
+        GameObject cost = new GameObject("Cost");
+        cost.transform.parent = prototype.transform;
+        cost.active = false;
         GameObject clone = Utility.GUIGetNextListItemObject(list, prototype);
+        Assert.True(clone.transform.GetChild(0).gameObject.active);
         Assert.NotSame(prototype, clone);
         Assert.Same(list, clone.transform.parent);
         Assert.Equal(3, list.childCount);

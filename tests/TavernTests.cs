@@ -162,9 +162,14 @@ public class TavernTests
         Drop(screen, "_trashCanDropButton", bobItem);
         Assert.Equal(new[] { fay }, Profile.GetFriendlyBuddies());
         Assert.Equal(new[] { ann }, Profile.GetBlacklistedBuddies());
+        screen.SendMessage("GUI_Blocked");
         tavern.SendMessage("GUI_Back");
         Assert.Equal(TavernState.Multiplayer, tavern.State);
         Assert.False(F<Transform>(screen, "_root").gameObject.active);
+        // Left in the blocked view, the next visit starts on friends with the button blocking again.
+        multi.SendMessage("GUI_ManageFriends");
+        Drop(screen, "_blockedDropButton", Items(screen, "_friendList").Single());
+        Assert.Equal(new[] { ann, fay }, Profile.GetBlacklistedBuddies());
     }
 
     [Fact]

@@ -53,7 +53,7 @@ public static class Program
             case "send":
                 // "Row#2" picks the second active object named Row.
                 string[] named = w[1].Split('#');
-                GameObject go = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == named[0]).Skip(named.Length > 1 ? int.Parse(named[1]) - 1 : 0).FirstOrDefault();
+                GameObject go = Object.FindObjectsOfType<GameObject>().Where(g => g.name == named[0]).Skip(named.Length > 1 ? int.Parse(named[1]) - 1 : 0).FirstOrDefault();
                 if (go == null)
                 {
                     Console.WriteLine("no active object " + w[1]);

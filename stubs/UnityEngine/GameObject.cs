@@ -104,5 +104,5 @@ public sealed class GameObject : Object
         }
     }
 
-    public static GameObject Find(string name) => Host.objects.Find(go => go.live && go.name == name);
+    public static GameObject Find(string name) => Host.objects.Find(go => go.live && go.activeInHierarchy && go.name == name);
 }

@@ -45,7 +45,7 @@ public class Object
     public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).transform.root.gameObject.keepOnLoad = true;
 
     // Objects and components of active scene objects only.
-    public static Object[] FindObjectsOfType(Type type) => Host.objects.FindAll(go => go.live).SelectMany(go => go.components.Prepend<Object>(go)).Where(type.IsInstanceOfType).ToArray();
+    public static Object[] FindObjectsOfType(Type type) => Host.objects.FindAll(go => go.live && go.activeInHierarchy).SelectMany(go => go.components.Prepend<Object>(go)).Where(type.IsInstanceOfType).ToArray();
     public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
     public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
     public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));

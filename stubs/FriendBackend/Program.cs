@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 public static class FriendBackend
 {
-    private static readonly ConcurrentDictionary<string, string> paradoxIds = new ConcurrentDictionary<string, string>();
+    private static readonly ConcurrentDictionary<string, string> accountIds = new ConcurrentDictionary<string, string>();
     private static HttpListener listener;
 
     public static void Main(string[] args)
@@ -23,7 +23,7 @@ public static class FriendBackend
     // Starts with an empty store.
     public static void Start(int port)
     {
-        paradoxIds.Clear();
+        accountIds.Clear();
         listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
@@ -67,26 +67,26 @@ public static class FriendBackend
         string path = context.Request.Url.AbsolutePath;
         string answer;
         int status = 200;
-        string facebookId, paradoxId;
+        string facebookId, accountId;
         if (context.Request.HttpMethod != "POST")
         {
             status = 405;
             answer = "POST only";
         }
-        else if (path == "/register/" && form.TryGetValue("facebookId", out facebookId) && form.TryGetValue("paradoxId", out paradoxId) && facebookId != string.Empty && paradoxId != string.Empty)
+        else if (path == "/register/" && form.TryGetValue("facebookId", out facebookId) && form.TryGetValue("paradoxId", out accountId) && facebookId != string.Empty && accountId != string.Empty)
         {
-            paradoxIds[facebookId] = paradoxId;
+            accountIds[facebookId] = accountId;
             answer = "OK";
         }
         else if (path == "/access/")
         {
-            // Asked as facebookIds[0]=..&facebookIds[1]=..; answers "facebookId,paradoxId" pairs.
+            // Asked as facebookIds[0]=..&facebookIds[1]=..; answers "facebookId,accountId" pairs.
             List<string> pairs = new List<string>();
             foreach (KeyValuePair<string, string> kv in form)
             {
-                if (kv.Key.StartsWith("facebookIds[") && paradoxIds.TryGetValue(kv.Value, out paradoxId))
+                if (kv.Key.StartsWith("facebookIds[") && accountIds.TryGetValue(kv.Value, out accountId))
                 {
-                    pairs.Add(kv.Value + "," + paradoxId);
+                    pairs.Add(kv.Value + "," + accountId);
                 }
             }
             answer = string.Join(" ", pairs);

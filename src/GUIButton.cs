@@ -245,7 +245,7 @@ public class GUIButton : MonoBehaviour
             offset.x *= 1.25f;
             offset.y = offset.z = 0;
             ScreenPosition rightmost = Camera2d.ToScreenPosition(transform.position + offset);
-            radius = Mathf.Abs(rightmost.X - myPos.X);
+            radius = Mathf.Abs(rightmost.X - Camera2d.ToScreenPosition(myPos).X);
         }
 
         if (smallestDist < radius * radius)

@@ -59,6 +59,18 @@ public class GUIButtonTests
     }
 
     [Fact]
+    public void RendererSizesTheRadiusWhereverTheCameraIs()
+    {
+        Services.Camera.transform.position = new Vector3(30, 0, 0);
+        button.transform.position = new Vector3(31, 1, 0);
+        button.gameObject.AddComponent<Renderer>().bounds = new Bounds(button.transform.position, new Vector3(0.8f, 0.8f, 0));
+        Touches(At(0, 2.6f, TouchPhase.Began));
+        Assert.Empty(events);
+        Touches(At(1, 1.3f, TouchPhase.Began));
+        Assert.Equal(new[] { "click" }, events);
+    }
+
+    [Fact]
     public void DisableSwapsObjectsAndHidingFadesOut()
     {
         GameObject off = new GameObject("off");

@@ -13,6 +13,11 @@ public static class Program
 
     public static void Main()
     {
+        // The friend backend is looked for on this machine (stubs/FriendBackend) unless told otherwise.
+        if (Environment.GetEnvironmentVariable("FRIEND_BACKEND_URL") == null)
+        {
+            Environment.SetEnvironmentVariable("FRIEND_BACKEND_URL", "http://127.0.0.1:8090");
+        }
         Host.Reset();
         Host.SceneBuilder = Scenes.Build;
         Scenes.LanguageSelect();

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class StoreTests
 {
@@ -44,6 +47,29 @@ public class StoreTests
         alchemy.SendMessage("GUI_Close");
         Assert.Equal(700, LocalProfile.Load().Money);
         Assert.Equal("700", ((UILabel)Host.GetField(shop, "_moneyText")).text);
+    }
+
+    [Fact]
+    public void AlchemyIsRefusedWhenTheProfileCannotSaveOrTheGameIsOnline()
+    {
+        ItemShop shop = ProfileShopTests.OpenShop();
+        MessageGui window = (MessageGui)Host.GetField(Services.MessageHandler, "_messageWindow");
+        string data = Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
+        File.WriteAllText(Path.Combine(data, "file"), "");
+        // A data folder below a file cannot be made, so the profile cannot save.
+        Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(data, "file", "sub"));
+        shop.SendMessage("GUI_AlchemyClicked");
+        Environment.SetEnvironmentVariable("UNITY_DATA_PATH", data);
+        Host.Run(0.1f);
+        Assert.Equal(Services.TextFetcher.Fetch("store_cantsave"), ((UILabel)Host.GetField(window, "_text")).text);
+        Assert.Null(Object.FindObjectOfType<AlchemyStore>());
+        window.SendMessage("GUI_OkClicked");
+        Host.Run(1.1f);
+        Services.NetworkManager.SendMessage("OnServerInitialized");
+        shop.SendMessage("GUI_AlchemyClicked");
+        Host.Run(0.1f);
+        Assert.Equal(Services.TextFetcher.Fetch("shop_noalchemy"), ((UILabel)Host.GetField(window, "_text")).text);
+        Assert.Null(Object.FindObjectOfType<AlchemyStore>());
     }
 
     [Fact]

@@ -71,7 +71,11 @@ public class ChatAndSyncTests
         Assert.Equal(new[] { new string('w', 23) + "-", "wwwwwww", " end" }, Lines(chat));
         Host.Run(7.5f);
         Assert.Equal(0.5f, F<UIGrid>(chat, "_textHolder").transform.GetChild(0).GetComponent<UILabel>().color.a, 2);
-        Host.Run(1f);
+        while (Lines(chat).Length == 3)
+        {
+            Host.Step();
+        }
+        // Lines that expire together go in the same step.
         Assert.Empty(Lines(chat));
     }
 

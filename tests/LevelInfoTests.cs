@@ -80,6 +80,8 @@ public class LevelInfoTests
     {
         var s = SceneId.CreateState(true, 3, 2, 300, 1000);
         Assert.Equal(new[] { 3, 2, 255, 1000 }, new[] { SceneId.StarNumberForState(s, false), SceneId.StarNumberForState(s, true), SceneId.ClearCountForState(s), SceneId.SurvivalCountForState(s) });
+        Assert.Equal(SceneId.ItemState.Clear, s & SceneId.ItemState.Clear);
+        Assert.Equal(SceneId.ItemState.None, SceneId.CreateState(false, 3, 3, 1, 1) & SceneId.ItemState.Clear);
     }
 
     [Fact]

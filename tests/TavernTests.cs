@@ -30,7 +30,6 @@ internal static class TW
         Services.PlayerAccount = new PlayerAccount();
         Services.PlayerAccount.LogIn("tester");
         Services.NetworkClient = new Client();
-        Client.KnownGames.Clear();
         Services.MessageHandler = Add<MessageHandler>(s, "_messageWindow", Add<MessageGui>(s, "isActive", true));
     }
 
@@ -231,26 +230,16 @@ public class TavernTests
     }
 
     [Fact]
-    public void Multiplayer_LastGameFoundOffersARejoinAndABadTokenLogsOut()
+    public void Multiplayer_LastGameLookupMeetsTheLicenceCheckAndLogsOut()
     {
         Reset();
-        AccountId host = new AccountId(Guid.NewGuid());
-        Profile.LastJoinedHost = host;
-        Client.KnownGames.Add(new HostData { Host = host, GameVersion = Services.GameVersion });
+        Profile.LastJoinedHost = new AccountId(Guid.NewGuid());
         OpenFriends();
         tavern.SendMessage("GUI_Back");
         Host.Run(0.1f);
-        FoundGameGUI found = Find<FoundGameGUI>();
-        found.SendMessage("GUI_YES");
-        Assert.Equal(TavernState.JoinCreate, tavern.State);
-        Assert.Equal(TavernMultiplayer.MultiplayerType.Previously, multi.Type);
-        Assert.False(found.gameObject.active);
-        Services.PlayerAccount.Logout();
-        tavern.ChangeTo(TavernState.Multiplayer);
-        multi.SendMessage("GUI_ManageFriends");
-        tavern.SendMessage("GUI_Back");
-        Host.Run(0.1f);
+        Assert.Null(Find<FoundGameGUI>());
         Assert.Equal(TavernState.Login, tavern.State);
-        Assert.Equal(new[] { "Network_Error_BadToken" }, Messages());
+        Assert.False(Services.PlayerAccount.LoggedIn);
+        Assert.Equal(new[] { "Network_Error_MissingLicense" }, Messages());
     }
 }

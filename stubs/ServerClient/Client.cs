@@ -1,21 +1,12 @@
-// Stands in for the matchmaking client: searches the games known to the stand-in, answering a step later.
+// Stands in for the matchmaking client of the game's server, answering a step later. The server
+// checks the account's licence before a search, and this stand-in's licence check always refuses.
 using System.Collections.Generic;
 using MagickaServer.Client.Interfaces;
 
 namespace MagickaServer.Client.Implementation
 {
-    public class HostData : IMagickaHostData
-    {
-        public MagickaServerUtil.AccountId Host;
-        public string GameVersion;
-        public string Name;
-    }
-
     public class Client : IClient
     {
-        // Games that hosts have opened; a host or test adds to it.
-        public static readonly List<HostData> KnownGames = new List<HostData>();
-
         private int search;
 
         public Client()
@@ -50,19 +41,8 @@ namespace MagickaServer.Client.Implementation
                 {
                     return;
                 }
-                if (PlayerAccount.Current == null || !PlayerAccount.Current.LoggedIn)
-                {
-                    this.Finish(Result.Failed, Error.BadToken);
-                    return;
-                }
-                foreach (HostData game in KnownGames)
-                {
-                    if (game.Host == host && game.GameVersion == gameVersion)
-                    {
-                        this.Games.Add(game);
-                    }
-                }
-                this.Finish(Result.Succeeded, Error.None);
+                bool loggedIn = PlayerAccount.Current != null && PlayerAccount.Current.LoggedIn;
+                this.Finish(Result.Failed, loggedIn ? Error.MissingLicense : Error.BadToken);
             });
         }
 

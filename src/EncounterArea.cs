@@ -15,7 +15,7 @@ public class EncounterArea : MonoBehaviour
     [SerializeField]
     private Vector2 _startPos;
 
-    /// <summary>Raised when an encounter moves the wizards.</summary>
+    /// <summary>Raised by the level's encounter scripting when it moves the wizards.</summary>
     public static event Action OnMoveWizards;
 
     public Vector2 StartPos { get { return _startPos; } }
@@ -34,24 +34,6 @@ public class EncounterArea : MonoBehaviour
     public static EncounterArea GetAreaForId(int id)
     {
         return areas.Find(a => a._id == id);
-    }
-
-    /// <summary>Puts the wizards at the start of this encounter.</summary>
-    public void MoveWizards()
-    {
-        if (OnMoveWizards != null)
-        {
-            OnMoveWizards();
-        }
-        for (int index = 0; index < 4; ++index)
-        {
-            var wizard = Services.GetWizard(index) as Wizard;
-            if (wizard != null)
-            {
-                wizard.Stop();
-                wizard.transform.position = new Vector3(_startPos.x, _startPos.y, wizard.transform.position.z);
-            }
-        }
     }
 
     private void Awake()

@@ -8,7 +8,6 @@ public sealed class Application
 {
     public static bool isEditor { get; set; }
     public static string loadedLevelName { get; internal set; } = "";
-    public static RuntimePlatform platform => RuntimePlatform.Android;
     public static SystemLanguage systemLanguage => SystemLanguage.English;
 
     // UNITY_DATA_PATH, else a folder in the temp directory.
@@ -46,13 +45,6 @@ public class AsyncOperation(string level) : YieldInstruction
     public bool isDone => this._steps >= 3;
     public float progress => this.isDone ? 1f : this._steps * 0.3f;
     internal bool Tick() => ++this._steps >= 3;
-}
-
-public enum RuntimePlatform
-{
-    WindowsEditor,
-    IPhonePlayer,
-    Android
 }
 
 public enum SystemLanguage

@@ -122,7 +122,6 @@ public sealed class Animation : Behaviour
         return state;
     }
 
-    public AnimationClip GetClip(string name) => this[name]?.clip;
     public bool Play() => this.clip != null && this.Play(this.clip.name);
 
     public bool Play(string animation)

@@ -39,7 +39,6 @@ public sealed class GameObject : Object
 
     // Unity 3: reads as activeInHierarchy, writes the object's own flag.
     public bool active { get => this.activeInHierarchy; set => this.SetActive(value); }
-    public bool activeSelf => this.selfActive;
     public bool activeInHierarchy => this.selfActive && (this.transform.parent == null || this.transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value)

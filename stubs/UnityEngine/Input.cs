@@ -45,13 +45,8 @@ public sealed class Input
 
     // A pressed key is down (and held) for one step.
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-    public static bool GetKey(KeyCode key) => down.Contains(key);
 
     // The mouse mirrors the first touch.
-    public static Vector3 mousePosition => touchList.Length > 0 ? touchList[0].position : Vector2.zero;
-    public static bool GetMouseButton(int button) => button == 0 && touchList.Length > 0 && touchList[0].phase != TouchPhase.Ended && touchList[0].phase != TouchPhase.Canceled;
-    public static bool GetMouseButtonDown(int button) => button == 0 && touchList.Length > 0 && touchList[0].phase == TouchPhase.Began;
-    public static bool GetMouseButtonUp(int button) => button == 0 && touchList.Length > 0 && touchList[0].phase == TouchPhase.Ended;
 
     internal static void BeginFrame()
     {
@@ -71,14 +66,12 @@ public sealed class Input
 
 public sealed class Time
 {
-    private static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
     public static float time { get; private set; }
     public static float deltaTime { get; private set; }
     public static float fixedDeltaTime { get; set; } = 0.02f;
     public static float timeScale { get; set; } = 1f;
     public static int frameCount { get; private set; }
-    public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 
     internal static void Advance(float seconds)
     {

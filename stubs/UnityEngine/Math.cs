@@ -170,7 +170,6 @@ public struct Mathf
     public const float PI = 3.14159274f;
     public const float Deg2Rad = PI / 180f;
     public const float Rad2Deg = 180f / PI;
-    public static readonly float Epsilon = float.Epsilon;
 
     public static float Sin(float f) => (float)Math.Sin(f);
     public static float Asin(float f) => (float)Math.Asin(f);
@@ -184,7 +183,6 @@ public struct Mathf
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Floor(float f) => (float)Math.Floor(f);
-    public static int FloorToInt(float f) => (int)Math.Floor(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
@@ -192,7 +190,6 @@ public struct Mathf
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp(t, 0f, 1f);
     public static float Repeat(float t, float length) => t - Floor(t / length) * length;
     public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-    public static bool Approximately(float a, float b) => Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), 1.1210388E-44f);
 }
 
 public sealed class Random

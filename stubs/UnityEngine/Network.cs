@@ -137,7 +137,6 @@ public sealed class Network
     public static NetworkPeerType peerType { get; set; }
     public static NetworkPlayer player { get; set; }
     public static bool isServer => peerType == NetworkPeerType.Server;
-    public static bool isClient => peerType == NetworkPeerType.Client;
 
     // A forced test answers Undetermined; from the next step on, Host.ConnectionTestResult.
     public static ConnectionTesterStatus TestConnection(bool forceTest = false)

@@ -78,6 +78,5 @@ public class Transform : Component, IEnumerable
     public Vector3 localEulerAngles { get => this.localRotation.eulerAngles; set => this.localRotation = Quaternion.Euler(value); }
     public Vector3 TransformPoint(Vector3 p) => this.position + this.rotation * Vector3.Scale(this.lossyScale, p);
     public Vector3 InverseTransformPoint(Vector3 p) => Div(Quaternion.Inverse(this.rotation) * (p - this.position), this.lossyScale);
-    public void Translate(Vector3 translation) => this.position += this.rotation * translation;
     public void Rotate(Vector3 eulerAngles) => this.localRotation = this.localRotation * Quaternion.Euler(eulerAngles);
 }

@@ -214,7 +214,7 @@ public class TavernManageFriends : TavernScreen
         // here.
         returnState = previousState.StateType;
         _blockedLabel.text = Services.TextFetcher.Fetch("Tavern_ManageFriends_BlockedList");
-        UIDragPanelContents[] componentsInChildren = base.gameObject.GetComponentsInChildren<UIDragPanelContents>();
+        UIDragPanelContents[] componentsInChildren = base.gameObject.GetComponentsInChildren<UIDragPanelContents>(true);
         foreach (UIDragPanelContents uIDragPanelContents in componentsInChildren)
         {
             // The drag effect is turned off just for the bounds clamp, so scroll offsets left over

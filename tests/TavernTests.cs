@@ -165,8 +165,13 @@ public class TavernTests
         tavern.SendMessage("GUI_Back");
         Assert.Equal(TavernState.Multiplayer, tavern.State);
         Assert.False(F<Transform>(screen, "_root").gameObject.active);
-        // Left in the blocked view, the next visit starts on friends with the button blocking again.
+        // Left in the blocked view, the next visit starts on friends with the button blocking again,
+        // and a list scrolled past its end is back within bounds.
+        UIDragPanelContents drag = F<TavernUserList>(screen, "_friendList").gameObject.AddComponent<UIDragPanelContents>();
+        drag.maxOffset = Vector3.one;
+        drag.offset = new Vector3(5, 0, 0);
         multi.SendMessage("GUI_ManageFriends");
+        Assert.Equal(1f, drag.offset.x);
         Drop(screen, "_blockedDropButton", Items(screen, "_friendList").Single());
         Assert.Equal(new[] { ann, fay }, Profile.GetBlacklistedBuddies());
     }

@@ -790,8 +790,8 @@ public class ItemShop : MonoBehaviour
     /// </summary>
     public void Activate(TownId.ShopInfo shopInfo, ItemId forItem = null)
     {
-        // Registers Deactivate as the back action. Deactivate and OnDestroy pop it.
-        Services.PushBackAction(new Action(this.Deactivate));
+        // Registers GUI_Deactivate, the close button's path, as the back action. Deactivate and OnDestroy pop it.
+        Services.PushBackAction(new Action(this.GUI_Deactivate));
         this.hasChanged = false;
         this.shouldUpdate = false;
         this.didBuy = false;
@@ -832,7 +832,7 @@ public class ItemShop : MonoBehaviour
         this._confirmBox.Deactivate();
         this._shopViewWindow.PlayOut();
         this._preview.Hide();
-        Services.PopBackAction(new Action(this.Deactivate));
+        Services.PopBackAction(new Action(this.GUI_Deactivate));
         // The profile is only sent to the cloud if something was bought in this session.
         if (this.didBuy)
         {
@@ -883,7 +883,7 @@ public class ItemShop : MonoBehaviour
         {
             UnityEngine.Object.Destroy(this.alchemyStore.gameObject);
         }
-        Services.PopBackAction(new Action(this.Deactivate));
+        Services.PopBackAction(new Action(this.GUI_Deactivate));
     }
 
     private void FixedUpdate()

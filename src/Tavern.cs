@@ -41,6 +41,11 @@ public class Tavern : MonoBehaviour
     public void Show()
     {
         NGUITools.SetActive(gameObject, true);
+        // Activating the tavern activates every screen; only the state's screen shows again.
+        foreach (TavernScreen screen in _screens)
+        {
+            screen.Hide();
+        }
         BackButtonHardEnabled = true;
         Services.PushBackAction(GUI_Back);
         // The login screen is not part of this build: a logged-out player stays in Login.

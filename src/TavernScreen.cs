@@ -44,7 +44,7 @@ public abstract class TavernScreen : MonoBehaviour
         NGUITools.SetActive(_root.gameObject, true);
     }
 
-    protected void Hide()
+    protected internal void Hide()
     {
         NGUITools.SetActive(_root.gameObject, false);
     }

@@ -19,12 +19,22 @@ public class TavernUserList : TavernDropButton
 
     private Action onFacebookButton;
 
+    private bool showFacebookButton;
+
     private void Awake()
     {
         UIEventListener.Get(_facebookButton).onClick = delegate(GameObject go)
         {
             onFacebookButton();
         };
+    }
+
+    /// <summary>
+    /// Showing a screen activates every child; the button keeps the state UpdateList gave it.
+    /// </summary>
+    private void OnEnable()
+    {
+        NGUITools.SetActive(_facebookButton, showFacebookButton);
     }
 
     public void AddItem(TavernUserListItem item)
@@ -63,6 +73,7 @@ public class TavernUserList : TavernDropButton
             item.Setup(buddy);
         }
         this.onFacebookButton = onFacebookButton;
+        this.showFacebookButton = showFacebookButton;
         NGUITools.SetActive(_facebookButton, showFacebookButton);
         _grid.Reposition();
     }

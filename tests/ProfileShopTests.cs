@@ -125,16 +125,6 @@ public class ProfileShopTests
     }
 
     [Fact]
-    public void TavernPreviewClickOpensTheShop()
-    {
-        World();
-        TavernMultiplayer screen = Add<TavernMultiplayer>("Multi", null, "_shopPrefab", ShopPrefab(), "<Tavern>k__BackingField", Add<Tavern>("Tavern", null));
-        screen.gameObject.SetActive(true);
-        screen.SendMessage("preview_Clicked", 0);
-        Assert.True(((ItemShop)Host.GetField(screen, "shop")).Active);
-    }
-
-    [Fact]
     public void TryOnPreviewsEquipsOwnedAndUnequipClears()
     {
         ItemShop shop = OpenShop();

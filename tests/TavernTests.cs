@@ -176,6 +176,56 @@ public class TavernTests
         Assert.Equal(new[] { ann, fay }, Profile.GetBlacklistedBuddies());
     }
 
+    private static bool Shown(TavernScreen screen) => F<Transform>(screen, "_root").gameObject.active;
+
+    private static bool ButtonShown(TavernManageFriends screen, string list) => F<GameObject>(F<TavernUserList>(screen, list), "_facebookButton").active;
+
+    [Fact]
+    public void Show_ShowsOnlyTheStatesScreen()
+    {
+        Reset();
+        TavernManageFriends screen = Build();
+        Services.PlayerAccount.Logout();
+        tavern.Show();
+        Assert.False(Shown(multi) || Shown(screen));
+        tavern.Close();
+        Services.PlayerAccount.LogIn("tester");
+        tavern.Show();
+        Assert.True(Shown(multi) && !Shown(screen));
+    }
+
+    [Fact]
+    public void ManageFriends_ListButtonsShowAsUpdateListSetsThemOnEveryVisit()
+    {
+        Reset();
+        Profile.FacebookSettings = FacebookOption.OptIn;
+        TavernManageFriends screen = OpenFriends();
+        tavern.SendMessage("GUI_Back");
+        multi.SendMessage("GUI_ManageFriends");
+        Assert.False(ButtonShown(screen, "_friendList") || ButtonShown(screen, "_recentList"));
+    }
+
+    [Fact]
+    public void Shop_FromThePreviewClosedWithTheBackKeyGivesTheTavernBackItsBackButton()
+    {
+        ProfileShopTests.World();
+        Services.LocalProfile.LastUsedNick = "Mage";
+        Services.LocalProfile.FacebookSettings = FacebookOption.OptOut;
+        Services.PlayerAccount.LogIn("tester");
+        Build();
+        Host.SetField(multi, "_shopPrefab", ProfileShopTests.ShopPrefab());
+        tavern.Show();
+        multi.SendMessage("preview_Clicked", 0);
+        Host.PressKey(KeyCode.Escape);
+        Host.Step();
+        Assert.True(F<GameObject>(tavern, "_backButton").active);
+        bool closed = false;
+        tavern.OnCloseTavern += () => closed = true;
+        Host.PressKey(KeyCode.Escape);
+        Host.Step();
+        Assert.True(closed);
+    }
+
     [Fact]
     public void ManageFriends_FacebookButtonSyncsAndRefreshesOnClose()
     {

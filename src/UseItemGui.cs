@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The HUD's menu of use items; a click on an item asks OnClick to use it.
-/// OnClick answers false when the item was used, which closes the menu.
+/// OnClick answers false when the item was used, which closes the menu; an item the profile
+/// no longer holds then leaves it.
 /// </summary>
 public class UseItemGui : MonoBehaviour
 {
@@ -33,6 +34,10 @@ public class UseItemGui : MonoBehaviour
     {
         if (IsOpen && items.Contains(item) && OnClick != null && !OnClick(item))
         {
+            if (!Services.LocalProfile.IsUnlocked(item))
+            {
+                items.Remove(item);
+            }
             Close();
         }
     }

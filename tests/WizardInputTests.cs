@@ -269,6 +269,23 @@ public class WizardInputTests
     }
 
     [Fact]
+    public void LastItemUsedLeavesTheMenuAndCannotBeUsedAgain()
+    {
+        var potion = Resources.Load<ItemIdUse>("Items/Potion");
+        Services.LocalProfile.AddConsumable(potion, 1);
+        Services.LocalProfile.ActivateUseItem(potion);
+        Wizard wizard = Play();
+        UseItemGui items = Services.HudGui.UseItemGui;
+        items.Open();
+        items.Use(potion);
+        wizard.Status = Elements.None;
+        items.Open();
+        Assert.False(items.IsOpen);
+        items.Use(potion);
+        Assert.Equal(Elements.None, wizard.Status);
+    }
+
+    [Fact]
     public void ServerAnswersMultiWaitRequestWithTheWizardsProgress()
     {
         GameObject root = Services.NetworkManager.gameObject;

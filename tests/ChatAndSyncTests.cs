@@ -66,6 +66,9 @@ public class ChatAndSyncTests
         chat.SendMessage("GUI_InputSubmit");
         Assert.True(Sent("Chat", "yo"));
         Assert.Equal(" [FF0000]Mage:[-] yo", Lines(chat)[1]);
+        // Colour tags have no width: the name and 18 letters fit in one line.
+        Host.DeliverRpc(view, "Chat", 0, new string('w', 18));
+        Assert.Equal(" [FFFFFF]Host:[-] " + new string('w', 18), Lines(chat)[2]);
         Host.DeliverRpc(view, "Chat", 0, new string('w', 30) + " end");
         // 24 characters a line: the name, the long word in two pieces, " end"; only 3 lines stay.
         Assert.Equal(new[] { new string('w', 23) + "-", "wwwwwww", " end" }, Lines(chat));
@@ -131,8 +134,11 @@ public class ChatAndSyncTests
     {
         Reset();
         GameObject p = Host.CreatePrefab("tavern"), w = Go(p), r = Go(w), chat = Go(r), end = Go(r);
+        TavernLobbyPreview preview = Preview();
+        Animation clips = preview.Wizard.gameObject.AddComponent<Animation>();
+        Array.ForEach(new[] { "Idle", "Move", "Die" }, c => clips.AddClip(new AnimationClip(), c));
         end.transform.localPosition = new Vector3(10f, 0f, 0f);
-        TavernMultiplayerWaiting screen = Add<TavernMultiplayerWaiting>(w, "_root", r.transform, "_headerTextId", "Tavern_MultiplayerWaiting_Header", "_tavernLobbyPreviewPrefab", Preview(), "_playerPreviewPositions", new Vector2[4], "_chat", Add<TavernLobbyChat>(chat, "_chat", Chat(chat)), "_stagePreviewStart", r.transform, "_stagePreviewEnd", end.transform);
+        TavernMultiplayerWaiting screen = Add<TavernMultiplayerWaiting>(w, "_root", r.transform, "_headerTextId", "Tavern_MultiplayerWaiting_Header", "_tavernLobbyPreviewPrefab", preview, "_playerPreviewPositions", new Vector2[4], "_chat", Add<TavernLobbyChat>(chat, "_chat", Chat(chat)), "_stagePreviewStart", r.transform, "_stagePreviewEnd", end.transform);
         Tavern tavern = WithScreens(screen);
         NetworkView view = Connect();
         tavern.ChangeTo(TavernState.MultiplayerWaiting);
@@ -151,6 +157,9 @@ public class ChatAndSyncTests
         Host.Run(0.5f);
         Assert.Equal(5.5f, x(0), 1);
         Assert.Equal(2.5f, x(1), 3);
+        // Each clone plays its own copies of the prefab's clips.
+        Assert.True(previews[0].Wizard.animation["Move"].enabled);
+        Assert.True(previews[1].Wizard.animation["Die"].enabled);
         Host.DeliverRpc(view, "UserJoined", 2, Guid.NewGuid().ToString(), "Cid", "");
         Assert.Equal("Cid", F<UILabel>(previews[2], "_nameLabel").text);
         Host.DeliverRpc(view, "UserLeft", 2);

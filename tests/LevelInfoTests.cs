@@ -101,7 +101,7 @@ public class LevelInfoTests
         view.SetMaps(maps, maps[0]);
         view.Deactivate();
         view.Activate();
-        Assert.Equal(new[] { "Episode1", "Episode2" }, window.GetComponentsInChildren<UILabel>().Select(l => l.text));
+        Assert.Equal(new[] { "Episode 1", "Episode2" }, window.GetComponentsInChildren<UILabel>().Select(l => l.text));
         GameObject.Find("Entry(Clone)").SendMessage("OnClick");
         Assert.Equal(new object[] { maps[2], "switch" }, events);
     }

@@ -88,6 +88,7 @@ public sealed class AnimationClip : Object
     public float length { get; set; } = 1f;
 }
 
+[Serializable]
 public sealed class AnimationState
 {
     public AnimationClip clip { get; internal set; }
@@ -100,7 +101,7 @@ public sealed class AnimationState
 // Keeps clips and states; timing is the caller's (NGUI's ActiveAnimation uses the clip length).
 public sealed class Animation : Behaviour
 {
-    private readonly List<AnimationState> _states = new List<AnimationState>();
+    private List<AnimationState> _states = new List<AnimationState>();
 
     public AnimationClip clip { get; set; }
 

@@ -138,7 +138,7 @@ internal static class Cloner
             IList l = type.IsSZArray ? (IList)((Array)v).Clone() : (IList)Activator.CreateInstance(type);
             for (int i = 0; i < list.Count; i++)
             {
-                _ = type.IsSZArray ? l[i] = Remap(list[i], map) : l.Add(Remap(list[i], map));
+                _ = type.IsSZArray ? l[i] = Copy(list[i], map, depth) : l.Add(Copy(list[i], map, depth));
             }
             return l;
         }

@@ -254,7 +254,7 @@ public class WizardInputTests
     }
 
     [Fact]
-    public void UsedItemIsConsumed()
+    public void UsedItemIsConsumedAndTheLastLeavesTheMenu()
     {
         var potion = Resources.Load<ItemIdUse>("Items/Potion");
         Services.LocalProfile.AddConsumable(potion, 2);
@@ -266,16 +266,6 @@ public class WizardInputTests
         Assert.Equal(1, Services.LocalProfile.GetConsumeCount(potion));
         Assert.Equal(Elements.Water, wizard.Status);
         Assert.False(items.IsOpen);
-    }
-
-    [Fact]
-    public void LastItemUsedLeavesTheMenuAndCannotBeUsedAgain()
-    {
-        var potion = Resources.Load<ItemIdUse>("Items/Potion");
-        Services.LocalProfile.AddConsumable(potion, 1);
-        Services.LocalProfile.ActivateUseItem(potion);
-        Wizard wizard = Play();
-        UseItemGui items = Services.HudGui.UseItemGui;
         items.Open();
         items.Use(potion);
         wizard.Status = Elements.None;

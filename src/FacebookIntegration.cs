@@ -157,7 +157,10 @@ public class FacebookIntegration : MonoBehaviour
             if (loginResult == -1)
             {
                 Debug.Log("Failed to login to facebook.");
-                LatestError = "facebook_error_login";
+                if (LatestError != "facebook_error_ios6_permission")
+                {
+                    LatestError = "facebook_error_login";
+                }
                 syncCoroutine = null;
                 Result = -1;
                 yield break;
@@ -206,6 +209,12 @@ public class FacebookIntegration : MonoBehaviour
         Facebook.instance.get("/me?fields=id", _getFacebookIdCallback);
         while (sendFriendResult != 1)
         {
+            if (cancel)
+            {
+                Result = 1;
+                syncCoroutine = null;
+                yield break;
+            }
             if (sendFriendResult == -1)
             {
                 Debug.Log("Failed to get facebook id.");
@@ -418,18 +427,20 @@ public class FacebookIntegration : MonoBehaviour
 
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(post_data);
 
-            using (Stream postStream = request.GetRequestStream())
-            {
-                postStream.Write(bytes, 0, bytes.Length);
-            }
-
             String[] ids = null;
             try
             {
-                var resp = request.GetResponse() as HttpWebResponse;
-                StreamReader reader = new StreamReader(resp.GetResponseStream());
-                string text = reader.ReadToEnd();
-                ids = text.Split(' ');
+                using (Stream postStream = request.GetRequestStream())
+                {
+                    postStream.Write(bytes, 0, bytes.Length);
+                }
+
+                using (var resp = request.GetResponse() as HttpWebResponse)
+                using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
+                {
+                    string text = reader.ReadToEnd();
+                    ids = text.Split(' ');
+                }
             }
             catch
             {
@@ -552,16 +563,19 @@ public class FacebookIntegration : MonoBehaviour
 
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(post_data);
 
-        using (Stream postStream = request.GetRequestStream())
-        {
-            postStream.Write(bytes, 0, bytes.Length);
-        }
-
         try
         {
-            var resp = request.GetResponse() as HttpWebResponse;
-            StreamReader reader = new StreamReader(resp.GetResponseStream());
-            string text = reader.ReadToEnd();
+            using (Stream postStream = request.GetRequestStream())
+            {
+                postStream.Write(bytes, 0, bytes.Length);
+            }
+
+            string text;
+            using (var resp = request.GetResponse() as HttpWebResponse)
+            using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
+            {
+                text = reader.ReadToEnd();
+            }
             if (text == "OK")
             {
                 Debug.Log("Sent facebook id successfully.");

@@ -294,7 +294,7 @@ public class GUIButton : MonoBehaviour
     private void Start()
     {
         Services.InputManager.Bind(GotClick, InputProirity.Gui, InputLayers.Player);
-        if (!isScaling)
+        if (!isScaling && !isFading)
         {
             this.enabled = false;
         }

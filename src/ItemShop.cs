@@ -563,10 +563,11 @@ public class ItemShop : MonoBehaviour
         {
             this.currentMoney = Services.LocalProfile.Money;
             this._moneyText.text = this.currentMoney.ToString(Services.PresentationCulture);
+            ItemId chosen = this.selectedItem;
             this.SwitchToTab(this.currentTab);
-            if (this.selectedItem != null)
+            if (chosen != null)
             {
-                this.ActivateItem(this.selectedItem, true);
+                this.ActivateItem(chosen, true);
             }
         }
     }

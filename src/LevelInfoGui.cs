@@ -207,6 +207,7 @@ public class LevelInfoGui : MonoBehaviour
     {
         Services.PushBackAction(new Action(this.Deactivate));
         NGUITools.SetActive(this._window.gameObject, true);
+        NGUITools.SetActive(this._difficultyRoot, true);
         // Network clients cannot start, cancel or change difficulty; only the host controls those.
         if (Services.NetworkManager.IsClient)
         {
@@ -327,6 +328,7 @@ public class LevelInfoGui : MonoBehaviour
             }
             else
             {
+                NGUITools.SetActive(this._text.gameObject, true);
                 string text = (money <= 0) ? "-" : "+";
                 this._text.text = text + money.ToString(Services.PresentationCulture);
                 this._text.color = ((!gotIt) ? this._notGetColor : this._getColor);

@@ -13,8 +13,8 @@ public class LoadMainMenu : MonoBehaviour
             // Eases toward the real progress, so the spinner lags behind and never overshoots it.
             target += (loader.progress - target) * 0.25f * Time.deltaTime;
             Quaternion r = this._rotator.localRotation;
-            // Writes the raw quaternion z component, not an Euler angle.
-            r.z = target * 360f;
+            // Turns about z by the eased progress, a full turn once loaded.
+            r = Quaternion.Euler(r.eulerAngles.x, r.eulerAngles.y, target * 360f);
             this._rotator.localRotation = r;
             yield return null;
         }

@@ -27,10 +27,13 @@ public class LoadScreenGui : MonoBehaviour
             ActiveAnimation activeAnimation = ActiveAnimation.Play(base.animation, this._inClip.name, AnimationOrTween.Direction.Forward, AnimationOrTween.EnableCondition.EnableThenPlay, AnimationOrTween.DisableCondition.DoNotDisable);
             activeAnimation.callWhenFinished = "Animation_Done";
         }
-        else if (this.OnAnimationDone != null)
+        else
         {
             NGUITools.SetActive(base.gameObject, true);
-            this.OnAnimationDone(true);
+            if (this.OnAnimationDone != null)
+            {
+                this.OnAnimationDone(true);
+            }
         }
     }
 
@@ -59,6 +62,7 @@ public class LoadScreenGui : MonoBehaviour
         }
         else
         {
+            this.isActive = false;
             NGUITools.SetActive(base.gameObject, false);
             if (this.OnAnimationDone != null)
             {
@@ -68,8 +72,8 @@ public class LoadScreenGui : MonoBehaviour
     }
 
     /// <summary>
-    /// Called by NGUI's ActiveAnimation by name, so renaming breaks the callback. isActive clears
-    /// only after a play-out finishes.
+    /// Called by NGUI's ActiveAnimation by name, so renaming breaks the callback. After an
+    /// animated hide, isActive clears only once the play-out finishes.
     /// </summary>
     private void Animation_Done()
     {

@@ -146,6 +146,14 @@ public class TavernMultiplayer : TavernScreen
         {
             Object.Destroy(enterName.gameObject);
         }
+        if (facebookWindow != null)
+        {
+            Object.Destroy(facebookWindow.gameObject);
+        }
+        if (foundGameGUI != null)
+        {
+            Object.Destroy(foundGameGUI.gameObject);
+        }
     }
 
     private void ShowEnterName()
@@ -247,13 +255,13 @@ public class TavernMultiplayer : TavernScreen
 
     protected override void OutroStarted(TavernScreen nextState)
     {
-        donotshowfacebookwindow = true;
         if (facebookWindow != null && facebookWindow.Active)
         {
             facebookWindow.Deactivate();
         }
         if (enterName != null && enterName.Active)
         {
+            donotshowfacebookwindow = true;
             enterName.Deactivate();
         }
         if (natMenu != null && natMenu.Active)

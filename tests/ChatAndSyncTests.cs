@@ -96,11 +96,20 @@ public class ChatAndSyncTests
         Profile.AddToBlacklist(Buddy("Old Bob", true, bob));
         FacebookIntegration facebook = new GameObject().AddComponent<FacebookIntegration>();
         facebook.SyncFriends();
+        // Cancelled once the friends are in, while the own id is fetched: that id is not sent.
+        while (facebook.NumFriendsAdded == 0)
+        {
+            Host.Step();
+        }
+        facebook.Cancel();
         Host.Run(0.5f);
         Assert.Equal(1, facebook.Result);
         Assert.Equal(1, facebook.NumFriendsAdded);
         Assert.Equal(new[] { "Guy", "Nils Exempel", "Olle Testsson" }, Profile.GetFriendlyBuddies().Select(b => b.Nick).OrderBy(n => n));
         Assert.Equal("Karl Provsson", Profile.GetBlacklistedBuddies().Single(b => b.Id.Id == bob && b.FacebookFriend).Nick);
+        Assert.Equal("", Backend.Post("/access/", "facebookIds[0]=100000000000002"));
+        facebook.SyncFriends();
+        Host.Run(0.5f);
         Assert.Equal("100000000000002," + Profile.Buddy.Id.Id, Backend.Post("/access/", "facebookIds[0]=100000000000002"));
         Profile.ClearAllFacebookFriends();
         facebook.SyncFriends();

@@ -99,6 +99,12 @@ public class GUIButtonTests
         Host.Run(0.14f);
         button.Visible = true;
         Assert.True(button.gameObject.active);
+        // A fade set off before Start still runs to its end.
+        GUIButton fresh = new GameObject("fresh").AddComponent<GUIButton>();
+        Host.SetField(fresh, "_fadeObject", fresh.gameObject.AddComponent<UISprite>());
+        fresh.Visible = false;
+        Host.Run(0.14f);
+        Assert.False(fresh.gameObject.active);
     }
 
     [Fact]

@@ -73,6 +73,16 @@ public class LevelInfoTests
         Assert.Equal("start cancel", events);
         Services.InvokeBackAction();
         Assert.False(gui.Active);
+        // After a level that hides difficulty and a star's score, the next level shows both again.
+        var odd = (SceneId)Object.Instantiate(Scene("Village"));
+        Host.SetField(odd, "_hideDifficulty", true);
+        Host.SetField(odd.Rewards, "_starScores", new[] { 0, 250 });
+        gui.Activate(odd);
+        Assert.Null(GameObject.Find("Score0") ?? GameObject.Find("Difficulty"));
+        gui.Deactivate();
+        gui.Activate(Scene("Village"));
+        Assert.Equal("+100", Label("Score0"));
+        Assert.NotNull(GameObject.Find("Difficulty"));
     }
 
     [Fact]
@@ -139,10 +149,15 @@ public class LevelInfoTests
         var clip = new AnimationClip { name = "In" };
         var screen = Add<LoadScreenGui>("Load", null, "_animate", true, "_inClip", clip);
         screen.gameObject.AddComponent<Animation>().AddClip(clip, "In");
-        var done = new List<bool>();
-        screen.OnAnimationDone = done.Add;
         screen.gameObject.SetActive(true);
         Host.Step();
+        // Unanimated, with no listener: shown and hidden at once.
+        screen.Activate(true);
+        Assert.True(screen.Active && screen.gameObject.active);
+        screen.Deactivate();
+        Assert.False(screen.Active || screen.gameObject.active);
+        var done = new List<bool>();
+        screen.OnAnimationDone = done.Add;
         screen.Activate(true);
         screen.Deactivate();
         screen.Activate();

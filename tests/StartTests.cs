@@ -117,7 +117,9 @@ public class StartTests
         loading.SetActive(true);
         Host.Run(0.04f);
         Assert.Empty(loaded);
-        Assert.NotEqual(0f, spinner.localRotation.z);
+        Quaternion r = spinner.localRotation;
+        Assert.NotEqual(0f, r.z);
+        Assert.Equal(1f, r.x * r.x + r.y * r.y + r.z * r.z + r.w * r.w, 4);
         Host.Run(0.1f);
         Assert.Equal(new[] { "MainMenu" }, loaded);
     }

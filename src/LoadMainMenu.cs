@@ -13,7 +13,7 @@ public class LoadMainMenu : MonoBehaviour
             // Eases toward the real progress, so the spinner lags behind and never overshoots it.
             target += (loader.progress - target) * 0.25f * Time.deltaTime;
             Quaternion r = this._rotator.localRotation;
-            // Turns about z by the eased progress, a full turn once loaded.
+            // Turns about z by the eased progress, where a full turn would be a finished load.
             r = Quaternion.Euler(r.eulerAngles.x, r.eulerAngles.y, target * 360f);
             this._rotator.localRotation = r;
             yield return null;

@@ -314,10 +314,8 @@ public class ItemShop : MonoBehaviour
         this.UpdateProfile();
         this._shopItemTitle.RealString = string.Empty;
         this.currentTab = tab;
-        TabData[] array = this._tabs;
-        for (int i = 0; i < array.Length; i++)
+        foreach (TabData tabData in this._tabs)
         {
-            TabData tabData = array[i];
             tabData.Disable();
         }
         if (this._tabs[tab].Enable(Services.NetworkManager.NetworkInUse, this.itemCancelText))
@@ -337,10 +335,8 @@ public class ItemShop : MonoBehaviour
         {
             // listForTab is never null because GetListForTab always returns an array, so this loop
             // needs no null check.
-            ItemId[] array2 = listForTab;
-            for (int j = 0; j < array2.Length; j++)
+            foreach (ItemId itemId in listForTab)
             {
-                ItemId itemId = array2[j];
                 if (itemId == current)
                 {
                     this.ActivateItem(itemId, false);
@@ -348,10 +344,8 @@ public class ItemShop : MonoBehaviour
                 }
             }
         }
-        ItemId[] array3 = listForTab;
-        for (int k = 0; k < array3.Length; k++)
+        foreach (ItemId itemId2 in listForTab)
         {
-            ItemId itemId2 = array3[k];
             if (itemId2 is ItemIdNull)
             {
                 this.ActivateItem(itemId2, false);
@@ -494,10 +488,8 @@ public class ItemShop : MonoBehaviour
         }
         if (array != null)
         {
-            ItemId[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            foreach (ItemId item in array)
             {
-                ItemId item = array2[i];
                 if (!list.Contains(item))
                 {
                     list.Add(item);
@@ -613,20 +605,15 @@ public class ItemShop : MonoBehaviour
         this.allListItems.Clear();
         if (items != null && items.Length > 0)
         {
-            ItemId[] array = items;
-            for (int i = 0; i < array.Length; i++)
+            foreach (ItemId item2 in items)
             {
-                ItemId item2 = array[i];
                 GameObject gameObject = Utility.GUIGetNextListItemObject(this._shopListTable.transform, this._shopItemPrototype);
                 ConfigText configText = null;
                 ConfigText configText2 = null;
                 ConfigText configText3 = null;
                 ConfigSprite componentInChildren = gameObject.GetComponentInChildren<ConfigSprite>();
-                ConfigText[] componentsInChildren = gameObject.GetComponentsInChildren<ConfigText>();
-                ConfigText[] array2 = componentsInChildren;
-                for (int j = 0; j < array2.Length; j++)
+                foreach (ConfigText configText4 in gameObject.GetComponentsInChildren<ConfigText>())
                 {
-                    ConfigText configText4 = array2[j];
                     if (configText4.name == "Name")
                     {
                         configText = configText4;
@@ -763,10 +750,8 @@ public class ItemShop : MonoBehaviour
 
     private static bool FindInList(ItemId[] items, ItemId item)
     {
-        ItemId[] array = items;
-        for (int i = 0; i < array.Length; i++)
+        foreach (ItemId itemId in items)
         {
-            ItemId itemId = array[i];
             if (itemId == item)
             {
                 return true;

@@ -172,10 +172,10 @@ public class ItemShop : MonoBehaviour
             this._preview.RemoveItem(itemType);
             this.hasChanged = true;
             this.shouldUpdate = false;
-            GameObject gameObject;
-            if (this._selectionObject != null && this.allListItems.TryGetValue(item, out gameObject))
+            GameObject listItem;
+            if (this._selectionObject != null && this.allListItems.TryGetValue(item, out listItem))
             {
-                this.SetSelection(gameObject);
+                this.SetSelection(listItem);
             }
             return;
         }
@@ -205,10 +205,10 @@ public class ItemShop : MonoBehaviour
             // the marker where it was.
             if (Services.LocalProfile.IsUnlocked(item) && this._selectionObject != null)
             {
-                GameObject gameObject2;
-                if (this.allListItems.TryGetValue(item, out gameObject2))
+                GameObject listItem;
+                if (this.allListItems.TryGetValue(item, out listItem))
                 {
-                    this.SetSelection(gameObject2);
+                    this.SetSelection(listItem);
                     return;
                 }
                 NGUITools.SetActive(this._selectionObject.gameObject, false);
@@ -242,7 +242,7 @@ public class ItemShop : MonoBehaviour
         {
             this._shopItemTitle.String = item.ItemName;
         }
-        ItemId itemId = this.currentItem;
+        ItemId previousItem = this.currentItem;
         this.currentItem = item;
         this.selectedItem = item;
         // Buyable means not yet owned, or consumable, and allowed to add to its count. The unequip
@@ -251,7 +251,7 @@ public class ItemShop : MonoBehaviour
         if ((!Services.LocalProfile.IsUnlocked(item) || item.IsConsumable) && item.CanAddToConsumeCount && !(item is ItemIdNull))
         {
             NGUITools.SetActive(this._moneyBuyRoot, true);
-            if (itemId == item)
+            if (previousItem == item)
             {
                 this.GUI_BuyClicked();
                 return;
@@ -263,24 +263,24 @@ public class ItemShop : MonoBehaviour
             NGUITools.SetActive(this._moneyBuyRoot, false);
         }
         this.ActivateProfilePreview(item);
-        GameObject gameObject;
-        if (this.allListItems.TryGetValue(item, out gameObject))
+        GameObject listItem;
+        if (this.allListItems.TryGetValue(item, out listItem))
         {
-            UICheckbox componentInChildren = gameObject.GetComponentInChildren<UICheckbox>();
-            if (componentInChildren != null)
+            UICheckbox checkbox = listItem.GetComponentInChildren<UICheckbox>();
+            if (checkbox != null)
             {
-                componentInChildren.isChecked = true;
+                checkbox.isChecked = true;
             }
             if (withScroll)
             {
-                float y = this._shopListTable.transform.localScale.y;
-                Vector3 localPosition = gameObject.transform.localPosition;
-                localPosition.x = (localPosition.z = 0f);
+                float scaleY = this._shopListTable.transform.localScale.y;
+                Vector3 offset = listItem.transform.localPosition;
+                offset.x = (offset.z = 0f);
                 // Scrolls the list so the row sits at the top. The y offset is scaled by the
                 // table's y scale squared, so with scale 0.5 a row at y -200 gives an offset of
                 // 50.
-                localPosition.y = -gameObject.transform.localPosition.y * (y * y);
-                this.panelDrag.SetRelativePosition(localPosition);
+                offset.y = -listItem.transform.localPosition.y * (scaleY * scaleY);
+                this.panelDrag.SetRelativePosition(offset);
             }
         }
     }
@@ -293,12 +293,12 @@ public class ItemShop : MonoBehaviour
     {
         if (this.shouldUpdate)
         {
-            int num = -1;
+            int wizardIndex = -1;
             if (Services.NetworkManager.NetworkInUse)
             {
-                num = Services.LocalWizardIndex;
+                wizardIndex = Services.LocalWizardIndex;
             }
-            this._preview.ApplyEquips(((IPeerProfile)Services.LocalProfile).GetActiveEquips(), num, false);
+            this._preview.ApplyEquips(((IPeerProfile)Services.LocalProfile).GetActiveEquips(), wizardIndex, false);
             this.shouldUpdate = false;
         }
     }
@@ -331,24 +331,24 @@ public class ItemShop : MonoBehaviour
         {
             this.SetupShopList(listForTab);
         }
-        foreach (ItemIdEquip current in ((IPeerProfile)Services.LocalProfile).GetActiveEquips())
+        foreach (ItemIdEquip activeEquip in ((IPeerProfile)Services.LocalProfile).GetActiveEquips())
         {
             // listForTab is never null because GetListForTab always returns an array, so this loop
             // needs no null check.
             foreach (ItemId itemId in listForTab)
             {
-                if (itemId == current)
+                if (itemId == activeEquip)
                 {
                     this.ActivateItem(itemId, false);
                     return;
                 }
             }
         }
-        foreach (ItemId itemId2 in listForTab)
+        foreach (ItemId itemId in listForTab)
         {
-            if (itemId2 is ItemIdNull)
+            if (itemId is ItemIdNull)
             {
-                this.ActivateItem(itemId2, false);
+                this.ActivateItem(itemId, false);
                 return;
             }
         }
@@ -421,23 +421,23 @@ public class ItemShop : MonoBehaviour
         {
             result = new List<ItemId>();
         }
-        foreach (ItemId current in Services.LocalProfile.GetAllUnlockedItems())
+        foreach (ItemId unlockedItem in Services.LocalProfile.GetAllUnlockedItems())
         {
-            if (!current.IsConsumable)
+            if (!unlockedItem.IsConsumable)
             {
-                if (current is ItemIdEquip)
+                if (unlockedItem is ItemIdEquip)
                 {
-                    ItemIdEquip itemIdEquip = (ItemIdEquip)current;
+                    ItemIdEquip itemIdEquip = (ItemIdEquip)unlockedItem;
                     if (itemIdEquip.ItemPrefab.Type == type)
                     {
-                        result.Add(current);
+                        result.Add(unlockedItem);
                     }
                 }
                 else
                 {
-                    if (type == EquipableItem.ItemType.Item && current is ItemIdUse)
+                    if (type == EquipableItem.ItemType.Item && unlockedItem is ItemIdUse)
                     {
-                        result.Add(current);
+                        result.Add(unlockedItem);
                     }
                 }
             }
@@ -460,35 +460,35 @@ public class ItemShop : MonoBehaviour
         }
         EquipableItem.ItemType type = ItemTypeToItemType(tabType);
         list = global::ItemShop.GetFilteredItemList(type, list);
-        ItemId[] array = null;
+        ItemId[] shopStock = null;
         if (tabType == ItemType.Familiar)
         {
-            array = info.GetMagics();
+            shopStock = info.GetMagics();
         }
         else
         {
             if (tabType == ItemType.Robe)
             {
-                array = info.GetRobes();
+                shopStock = info.GetRobes();
             }
             else
             {
                 if (tabType == ItemType.Staff)
                 {
-                    array = info.GetStaves();
+                    shopStock = info.GetStaves();
                 }
                 else
                 {
                     if (tabType == ItemType.UseItem)
                     {
-                        array = info.GetUseItems();
+                        shopStock = info.GetUseItems();
                     }
                 }
             }
         }
-        if (array != null)
+        if (shopStock != null)
         {
-            foreach (ItemId item in array)
+            foreach (ItemId item in shopStock)
             {
                 if (!list.Contains(item))
                 {
@@ -496,23 +496,23 @@ public class ItemShop : MonoBehaviour
                 }
             }
         }
-        foreach (ItemId current in Services.LocalProfile.GetAllUnlockedItems())
+        foreach (ItemId unlockedItem in Services.LocalProfile.GetAllUnlockedItems())
         {
-            if (!list.Contains(current) && current.IsConsumable)
+            if (!list.Contains(unlockedItem) && unlockedItem.IsConsumable)
             {
-                if (current is ItemIdEquip)
+                if (unlockedItem is ItemIdEquip)
                 {
-                    ItemIdEquip itemIdEquip = (ItemIdEquip)current;
+                    ItemIdEquip itemIdEquip = (ItemIdEquip)unlockedItem;
                     if (itemIdEquip.ItemPrefab.Type == type)
                     {
-                        list.Add(current);
+                        list.Add(unlockedItem);
                     }
                 }
                 else
                 {
-                    if (type == EquipableItem.ItemType.Item && current is ItemIdUse)
+                    if (type == EquipableItem.ItemType.Item && unlockedItem is ItemIdUse)
                     {
-                        list.Add(current);
+                        list.Add(unlockedItem);
                     }
                 }
             }
@@ -605,93 +605,93 @@ public class ItemShop : MonoBehaviour
         this.allListItems.Clear();
         if (items != null && items.Length > 0)
         {
-            foreach (ItemId item2 in items)
+            foreach (ItemId item in items)
             {
-                GameObject gameObject = Utility.GUIGetNextListItemObject(this._shopListTable.transform, this._shopItemPrototype);
-                ConfigText configText = null;
-                ConfigText configText2 = null;
-                ConfigText configText3 = null;
-                ConfigSprite componentInChildren = gameObject.GetComponentInChildren<ConfigSprite>();
-                foreach (ConfigText configText4 in gameObject.GetComponentsInChildren<ConfigText>())
+                GameObject listItem = Utility.GUIGetNextListItemObject(this._shopListTable.transform, this._shopItemPrototype);
+                ConfigText nameText = null;
+                ConfigText costText = null;
+                ConfigText countText = null;
+                ConfigSprite image = listItem.GetComponentInChildren<ConfigSprite>();
+                foreach (ConfigText text in listItem.GetComponentsInChildren<ConfigText>())
                 {
-                    if (configText4.name == "Name")
+                    if (text.name == "Name")
                     {
-                        configText = configText4;
+                        nameText = text;
                     }
                     else
                     {
-                        if (configText4.name == "Cost")
+                        if (text.name == "Cost")
                         {
-                            configText2 = configText4;
+                            costText = text;
                         }
                         else
                         {
-                            if (configText4.name == "Count")
+                            if (text.name == "Count")
                             {
-                                configText3 = configText4;
+                                countText = text;
                             }
                         }
                     }
                 }
-                if (configText != null)
+                if (nameText != null)
                 {
-                    configText.String = item2.ItemName;
+                    nameText.String = item.ItemName;
                 }
-                if (configText2 != null)
+                if (costText != null)
                 {
-                    configText2.RealString = item2.Cost.ToString(Services.PresentationCulture);
+                    costText.RealString = item.Cost.ToString(Services.PresentationCulture);
                 }
-                componentInChildren.Sprite = item2.Image;
-                if (configText3 != null)
+                image.Sprite = item.Image;
+                if (countText != null)
                 {
-                    if (item2.IsConsumable)
+                    if (item.IsConsumable)
                     {
-                        configText3.RealString = item2.ConsumeCount.ToString(Services.PresentationCulture);
+                        countText.RealString = item.ConsumeCount.ToString(Services.PresentationCulture);
                     }
                     else
                     {
-                        NGUITools.SetActive(configText3.gameObject, false);
+                        NGUITools.SetActive(countText.gameObject, false);
                     }
                 }
-                UICheckbox componentInChildren2 = gameObject.GetComponentInChildren<UICheckbox>();
-                if (componentInChildren2 != null)
+                UICheckbox checkbox = listItem.GetComponentInChildren<UICheckbox>();
+                if (checkbox != null)
                 {
-                    componentInChildren2.isChecked = false;
+                    checkbox.isChecked = false;
                 }
-                UIEventListener listener = UIEventListener.Add(gameObject.gameObject);
+                UIEventListener listener = UIEventListener.Add(listItem.gameObject);
                 // A copy for the click closure, so each row captures its own item.
-                ItemId tItem = item2;
+                ItemId tItem = item;
                 listener.onClick = delegate(GameObject obj)
                 {
                     this.ActivateItem(tItem, false);
                 };
-                if (item2.Cost <= Services.LocalProfile.Money)
+                if (item.Cost <= Services.LocalProfile.Money)
                 {
-                    if (configText != null)
+                    if (nameText != null)
                     {
-                        configText.Color = Color.white;
+                        nameText.Color = Color.white;
                     }
-                    configText2.Color = Color.green;
+                    costText.Color = Color.green;
                 }
                 else
                 {
-                    if (configText != null)
+                    if (nameText != null)
                     {
-                        configText.Color = Color.gray;
+                        nameText.Color = Color.gray;
                     }
-                    configText2.Color = Color.red;
+                    costText.Color = Color.red;
                 }
                 // Rows that cannot be bought have their price hidden: owned permanent items,
                 // consumables at their count limit, and the unequip entry.
-                if ((Services.LocalProfile.IsUnlocked(item2) && !item2.IsConsumable) || (item2.IsConsumable && !item2.CanAddToConsumeCount) || item2 is ItemIdNull)
+                if ((Services.LocalProfile.IsUnlocked(item) && !item.IsConsumable) || (item.IsConsumable && !item.CanAddToConsumeCount) || item is ItemIdNull)
                 {
-                    if (configText != null)
+                    if (nameText != null)
                     {
-                        configText.Color = Color.white;
+                        nameText.Color = Color.white;
                     }
-                    NGUITools.SetActive(configText2.gameObject, false);
+                    NGUITools.SetActive(costText.gameObject, false);
                 }
-                this.allListItems.Add(item2, gameObject);
+                this.allListItems.Add(item, listItem);
             }
         }
         this.panelDrag.ResetPosition();
@@ -742,10 +742,10 @@ public class ItemShop : MonoBehaviour
         // SwitchToTab clears currentItem by rebuilding the list, so the item is saved first. It is
         // then reselected with currentItem null so this does not count as a second click that
         // would buy it again.
-        ItemId itemId = this.currentItem;
+        ItemId boughtItem = this.currentItem;
         this.SwitchToTab(this.currentTab);
         this.currentItem = null;
-        this.ActivateItem(itemId, true);
+        this.ActivateItem(boughtItem, true);
     }
 
     private static bool FindInList(ItemId[] items, ItemId item)

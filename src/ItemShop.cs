@@ -56,7 +56,7 @@ public class ItemShop : MonoBehaviour
             return true;
         }
 
-        public global::ItemShop.ItemType TabType
+        public ItemShop.ItemType TabType
         {
             get
             {
@@ -167,7 +167,7 @@ public class ItemShop : MonoBehaviour
         // in both profile and preview.
         if (item is ItemIdNull)
         {
-            EquipableItem.ItemType itemType = global::ItemShop.ItemTypeToItemType(this._tabs[this.currentTab].TabType);
+            EquipableItem.ItemType itemType = ItemShop.ItemTypeToItemType(this._tabs[this.currentTab].TabType);
             Services.LocalProfile.ReplaceEquip(itemType, null);
             this._preview.RemoveItem(itemType);
             this.hasChanged = true;
@@ -188,7 +188,7 @@ public class ItemShop : MonoBehaviour
             {
                 this._preview.ReplaceItem(itemIdEquip.ItemPrefab.Type, itemIdEquip.ItemPrefab);
             }
-            if (!((IPeerProfile)Services.LocalProfile).IsEquipActive(itemIdEquip.ItemPrefab.Type, itemIdEquip))
+            if (!Services.LocalProfile.IsEquipActive(itemIdEquip.ItemPrefab.Type, itemIdEquip))
             {
                 if (Services.LocalProfile.IsUnlocked(item))
                 {
@@ -298,7 +298,7 @@ public class ItemShop : MonoBehaviour
             {
                 wizardIndex = Services.LocalWizardIndex;
             }
-            this._preview.ApplyEquips(((IPeerProfile)Services.LocalProfile).GetActiveEquips(), wizardIndex, false);
+            this._preview.ApplyEquips(Services.LocalProfile.GetActiveEquips(), wizardIndex, false);
             this.shouldUpdate = false;
         }
     }
@@ -326,12 +326,12 @@ public class ItemShop : MonoBehaviour
         {
             NGUITools.SetActive(this._itemCancelObject, true);
         }
-        ItemId[] listForTab = global::ItemShop.GetListForTab(this.shopData, this._tabs[tab]);
+        ItemId[] listForTab = ItemShop.GetListForTab(this.shopData, this._tabs[tab]);
         if (listForTab != null)
         {
             this.SetupShopList(listForTab);
         }
-        foreach (ItemIdEquip activeEquip in ((IPeerProfile)Services.LocalProfile).GetActiveEquips())
+        foreach (ItemIdEquip activeEquip in Services.LocalProfile.GetActiveEquips())
         {
             // listForTab is never null because GetListForTab always returns an array, so this loop
             // needs no null check.
@@ -459,7 +459,7 @@ public class ItemShop : MonoBehaviour
             list.Add(tab.UnequipItem);
         }
         EquipableItem.ItemType type = ItemTypeToItemType(tabType);
-        list = global::ItemShop.GetFilteredItemList(type, list);
+        list = ItemShop.GetFilteredItemList(type, list);
         ItemId[] shopStock = null;
         if (tabType == ItemType.Familiar)
         {
@@ -658,7 +658,7 @@ public class ItemShop : MonoBehaviour
                 {
                     checkbox.isChecked = false;
                 }
-                UIEventListener listener = UIEventListener.Add(listItem.gameObject);
+                UIEventListener listener = UIEventListener.Add(listItem);
                 // A copy for the click closure, so each row captures its own item.
                 ItemId tItem = item;
                 listener.onClick = delegate(GameObject obj)
@@ -796,8 +796,8 @@ public class ItemShop : MonoBehaviour
         {
             for (int i = 0; i < this._tabs.Length; i++)
             {
-                ItemId[] listForTab = global::ItemShop.GetListForTab(shopInfo, this._tabs[i]);
-                if (listForTab != null && global::ItemShop.FindInList(listForTab, forItem))
+                ItemId[] listForTab = ItemShop.GetListForTab(shopInfo, this._tabs[i]);
+                if (listForTab != null && ItemShop.FindInList(listForTab, forItem))
                 {
                     this.SwitchToTab(i);
                     this.ActivateItem(forItem, true);
@@ -822,7 +822,7 @@ public class ItemShop : MonoBehaviour
         // The profile is only sent to the cloud if something was bought in this session.
         if (this.didBuy)
         {
-            global::ItemShop.TrySendCloudProfile();
+            ItemShop.TrySendCloudProfile();
         }
     }
 
@@ -834,7 +834,7 @@ public class ItemShop : MonoBehaviour
     {
         if (Services.PlayerAccount.LoggedIn && !Clouder.Instance.HasPendingRequests)
         {
-            Clouder.Instance.SendDataAsync(Services.PlayerAccount, Services.LocalProfile.Base64Encode(ProfileSerializeMode.ItemsOnly), new Clouder.RequestCallbackFunc(global::ItemShop.OnGetSendResult));
+            Clouder.Instance.SendDataAsync(Services.PlayerAccount, Services.LocalProfile.Base64Encode(ProfileSerializeMode.ItemsOnly), new Clouder.RequestCallbackFunc(ItemShop.OnGetSendResult));
         }
     }
 
@@ -888,7 +888,7 @@ public class ItemShop : MonoBehaviour
             // t goes from 1 to 0, so the shown money moves linearly from countStart to
             // countTarget. Example: going from 500 to 300 with half the time left shows 400.
             float t = Mathf.Clamp(this.countTimer / this._countTime, 0f, 1f);
-            this.currentMoney = (int)((float)this.countTarget - (float)(this.countTarget - this.countStart) * t);
+            this.currentMoney = (int)(this.countTarget - (this.countTarget - this.countStart) * t);
             if (this.countTimer <= 0f)
             {
                 this.currentMoney = this.countTarget;
@@ -902,21 +902,21 @@ public class ItemShop : MonoBehaviour
     /// Keyed by prefab. An entry whose instance was destroyed compares equal to null under Unity
     /// rules and is replaced.
     /// </summary>
-    private static Dictionary<global::ItemShop, global::ItemShop> ActiveShops = new Dictionary<global::ItemShop, global::ItemShop>();
-    public static global::ItemShop GetShop(global::ItemShop prefab)
+    private static Dictionary<ItemShop, ItemShop> ActiveShops = new Dictionary<ItemShop, ItemShop>();
+    public static ItemShop GetShop(ItemShop prefab)
     {
-        global::ItemShop itemShop;
-        if (global::ItemShop.ActiveShops.TryGetValue(prefab, out itemShop))
+        ItemShop itemShop;
+        if (ItemShop.ActiveShops.TryGetValue(prefab, out itemShop))
         {
             if (itemShop != null)
             {
                 return itemShop;
             }
-            global::ItemShop.ActiveShops.Remove(prefab);
+            ItemShop.ActiveShops.Remove(prefab);
         }
-        itemShop = Services.GuiRoot.AttachPrefab<global::ItemShop>(prefab, GUIRoot.Anchor.Center);
+        itemShop = Services.GuiRoot.AttachPrefab<ItemShop>(prefab, GUIRoot.Anchor.Center);
         NGUITools.SetActive(itemShop.gameObject, false);
-        global::ItemShop.ActiveShops.Add(prefab, itemShop);
+        ItemShop.ActiveShops.Add(prefab, itemShop);
         return itemShop;
     }
 }

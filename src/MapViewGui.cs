@@ -61,7 +61,7 @@ public class MapViewGui : MonoBehaviour
     public void SetMaps(MapObject[] maps, MapObject startMap)
     {
         NGUITools.SetActive(this._mapNamePrototype, true);
-        int num = 0;
+        int listedCount = 0;
         foreach (MapObject mapObject in maps)
         {
             // Locked episodes are skipped and do not advance the clone counter.
@@ -69,45 +69,45 @@ public class MapViewGui : MonoBehaviour
             {
                 continue;
             }
-            GameObject gameObject = this._mapNamePrototype;
-            ConfigText configText = null;
-            ConfigSprite configSprite = null;
-            if (num > 0)
+            GameObject entry = this._mapNamePrototype;
+            ConfigText nameText = null;
+            ConfigSprite nameSprite = null;
+            if (listedCount > 0)
             {
-                gameObject = (GameObject)UnityEngine.Object.Instantiate(this._mapNamePrototype);
-                gameObject.transform.position = this._mapNamePrototype.transform.position;
-                gameObject.transform.parent = this._mapNamePrototype.transform.parent;
-                gameObject.transform.localScale = this._mapNamePrototype.transform.localScale;
-                configText = gameObject.GetComponentInChildren<ConfigText>();
-                configSprite = gameObject.GetComponentInChildren<ConfigSprite>();
+                entry = (GameObject)UnityEngine.Object.Instantiate(this._mapNamePrototype);
+                entry.transform.position = this._mapNamePrototype.transform.position;
+                entry.transform.parent = this._mapNamePrototype.transform.parent;
+                entry.transform.localScale = this._mapNamePrototype.transform.localScale;
+                nameText = entry.GetComponentInChildren<ConfigText>();
+                nameSprite = entry.GetComponentInChildren<ConfigSprite>();
             }
             else
             {
-                configText = gameObject.GetComponentInChildren<ConfigText>();
-                configSprite = gameObject.GetComponentInChildren<ConfigSprite>();
+                nameText = entry.GetComponentInChildren<ConfigText>();
+                nameSprite = entry.GetComponentInChildren<ConfigSprite>();
             }
-            configText.String = mapObject.name;
-            configSprite.Sprite = mapObject.name;
-            UICheckbox componentInChildren = gameObject.GetComponentInChildren<UICheckbox>();
-            if (componentInChildren != null)
+            nameText.String = mapObject.name;
+            nameSprite.Sprite = mapObject.name;
+            UICheckbox checkbox = entry.GetComponentInChildren<UICheckbox>();
+            if (checkbox != null)
             {
-                componentInChildren.isChecked = (mapObject == startMap);
+                checkbox.isChecked = (mapObject == startMap);
             }
             // Every listed map starts hidden until chosen.
             mapObject.Visible = false;
-            UIEventListener uieventListener = UIEventListener.Add(gameObject.gameObject);
+            UIEventListener listener = UIEventListener.Add(entry.gameObject);
             // Clones are made inactive here; the prototype is deactivated at the end.
-            if (num > 0)
+            if (listedCount > 0)
             {
-                gameObject.SetActiveRecursively(false);
+                entry.SetActiveRecursively(false);
             }
             // Copied into a local so each click handler captures its own map.
             MapObject tMap = mapObject;
-            uieventListener.onClick = delegate(GameObject obj)
+            listener.onClick = delegate(GameObject obj)
             {
                 this.DoActivateMap(tMap);
             };
-            num++;
+            listedCount++;
         }
         this._mapNamesTable.repositionNow = true;
         base.enabled = false;

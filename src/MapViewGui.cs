@@ -65,7 +65,7 @@ public class MapViewGui : MonoBehaviour
         foreach (MapObject mapObject in maps)
         {
             // Locked episodes are skipped and do not advance the clone counter.
-            if (!((IServerProfile)Services.LocalProfile).IsEpisodeUnlocked(mapObject.name))
+            if (!Services.LocalProfile.IsEpisodeUnlocked(mapObject.name))
             {
                 continue;
             }
@@ -95,7 +95,7 @@ public class MapViewGui : MonoBehaviour
             }
             // Every listed map starts hidden until chosen.
             mapObject.Visible = false;
-            UIEventListener listener = UIEventListener.Add(entry.gameObject);
+            UIEventListener listener = UIEventListener.Add(entry);
             // Clones are made inactive here; the prototype is deactivated at the end.
             if (listedCount > 0)
             {

@@ -47,17 +47,17 @@ public class LoadScreenGui : MonoBehaviour
         this.showing = false;
         if (this._animate && !forceNoAnim)
         {
-            string name = this._inClip.name;
+            string clipName = this._inClip.name;
             AnimationOrTween.Direction direction = AnimationOrTween.Direction.Reverse;
             AnimationOrTween.DisableCondition disableCondition = AnimationOrTween.DisableCondition.DisableAfterReverse;
             // A separate out clip plays forward; otherwise the in clip plays in reverse.
             if (this._outClip != null && this._outClip != this._inClip)
             {
-                name = this._outClip.name;
+                clipName = this._outClip.name;
                 direction = AnimationOrTween.Direction.Forward;
                 disableCondition = AnimationOrTween.DisableCondition.DisableAfterForward;
             }
-            ActiveAnimation activeAnimation = ActiveAnimation.Play(base.animation, name, direction, AnimationOrTween.EnableCondition.EnableThenPlay, disableCondition);
+            ActiveAnimation activeAnimation = ActiveAnimation.Play(base.animation, clipName, direction, AnimationOrTween.EnableCondition.EnableThenPlay, disableCondition);
             activeAnimation.callWhenFinished = "Animation_Done";
         }
         else

@@ -18,7 +18,6 @@ public class LoadMainMenu : MonoBehaviour
             this._rotator.localRotation = rotation;
             yield return null;
         }
-        yield break;
     }
 
     [SerializeField]

@@ -443,15 +443,15 @@ public class WizardInput : MonoBehaviour
         shouldCastMagic = false;  
               
         WorldPosition wpos = camera2d.ToWorldPosition(pos);
-        MagicOwner.Combo value = GetMagicFromStack(magicStack, true);
-        if (value == null)
+        MagicOwner.Combo combo = GetMagicFromStack(magicStack, true);
+        if (combo == null)
         {
             FinalizeMagicStack(magicStack);
-            value = GetMagicFromStack(magicStack, true);
+            combo = GetMagicFromStack(magicStack, true);
         }
                
         wizard.StopCast();
-        if (value == null)
+        if (combo == null)
         {
             bool success = selfCastSpell != null && selfCastSpell.CanInvoke(wizard.ActualEntity, wpos, magicStack);
             if (success)
@@ -460,23 +460,23 @@ public class WizardInput : MonoBehaviour
             }            
             if (!success)
             {
-                value = GetSpellFromStack(archetypes, magicStack);
+                combo = GetSpellFromStack(archetypes, magicStack);
             }
         }
-        if (value != null && CheckOrSetCooldown(value.Result))
+        if (combo != null && CheckOrSetCooldown(combo.Result))
         {            
-            SecretMagic secret = GetSecretMagic(value.Result, secretList);
+            SecretMagic secret = GetSecretMagic(combo.Result, secretList);
             if (secret != null)
             {
                 Services.LocalProfile.UnlockItem(secret.Item);
-                RemoveSecretMagic(value.Result, secretList);
+                RemoveSecretMagic(combo.Result, secretList);
             }            
 
-            currentInvocation = value.Result.Invoke(wizard.ActualEntity, wpos, magicStack);
+            currentInvocation = combo.Result.Invoke(wizard.ActualEntity, wpos, magicStack);
             magicContinueMode = currentInvocation.mode;
             if (magicContinueMode != MagicContinueMode.Stop && magicContinueMode != MagicContinueMode.Succeeded)
             {
-                currentMagic = value.Result;
+                currentMagic = combo.Result;
             }
             else
             {
@@ -545,23 +545,23 @@ public class WizardInput : MonoBehaviour
         }
         else
         {
-            var value = GetSpellFromStack(quickArchetypes, quickspellStack);
-            if (value != null && CheckOrSetCooldown(value.Result))
+            var combo = GetSpellFromStack(quickArchetypes, quickspellStack);
+            if (combo != null && CheckOrSetCooldown(combo.Result))
             {
-                if (value.Result != currentQuickspell)
+                if (combo.Result != currentQuickspell)
                 {
                     if (currentQuickspell != null)
                     {
                         currentQuickspell.Stop(wizard.ActualEntity, currentQuickspellInvocation);
                         currentQuickspell = null;
                     }
-                    nextQuickspell = value.Result;
+                    nextQuickspell = combo.Result;
                 }
                 else if (!currentQuickspell.CanSwitchElements)
                 {
                     currentQuickspell.Cancel(wizard.ActualEntity, currentQuickspellInvocation);
                     currentQuickspell = null;
-                    nextQuickspell = value.Result;
+                    nextQuickspell = combo.Result;
                 }
             }
         }
@@ -864,10 +864,10 @@ public class WizardInput : MonoBehaviour
         wizard.LogicModifier.LoadElementHook(element, ElementLoadMode.Normal, Elements.None);
         shouldMove = false;
 
-        var magic = GetMagicFromStack(magicStack, true);
-        if (magic != null)
+        var combo = GetMagicFromStack(magicStack, true);
+        if (combo != null)
         {
-            StartMagicInfo(magic.Result);
+            StartMagicInfo(combo.Result);
         }
     }
 
@@ -987,19 +987,19 @@ public class WizardInput : MonoBehaviour
         grabSpell = (GrabSpell)magicOwner.GrabSpell;
 
         combos = new List<MagicOwner.Combo>();
-        foreach (ItemIdMagic its in Services.LocalProfile.GetUnlockedMagics())
+        foreach (ItemIdMagic magicId in Services.LocalProfile.GetUnlockedMagics())
         {
-            combos.Add(magicOwner.ComboForMagic(its));
+            combos.Add(magicOwner.ComboForMagic(magicId));
         }
 
         secretList = new List<SecretMagic>();
-        foreach (ItemIdMagic its in magicOwner.GetStartingMagics())
+        foreach (ItemIdMagic magicId in magicOwner.GetStartingMagics())
         {
-            if (!Services.LocalProfile.IsUnlocked(its))
+            if (!Services.LocalProfile.IsUnlocked(magicId))
             {
-                MagicOwner.Combo combo = magicOwner.ComboForMagic(its);
+                MagicOwner.Combo combo = magicOwner.ComboForMagic(magicId);
                 combos.Add(combo);
-                secretList.Add(new SecretMagic(combo.Result, its));
+                secretList.Add(new SecretMagic(combo.Result, magicId));
             }
         }
 

@@ -1210,10 +1210,9 @@ public class WizardInput : MonoBehaviour
         else
             if (nextQuickspell != null)
             {
-                var stack = quickspellStack;
-                if (stack.Count > 0)
+                if (quickspellStack.Count > 0)
                 {
-                    IMagic.InvokationData result = nextQuickspell.Invoke(wizard.ActualEntity, selectPos, stack);
+                    IMagic.InvokationData result = nextQuickspell.Invoke(wizard.ActualEntity, selectPos, quickspellStack);
                     MagicContinueMode mode = result.mode;
                     if (mode != MagicContinueMode.Stop && mode != MagicContinueMode.Succeeded)
                     {

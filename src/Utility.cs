@@ -97,7 +97,7 @@ public class Utility : BaseUtility
     /// </summary>
     public static Vector3 AngleToVector3(float angle)
     {
-        return new Vector3(Mathf.Cos((float)angle), Mathf.Sin((float)angle), 0.0f);
+        return new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0.0f);
     }
 
     public static float RotateAngleTo(float angle, float target, float turnDist)
@@ -218,12 +218,12 @@ public class Utility : BaseUtility
             var b = reader.ReadByte();
             if(b < 128)
             {
-                len += (((int)b) << (bitShift & 31));
+                len += (b << (bitShift & 31));
                 break;
             }
             else
             {
-                len += (((int)(b & 127)) << (bitShift & 31));
+                len += ((b & 127) << (bitShift & 31));
             }
         }
 
@@ -344,7 +344,7 @@ public class Utility : BaseUtility
     {
         get
         {
-            return (Color)new Color32((byte)105, (byte)138, (byte)209, 255);
+            return new Color32(105, 138, 209, 255);
         }
     }
 
@@ -355,7 +355,7 @@ public class Utility : BaseUtility
     {
         foreach(IBuddy b in Services.LocalProfile.GetFriendlyBuddies())
         {
-            if(b.Id.Id == guid && ((IBuddy)b).FacebookFriend)
+            if(b.Id.Id == guid && b.FacebookFriend)
             {
                 return true;
             }
@@ -363,7 +363,7 @@ public class Utility : BaseUtility
 
         foreach(IBuddy b in Services.LocalProfile.GetBlacklistedBuddies())
         {
-            if(b.Id.Id == guid && ((IBuddy)b).FacebookFriend)
+            if(b.Id.Id == guid && b.FacebookFriend)
             {
                 return true;
             }

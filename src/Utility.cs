@@ -198,8 +198,7 @@ public class Utility : BaseUtility
             }
             else
             {
-                uint nb = (value & 127);
-                writer.Write((byte)(nb | 128));
+                writer.Write((byte)((value & 127) | 128));
             }
             value >>= 7;
         }

@@ -232,14 +232,14 @@ public class Utility : BaseUtility
     public static void WriteBoolArray(BinaryWriter writer, bool[] array, bool dynamic = false)
     {
         // Bytes needed, rounding up. Example: 10 bools need 2 bytes.
-        int byteMag = array.Length / 8 + (((array.Length % 8) != 0) ? 1 : 0);
+        int byteCount = array.Length / 8 + (((array.Length % 8) != 0) ? 1 : 0);
 
         if(dynamic)
         {
             WriteLength(writer, array.Length);
         }
 
-        for(int i = 0; i < byteMag; i++)
+        for(int i = 0; i < byteCount; i++)
         {
             byte b = 0;
             int startBool = i * 8;
@@ -247,9 +247,9 @@ public class Utility : BaseUtility
             end = (end > 8) ? 8 : end;
             for(int j = 0; j < end; j++)
             {
-                bool flag = array[startBool + j];
+                bool bit = array[startBool + j];
                 // Bool j of each group goes into bit j, least significant first.
-                b |= (byte)((flag ? 1 : 0) << j);
+                b |= (byte)((bit ? 1 : 0) << j);
             }
             writer.Write(b);
         }
@@ -265,9 +265,9 @@ public class Utility : BaseUtility
 
         bool[] array = new bool[count];
 
-        int byteMag = count / 8 + (((count % 8) != 0) ? 1 : 0);
+        int byteCount = count / 8 + (((count % 8) != 0) ? 1 : 0);
 
-        for(int i = 0; i < byteMag; i++)
+        for(int i = 0; i < byteCount; i++)
         {
             byte b = reader.ReadByte();
             int startBool = i * 8;

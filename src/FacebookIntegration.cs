@@ -61,7 +61,7 @@ public class FacebookIntegration : MonoBehaviour
     Coroutines.ICoroutineID syncCoroutine = null;
     int loginResult = 0;
     int getFriendResult = 0;
-    int sendFriendResult = 0;
+    int getFacebookIdResult = 0;
     bool cancel = false;
 
     public void Cancel()
@@ -99,7 +99,7 @@ public class FacebookIntegration : MonoBehaviour
         yield return null;
         Utility.UnusedVar(loginResult);
         Utility.UnusedVar(getFriendResult);
-        Utility.UnusedVar(sendFriendResult);
+        Utility.UnusedVar(getFacebookIdResult);
 
         facebookFriends.Add(new FacebookFriend("Olle Testsson", "100000000000001"));
         facebookFriends.Add(new FacebookFriend("Karl Provsson", "100005199810030"));
@@ -204,10 +204,10 @@ public class FacebookIntegration : MonoBehaviour
 
         // Get my facebook id.
         Debug.Log("Getting facebook id...");
-        sendFriendResult = 0;
+        getFacebookIdResult = 0;
         yield return null;
         Facebook.instance.get("/me?fields=id", _getFacebookIdCallback);
-        while (sendFriendResult != 1)
+        while (getFacebookIdResult != 1)
         {
             if (cancel)
             {
@@ -215,7 +215,7 @@ public class FacebookIntegration : MonoBehaviour
                 syncCoroutine = null;
                 yield break;
             }
-            if (sendFriendResult == -1)
+            if (getFacebookIdResult == -1)
             {
                 Debug.Log("Failed to get facebook id.");
                 LatestError = "facebook_error_id";
@@ -255,8 +255,8 @@ public class FacebookIntegration : MonoBehaviour
                 var friends = dict["data"] as ArrayList;
                 foreach (var f in friends)
                 {
-                    var hmm = f as Hashtable;
-                    FacebookFriend friend = new FacebookFriend(hmm["name"] as String, hmm["id"] as String);
+                    var friendData = f as Hashtable;
+                    FacebookFriend friend = new FacebookFriend(friendData["name"] as String, friendData["id"] as String);
                     facebookFriends.Add(friend);
                 }
             }
@@ -268,7 +268,7 @@ public class FacebookIntegration : MonoBehaviour
     {
         if (error != null)
         {
-            sendFriendResult = -1;
+            getFacebookIdResult = -1;
             Debug.LogError(error);
         }
         else
@@ -281,18 +281,18 @@ public class FacebookIntegration : MonoBehaviour
             catch
             {
                 Debug.LogError("Could not get my facebook id.");
-                sendFriendResult = -1;
+                getFacebookIdResult = -1;
                 return;
             }
 
             if (String.IsNullOrEmpty(myFacebookId))
             {
                 Debug.LogError("Empty facebookId response");
-                sendFriendResult = -1;
+                getFacebookIdResult = -1;
                 return;
             }
 
-            sendFriendResult = 1;
+            getFacebookIdResult = 1;
         }
     }
 
@@ -349,9 +349,9 @@ public class FacebookIntegration : MonoBehaviour
         loginResult = -1;
     }
 
-    private void dialogCompletedWithUrlEvent(string error)
+    private void dialogCompletedWithUrlEvent(string url)
     {
-        Debug.Log("dialogCompletedWithUrlEvent:" + error);
+        Debug.Log("dialogCompletedWithUrlEvent:" + url);
     }
 
     private void dialogFailedEvent(string error)
@@ -369,9 +369,9 @@ public class FacebookIntegration : MonoBehaviour
         Debug.Log("dialogDidNotCompleteEvent");
     }
 
-    private void graphRequestCompletedEvent(object error)
+    private void graphRequestCompletedEvent(object result)
     {
-        Debug.Log("graphRequestCompletedEvent:" + error.ToString());
+        Debug.Log("graphRequestCompletedEvent:" + result.ToString());
     }
 
     private void graphRequestFailedEvent(string error)
@@ -379,9 +379,9 @@ public class FacebookIntegration : MonoBehaviour
         Debug.Log("graphRequestFailedEvent:" + error);
     }
 
-    private void restRequestCompletedEvent(object error)
+    private void restRequestCompletedEvent(object result)
     {
-        Debug.Log("restRequestCompletedEvent:" + error.ToString());
+        Debug.Log("restRequestCompletedEvent:" + result.ToString());
     }
 
     private void restRequestFailedEvent(string error)
@@ -389,9 +389,9 @@ public class FacebookIntegration : MonoBehaviour
         Debug.Log("restRequestFailedEvent:" + error);
     }
 
-    private void facebookComposerCompletedEvent(bool error)
+    private void facebookComposerCompletedEvent(bool succeeded)
     {
-        Debug.Log("facebookComposerCompletedEvent:" + error.ToString());
+        Debug.Log("facebookComposerCompletedEvent:" + succeeded.ToString());
     }
 
     private void reauthorizationFailedEvent(string error)
@@ -492,11 +492,11 @@ public class FacebookIntegration : MonoBehaviour
 
                     String name = null;
 
-                    foreach (var ff in facebookFriends)
+                    foreach (var friend in facebookFriends)
                     {
-                        if (facebookId == ff.Id)
+                        if (facebookId == friend.Id)
                         {
-                            name = ff.Name;
+                            name = friend.Name;
                             break;
                         }
                     }

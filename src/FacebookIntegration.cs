@@ -425,7 +425,7 @@ public class FacebookIntegration : MonoBehaviour
             }
 
 
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(post_data);
+            byte[] bytes = Encoding.UTF8.GetBytes(post_data);
 
             String[] ids = null;
             try
@@ -561,7 +561,7 @@ public class FacebookIntegration : MonoBehaviour
         request.ContentType = "application/x-www-form-urlencoded";
         String post_data = String.Format("facebookId={0}&paradoxId={1}", myFacebookId, Services.LocalProfile.Buddy.Id.Id.ToString());
 
-        byte[] bytes = System.Text.Encoding.UTF8.GetBytes(post_data);
+        byte[] bytes = Encoding.UTF8.GetBytes(post_data);
 
         try
         {

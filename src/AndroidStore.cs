@@ -209,7 +209,7 @@ public class AndroidStore : IStore
         else
         {
             // Product ids are looked up by the lower-cased asset name, using the data culture.
-            string itemName = ((UnityEngine.Object)item).name.ToLower(Services.DataCulture); // Note: ToLower
+            string itemName = item.name.ToLower(Services.DataCulture); // Note: ToLower
             IABAndroid.purchaseProduct(itemName);
         }
     }

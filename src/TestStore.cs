@@ -122,7 +122,7 @@ public class TestStore : IStore
         }
         else
         {
-            string itemName = ((UnityEngine.Object)item).name;
+            string itemName = item.name;
             dummyObject.DoPurchase(itemName);
         }
     }

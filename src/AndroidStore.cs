@@ -225,10 +225,10 @@ public class AndroidStore : IStore
             return string.Empty;
         }
 
-        JSONObject j = new JSONObject(lastReceipt);
-        JSONObject o = j.GetField("orders")[0];
-        string orderId = o.GetField("orderId").ToString();
-        orderId = orderId + " (" + o.GetField("productId").ToString() + ")";
+        JSONObject receipt = new JSONObject(lastReceipt);
+        JSONObject order = receipt.GetField("orders")[0];
+        string orderId = order.GetField("orderId").ToString();
+        orderId = orderId + " (" + order.GetField("productId").ToString() + ")";
         return orderId;
     }
 

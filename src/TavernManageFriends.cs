@@ -158,8 +158,7 @@ public class TavernManageFriends : TavernScreen
         }
         // OnPress(true) is sent to every drag panel after the view swap, so the newly shown list
         // gets a press as well.
-        UIDragPanelContents[] componentsInChildren = base.gameObject.GetComponentsInChildren<UIDragPanelContents>();
-        foreach (UIDragPanelContents uIDragPanelContents in componentsInChildren)
+        foreach (UIDragPanelContents uIDragPanelContents in base.gameObject.GetComponentsInChildren<UIDragPanelContents>())
         {
             uIDragPanelContents.OnPress(true);
         }
@@ -214,8 +213,7 @@ public class TavernManageFriends : TavernScreen
         // here.
         returnState = previousState.StateType;
         _blockedLabel.text = Services.TextFetcher.Fetch("Tavern_ManageFriends_BlockedList");
-        UIDragPanelContents[] componentsInChildren = base.gameObject.GetComponentsInChildren<UIDragPanelContents>(true);
-        foreach (UIDragPanelContents uIDragPanelContents in componentsInChildren)
+        foreach (UIDragPanelContents uIDragPanelContents in base.gameObject.GetComponentsInChildren<UIDragPanelContents>(true))
         {
             // The drag effect is turned off just for the bounds clamp, so scroll offsets left over
             // from the last visit snap back without animation, then it is restored.

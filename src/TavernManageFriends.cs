@@ -88,10 +88,10 @@ public class TavernManageFriends : TavernScreen
         // the scale feedback.
         if (item.Buddy == null || !item.Buddy.FacebookFriend)
         {
-            GuiClickHoverScale componentInChildren = _trashCanDropButton.gameObject.GetComponentInChildren<GuiClickHoverScale>();
-            if (componentInChildren != null)
+            GuiClickHoverScale hoverScale = _trashCanDropButton.gameObject.GetComponentInChildren<GuiClickHoverScale>();
+            if (hoverScale != null)
             {
-                componentInChildren.DoScale();
+                hoverScale.DoScale();
             }
             // RemoveBuddy gets item.Buddy even when it is null, since the guard lets null through.
             TavernUserList.RemoveItem(item);
@@ -101,10 +101,10 @@ public class TavernManageFriends : TavernScreen
 
     private void MoveToFriendlist(TavernUserListItem item)
     {
-        GuiClickHoverScale componentInChildren = _blockedDropButton.gameObject.GetComponentInChildren<GuiClickHoverScale>();
-        if (componentInChildren != null)
+        GuiClickHoverScale hoverScale = _blockedDropButton.gameObject.GetComponentInChildren<GuiClickHoverScale>();
+        if (hoverScale != null)
         {
-            componentInChildren.DoScale();
+            hoverScale.DoScale();
         }
         _friendList.AddItem(item);
         if (item.Buddy != null)
@@ -115,10 +115,10 @@ public class TavernManageFriends : TavernScreen
 
     private void MoveToBlacklist(TavernUserListItem item)
     {
-        GuiClickHoverScale componentInChildren = _blockedDropButton.gameObject.GetComponentInChildren<GuiClickHoverScale>();
-        if (componentInChildren != null)
+        GuiClickHoverScale hoverScale = _blockedDropButton.gameObject.GetComponentInChildren<GuiClickHoverScale>();
+        if (hoverScale != null)
         {
-            componentInChildren.DoScale();
+            hoverScale.DoScale();
         }
         _blackList.AddItem(item);
         if (item.Buddy != null)
@@ -158,9 +158,9 @@ public class TavernManageFriends : TavernScreen
         }
         // OnPress(true) is sent to every drag panel after the view swap, so the newly shown list
         // gets a press as well.
-        foreach (UIDragPanelContents uIDragPanelContents in base.gameObject.GetComponentsInChildren<UIDragPanelContents>())
+        foreach (UIDragPanelContents dragPanel in base.gameObject.GetComponentsInChildren<UIDragPanelContents>())
         {
-            uIDragPanelContents.OnPress(true);
+            dragPanel.OnPress(true);
         }
     }
 
@@ -213,14 +213,14 @@ public class TavernManageFriends : TavernScreen
         // here.
         returnState = previousState.StateType;
         _blockedLabel.text = Services.TextFetcher.Fetch("Tavern_ManageFriends_BlockedList");
-        foreach (UIDragPanelContents uIDragPanelContents in base.gameObject.GetComponentsInChildren<UIDragPanelContents>(true))
+        foreach (UIDragPanelContents dragPanel in base.gameObject.GetComponentsInChildren<UIDragPanelContents>(true))
         {
             // The drag effect is turned off just for the bounds clamp, so scroll offsets left over
             // from the last visit snap back without animation, then it is restored.
-            UIDragPanelContents.DragEffect dragEffect = uIDragPanelContents.dragEffect;
-            uIDragPanelContents.dragEffect = UIDragPanelContents.DragEffect.None;
-            uIDragPanelContents.RestrictWithinBounds();
-            uIDragPanelContents.dragEffect = dragEffect;
+            UIDragPanelContents.DragEffect dragEffect = dragPanel.dragEffect;
+            dragPanel.dragEffect = UIDragPanelContents.DragEffect.None;
+            dragPanel.RestrictWithinBounds();
+            dragPanel.dragEffect = dragEffect;
         }
         Show();
         // Done after Show, which may reactivate every child, so the blacklist starts hidden.

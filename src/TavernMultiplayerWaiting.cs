@@ -141,20 +141,20 @@ public class TavernMultiplayerWaiting : TavernScreen
             {
                 for (int i = binaryReader.ReadByte(); i-- > 0; )
                 {
-                    int num = binaryReader.ReadByte();
-                    float num2 = binaryReader.ReadSingle();
+                    int playerIndex = binaryReader.ReadByte();
+                    float progress = binaryReader.ReadSingle();
                     byte wizardState = binaryReader.ReadByte();
                     // Indices past the slot array are skipped, yet their bytes are already read so
                     // the stream stays aligned.
-                    if (num >= playerPreviews.Length)
+                    if (playerIndex >= playerPreviews.Length)
                     {
                         continue;
                     }
-                    WizardPreview wizard = playerPreviews[num].Wizard;
+                    WizardPreview wizard = playerPreviews[playerIndex].Wizard;
                     // Progress lerps start to end: 0.5 puts the wizard halfway; values outside
                     // 0..1 fall beyond the ends.
-                    Vector3 vector = _stagePreviewStart.position + (_stagePreviewEnd.position - _stagePreviewStart.position) * num2;
-                    vector.z = wizard.transform.position.z;
+                    Vector3 target = _stagePreviewStart.position + (_stagePreviewEnd.position - _stagePreviewStart.position) * progress;
+                    target.z = wizard.transform.position.z;
                     if (firstUpdate)
                     {
                         Vector3 localScale = wizard.transform.localScale;
@@ -162,23 +162,23 @@ public class TavernMultiplayerWaiting : TavernScreen
                         // by later packets.
                         localScale *= 0.25f;
                         wizard.transform.localScale = localScale;
-                        wizard.transform.position = vector;
+                        wizard.transform.position = target;
                     }
-                    hasTarget[num] = true;
-                    playerTargets[num] = vector;
+                    hasTarget[playerIndex] = true;
+                    playerTargets[playerIndex] = target;
                     if (wizardState == 1)
                     {
-                        if (wizardStates[num] != WizardState.Dead)
+                        if (wizardStates[playerIndex] != WizardState.Dead)
                         {
-                            wizardStates[num] = WizardState.Dead;
+                            wizardStates[playerIndex] = WizardState.Dead;
                             wizard.PlayAnimation(BaseGraphics.AnimationType.Die, 0);
                         }
                     }
-                    else if (wizardStates[num] == WizardState.Dead)
+                    else if (wizardStates[playerIndex] == WizardState.Dead)
                     {
                         // Any non-1 state after death revives the wizard as Idle so FixedUpdate
                         // moves it again.
-                        wizardStates[num] = WizardState.Idle;
+                        wizardStates[playerIndex] = WizardState.Idle;
                     }
                 }
             }

@@ -301,7 +301,7 @@ public class BehaviorableBase : PauseableUpdateBehaviour
             return;
         }
 
-        List<EnemyActionBase> scrambled = new List<EnemyActionBase>();
+        List<EnemyActionBase> candidates = new List<EnemyActionBase>();
         float weightSum = 0.0f;
         foreach (EnemyActionBase action in allActions)
         {
@@ -309,16 +309,16 @@ public class BehaviorableBase : PauseableUpdateBehaviour
             {
                 if (action.CanEnable)
                 {
-                    scrambled.Add(action);
+                    candidates.Add(action);
                     weightSum += action.Preference;
                 }
             }
         }
 
-        if (scrambled.Count > 0)
+        if (candidates.Count > 0)
         {
             shouldTryAgain = false;
-            SelectAction(GetRandomAction(scrambled, weightSum));
+            SelectAction(GetRandomAction(candidates, weightSum));
         }
         else
         {

@@ -454,8 +454,7 @@ public class BehaviorableBase : PauseableUpdateBehaviour
 
             if (WorldPosition.DistanceSquared(lastKnownPosition, positionable.Position) > _maxDistanceDifference * _maxDistanceDifference)
             {
-                Vector2 target = lastKnownPosition;
-                positionable.Position = target;
+                positionable.Position = lastKnownPosition;
                 lastKnownPosition += lastKnownVelocity * dt;
             }
 

@@ -18,7 +18,7 @@ public class BehaviorableBase : PauseableUpdateBehaviour
     private EnemyActionBase _startAction;
 
     [SerializeField]
-    private Vector3 _castingTextOffset = UnityEngine.Vector3.zero;
+    private Vector3 _castingTextOffset = Vector3.zero;
 
     private EnemyActionBase[] allActions;
     private EnemyEventBase[] allEvents;

@@ -112,7 +112,7 @@ public class TavernMultiplayer : TavernScreen
         Tavern.Close();
     }
 
-    private void preview_Clicked(int obj)
+    private void preview_Clicked(int index)
     {
         // Back stays disabled while the shop is open and is turned back on in shop_OnDeactivate.
         Tavern.BackButtonHardEnabled = false;

@@ -53,15 +53,15 @@ public class LevelInfoGui : MonoBehaviour
         // Child 0 is kept as the prototype; every clone from a previous call is removed. Destroy
         // is deferred, so children are unparented first so the grid reposition below no longer
         // counts them.
-        List<Transform> list = new List<Transform>();
+        List<Transform> oldClones = new List<Transform>();
         for (int i = 1; i < this._rewardsHolder.transform.childCount; i++)
         {
-            list.Add(this._rewardsHolder.transform.GetChild(i));
+            oldClones.Add(this._rewardsHolder.transform.GetChild(i));
         }
-        foreach (Transform transform in list)
+        foreach (Transform oldClone in oldClones)
         {
-            transform.parent = null;
-            UnityEngine.Object.Destroy(transform.gameObject);
+            oldClone.parent = null;
+            UnityEngine.Object.Destroy(oldClone.gameObject);
         }
         ItemId[] rewards = reward.GetRewards();
         if (rewards == null || rewards.Length == 0)
@@ -85,13 +85,13 @@ public class LevelInfoGui : MonoBehaviour
         else
         {
             NGUITools.SetActive(this._rewardPrototype.gameObject, true);
-            int num = 0;
+            int rewardCount = 0;
             foreach (ItemId itemId in rewards)
             {
                 // The first reward reuses the prototype itself; later ones are clones placed under
                 // the same parent and scale.
                 LevelRewardGui levelRewardGui = this._rewardPrototype;
-                if (num > 0)
+                if (rewardCount > 0)
                 {
                     levelRewardGui = (LevelRewardGui)UnityEngine.Object.Instantiate(this._rewardPrototype);
                     levelRewardGui.transform.position = this._rewardPrototype.transform.position;
@@ -107,7 +107,7 @@ public class LevelInfoGui : MonoBehaviour
                     levelRewardGui.ItemName = itemId.ItemName;
                 }
                 levelRewardGui.ItemImage = itemId.Image;
-                num++;
+                rewardCount++;
             }
             if (this._rewardContainerLocalPos != Vector3.zero)
             {
@@ -122,7 +122,7 @@ public class LevelInfoGui : MonoBehaviour
             this._rewardContainer.transform.localPosition += new Vector3(51f, 0f, 0f);
             // Each reward pulls money 45 units left, plus 6; with 2 rewards that is -84, before
             // the digit shift.
-            this._moneyContainer.transform.localPosition += new Vector3((float)(-45 * num + 6), 0f, 0f);
+            this._moneyContainer.transform.localPosition += new Vector3((float)(-45 * rewardCount + 6), 0f, 0f);
             this._moneyContainer.transform.localPosition += new Vector3((float)(-9 * (this._moneyRewardText.text.Length - 1)), 0f, 0f);
         }
         this._rewardsHolder.Reposition();
@@ -134,16 +134,16 @@ public class LevelInfoGui : MonoBehaviour
     /// </summary>
     private void SetupStars(SceneId level, SceneId.ItemState levelState)
     {
-        int starNumberForState = SceneId.StarNumberForState(levelState, false);
-        int starNumberForState2 = SceneId.StarNumberForState(levelState, true);
+        int normalStars = SceneId.StarNumberForState(levelState, false);
+        int hardStars = SceneId.StarNumberForState(levelState, true);
         for (int i = 0; i < this._stars.Length; i++)
         {
             if (level.Rewards.MaxStars > i)
             {
                 // Gold if earned on either difficulty.
-                bool isGold = i < starNumberForState || i < starNumberForState2;
+                bool isGold = i < normalStars || i < hardStars;
                 int score = level.Rewards.ScoreForStar(i);
-                this._stars[i].Show(score, isGold, i < starNumberForState, i < starNumberForState2);
+                this._stars[i].Show(score, isGold, i < normalStars, i < hardStars);
             }
             else
             {
@@ -329,8 +329,8 @@ public class LevelInfoGui : MonoBehaviour
             else
             {
                 NGUITools.SetActive(this._text.gameObject, true);
-                string text = (money <= 0) ? "-" : "+";
-                this._text.text = text + money.ToString(Services.PresentationCulture);
+                string sign = (money <= 0) ? "-" : "+";
+                this._text.text = sign + money.ToString(Services.PresentationCulture);
                 this._text.color = ((!gotIt) ? this._notGetColor : this._getColor);
             }
             NGUITools.SetActive(this._checkbox, !gotHard && gotEasy);

@@ -47,7 +47,7 @@ public class LevelInfoGui : MonoBehaviour
         {
             // Money scales with how often the level was cleared, e.g. 100 money with multiplier
             // 1.5 shows "150".
-            int value = (int)((float)reward.Money * Services.LogicData.GetLevelScoreMultipler(clearCount));
+            int value = (int)(reward.Money * Services.LogicData.GetLevelScoreMultipler(clearCount));
             this._moneyRewardText.text = value.ToString(Services.PresentationCulture);
         }
         // Child 0 is kept as the prototype; every clone from a previous call is removed. Destroy
@@ -80,7 +80,7 @@ public class LevelInfoGui : MonoBehaviour
             this._rewardContainerLocalPos = this._rewardContainer.transform.localPosition;
             this._moneyContainerLocalPos = this._moneyContainer.transform.localPosition;
             // Shifts money left 9 units per extra digit, e.g. "1500" moves it by -27.
-            this._moneyContainer.transform.localPosition += new Vector3((float)(-9 * (this._moneyRewardText.text.Length - 1)), 0f, 0f);
+            this._moneyContainer.transform.localPosition += new Vector3(-9 * (this._moneyRewardText.text.Length - 1), 0f, 0f);
         }
         else
         {
@@ -122,8 +122,8 @@ public class LevelInfoGui : MonoBehaviour
             this._rewardContainer.transform.localPosition += new Vector3(51f, 0f, 0f);
             // Each reward pulls money 45 units left, plus 6; with 2 rewards that is -84, before
             // the digit shift.
-            this._moneyContainer.transform.localPosition += new Vector3((float)(-45 * rewardCount + 6), 0f, 0f);
-            this._moneyContainer.transform.localPosition += new Vector3((float)(-9 * (this._moneyRewardText.text.Length - 1)), 0f, 0f);
+            this._moneyContainer.transform.localPosition += new Vector3(-45 * rewardCount + 6, 0f, 0f);
+            this._moneyContainer.transform.localPosition += new Vector3(-9 * (this._moneyRewardText.text.Length - 1), 0f, 0f);
         }
         this._rewardsHolder.Reposition();
     }
@@ -161,7 +161,7 @@ public class LevelInfoGui : MonoBehaviour
         this._levelNameText.String = level.DisplayLevelName;
         this._levelInfoText.String = level.DisplayLevelDesc;
         this._questName.String = level.DisplayLevelQuest;
-        SceneId.ItemState levelState = ((IServerProfile)Services.LocalProfile).GetLevelState(level);
+        SceneId.ItemState levelState = Services.LocalProfile.GetLevelState(level);
         int clearCount = SceneId.ClearCountForState(levelState);
         NGUITools.SetActive(this._survivalText.gameObject, false);
         LevelSize size = level.Size;

@@ -162,9 +162,9 @@ public class MainMenuGui : MonoBehaviour
         this.SetupGui();
         if (this.FirstGame)
         {
-            Stats.KeyValueData keyValueData = new Stats.KeyValueData("first_startup", false);
-            keyValueData.AddValue("selected_language", LocalisationUtility.ToISO639_1(Services.GameSettings.Language));
-            Services.StatsOwner.SendData(keyValueData);
+            Stats.KeyValueData startupData = new Stats.KeyValueData("first_startup", false);
+            startupData.AddValue("selected_language", LocalisationUtility.ToISO639_1(Services.GameSettings.Language));
+            Services.StatsOwner.SendData(startupData);
         }
         // Static flag, so these stats are sent once per process, not on every return to the menu.
         if (MainMenuGui.FirstTime)
@@ -218,13 +218,13 @@ public class MainMenuGui : MonoBehaviour
             }
             if (this._showOnFirst != null)
             {
-                foreach (GameObject gameObject in this._showOnFirst)
+                foreach (GameObject go in this._showOnFirst)
                 {
-                    NGUITools.SetActive(gameObject, true);
-                    Vector3 localPosition = gameObject.transform.localPosition;
+                    NGUITools.SetActive(go, true);
+                    Vector3 localPosition = go.transform.localPosition;
                     localPosition.x = 0f;
-                    gameObject.transform.localPosition = localPosition;
-                    gameObject.GetComponent<BoxCollider>().enabled = true;
+                    go.transform.localPosition = localPosition;
+                    go.GetComponent<BoxCollider>().enabled = true;
                 }
             }
         }

@@ -130,8 +130,7 @@ public class MainMenuGui : MonoBehaviour
     private void SetPhotonAddress(string address)
     {
         // Port 4530 is always appended to the given host.
-        string address2 = address + ":4530";
-        Services.ChangePhotonAddress(address2);
+        Services.ChangePhotonAddress(address + ":4530");
         Services.MessageHandler.ShowMessage("Changed Photon server to " + address, null);
         this._photonCustomAddressInput.text = address;
     }
@@ -169,8 +168,7 @@ public class MainMenuGui : MonoBehaviour
         // Static flag, so these stats are sent once per process, not on every return to the menu.
         if (MainMenuGui.FirstTime)
         {
-            Stats.KeyValueData data = new Stats.KeyValueData("start_game", false);
-            Services.StatsOwner.SendData(data);
+            Services.StatsOwner.SendData(new Stats.KeyValueData("start_game", false));
             Services.StatsOwner.SendData(new Stats.MetaData("os-language", LocalisationUtility.ToISO639_1(Application.systemLanguage), false));
             Services.StatsOwner.SendData(new Stats.MetaData("os-version", SystemInfo.operatingSystem, true));
             MainMenuGui.FirstTime = false;

@@ -17,7 +17,7 @@ public class MainMenuGui : MonoBehaviour
         get
         {
             // True when the profile has no start level or it is still the start or tutorial scene.
-            return !(((IServerProfile)Services.LocalProfile).StartLevel != null && ((IServerProfile)Services.LocalProfile).StartLevel != this._startSceneId && ((IServerProfile)Services.LocalProfile).StartLevel != this._tutorialSceneId);
+            return !(Services.LocalProfile.StartLevel != null && Services.LocalProfile.StartLevel != this._startSceneId && Services.LocalProfile.StartLevel != this._tutorialSceneId);
         }
     }
 
@@ -59,7 +59,7 @@ public class MainMenuGui : MonoBehaviour
         {
             this.itemShop = ItemShop.GetShop(this._itemShopPrefab);
         }
-        this.itemShop.Activate(((IServerProfile)Services.LocalProfile).GetTotalShopInfo(), null);
+        this.itemShop.Activate(Services.LocalProfile.GetTotalShopInfo(), null);
     }
 
     private void GUI_UnlockAllLevels()
@@ -68,7 +68,7 @@ public class MainMenuGui : MonoBehaviour
         // Moves the start level past the tutorial so FirstGame becomes false.
         if (this.FirstGame)
         {
-            ((IServerProfile)Services.LocalProfile).StartLevel = this._debugUnlockLevelsScene;
+            Services.LocalProfile.StartLevel = this._debugUnlockLevelsScene;
         }
     }
 

@@ -109,13 +109,13 @@ public class WorldChatGui : MonoBehaviour
 
         for (int i = 0; i < words.Length; i++)
         {
-            float scale = _textPrototype.font.CalculatePrintedSize(words[i], true).x;
-            if (width + scale < 24)
+            float wordWidth = _textPrototype.font.CalculatePrintedSize(words[i], true).x;
+            if (width + wordWidth < 24)
             {
                 currentText += " ";
                 currentText += words[i];
 
-                width += scale;
+                width += wordWidth;
 
                 continue;
             }
@@ -179,13 +179,13 @@ public class WorldChatGui : MonoBehaviour
         // limit of 4 and 5 lines, indices 1 and 0 are removed.
         for (int i = labels.Count - _textsBeforeFade; i >= 0; --i)
         {
-            TextHolder s = labels[i];
+            TextHolder oldest = labels[i];
             labels.RemoveAt(i);
 
             // Unparented before destroying so the grid doesn't lay out a label that is about to
             // go.
-            s.label.transform.parent = null;
-            s.Destroy();
+            oldest.label.transform.parent = null;
+            oldest.Destroy();
         }
 
         update = true;
@@ -317,13 +317,13 @@ public class WorldChatGui : MonoBehaviour
         for (int i = 0; i < labels.Count; ++i)
         {
             float pauseDt = Time.deltaTime;
-            TextHolder label = labels[i];
-            if (label.Update(pauseDt))
+            TextHolder holder = labels[i];
+            if (holder.Update(pauseDt))
             {
                 labels.RemoveAt(i--);
 
-                label.label.transform.parent = null;
-                label.Destroy();
+                holder.label.transform.parent = null;
+                holder.Destroy();
             }
         }
 

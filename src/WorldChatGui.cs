@@ -316,9 +316,8 @@ public class WorldChatGui : MonoBehaviour
 
         for (int i = 0; i < labels.Count; ++i)
         {
-            float pauseDt = Time.deltaTime;
             TextHolder holder = labels[i];
-            if (holder.Update(pauseDt))
+            if (holder.Update(Time.deltaTime))
             {
                 labels.RemoveAt(i--);
 

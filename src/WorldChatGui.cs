@@ -148,7 +148,7 @@ public class WorldChatGui : MonoBehaviour
                         currentText += "-";
                     }
 
-                    addText(currentText);
+                    AddLine(currentText);
                     currentText = string.Empty;
                     width = 0;
 
@@ -160,7 +160,7 @@ public class WorldChatGui : MonoBehaviour
             }
             else
             {
-                addText(currentText);
+                AddLine(currentText);
                 currentText = string.Empty;
                 width = 0;
 
@@ -172,7 +172,7 @@ public class WorldChatGui : MonoBehaviour
 
         if (width > 0)
         {
-            addText(currentText);
+            AddLine(currentText);
         }
 
         // Drops the oldest lines so at most `_textsBeforeFade - 1` remain; for example, with a
@@ -192,7 +192,7 @@ public class WorldChatGui : MonoBehaviour
         this.enabled = true;
     }
 
-    private void addText(string str)
+    private void AddLine(string line)
     {
         UILabel label = Instantiate(_textPrototype) as UILabel;
         label.transform.parent = _textHolder.transform;
@@ -200,7 +200,7 @@ public class WorldChatGui : MonoBehaviour
         label.transform.localPosition = _textPrototype.transform.localPosition;
         nextId--;
         label.name += nextId;
-        label.text = str;
+        label.text = line;
 
         _textHolder.Reposition();
 

@@ -53,10 +53,8 @@ public class LanguageSelectGui : MonoBehaviour
     private int currentLanguage;
     private string GetNameForLang(Language lang)
     {
-        LanguageSelectGui.LanguageName[] names = this._names;
-        for (int i = 0; i < names.Length; i++)
+        foreach (LanguageSelectGui.LanguageName languageName in this._names)
         {
-            LanguageSelectGui.LanguageName languageName = names[i];
             if (languageName.Lang == lang)
             {
                 return languageName.Name;
@@ -71,10 +69,8 @@ public class LanguageSelectGui : MonoBehaviour
     /// </summary>
     private Language GetLangForName(string name)
     {
-        LanguageSelectGui.LanguageName[] names = this._names;
-        for (int i = 0; i < names.Length; i++)
+        foreach (LanguageSelectGui.LanguageName languageName in this._names)
         {
-            LanguageSelectGui.LanguageName languageName = names[i];
             if (languageName.Name == name)
             {
                 return languageName.Lang;
@@ -85,10 +81,8 @@ public class LanguageSelectGui : MonoBehaviour
 
     private UIFont GetFontForLang(Language lang)
     {
-        LanguageSelectGui.LanguageName[] names = this._names;
-        for (int i = 0; i < names.Length; i++)
+        foreach (LanguageSelectGui.LanguageName languageName in this._names)
         {
-            LanguageSelectGui.LanguageName languageName = names[i];
             if (languageName.Lang == lang)
             {
                 return languageName.Font;
@@ -105,48 +99,33 @@ public class LanguageSelectGui : MonoBehaviour
     {
         base.gameObject.SetActiveRecursively(true);
         int num = 0;
-        Array values = Enum.GetValues(typeof(Language));
-        IEnumerator enumerator = values.GetEnumerator();
-        try
+        foreach (Language lang in Enum.GetValues(typeof(Language)))
         {
-            while (enumerator.MoveNext())
+            GameObject gameObject = null;
+            if (num == 0)
             {
-                object current = enumerator.Current;
-                Language lang = (Language)current;
-                GameObject gameObject = null;
-                if (num == 0)
-                {
-                    gameObject = this._entryPrefab;
-                }
-                else
-                {
-                    gameObject = (GameObject)UnityEngine.Object.Instantiate(this._entryPrefab);
-                }
-                gameObject.transform.position = this._entryPrefab.transform.position;
-                gameObject.transform.parent = this._entryPrefab.transform.parent;
-                gameObject.transform.localScale = this._entryPrefab.transform.localScale;
-                UILabel componentInChildren = gameObject.GetComponentInChildren<UILabel>();
-                componentInChildren.text = this.GetNameForLang(lang);
-                UIFont fontForLang = this.GetFontForLang(lang);
-                if (fontForLang != null)
-                {
-                    componentInChildren.font = fontForLang;
-                }
-                ((UISprite)((Transform)gameObject.transform.FindChild("Image")).GetComponent(typeof(UISprite))).spriteName = lang.ToString();
-                if (num == 0)
-                {
-                    gameObject.GetComponent<UICheckbox>().isChecked = true;
-                }
-                num++;
+                gameObject = this._entryPrefab;
             }
-        }
-        finally
-        {
-            IDisposable disposable;
-            if ((disposable = (enumerator as IDisposable)) != null)
+            else
             {
-                disposable.Dispose();
+                gameObject = (GameObject)UnityEngine.Object.Instantiate(this._entryPrefab);
             }
+            gameObject.transform.position = this._entryPrefab.transform.position;
+            gameObject.transform.parent = this._entryPrefab.transform.parent;
+            gameObject.transform.localScale = this._entryPrefab.transform.localScale;
+            UILabel componentInChildren = gameObject.GetComponentInChildren<UILabel>();
+            componentInChildren.text = this.GetNameForLang(lang);
+            UIFont fontForLang = this.GetFontForLang(lang);
+            if (fontForLang != null)
+            {
+                componentInChildren.font = fontForLang;
+            }
+            ((UISprite)((Transform)gameObject.transform.FindChild("Image")).GetComponent(typeof(UISprite))).spriteName = lang.ToString();
+            if (num == 0)
+            {
+                gameObject.GetComponent<UICheckbox>().isChecked = true;
+            }
+            num++;
         }
         this._grid.Reposition();
     }

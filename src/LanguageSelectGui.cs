@@ -98,34 +98,34 @@ public class LanguageSelectGui : MonoBehaviour
     private void Start()
     {
         base.gameObject.SetActiveRecursively(true);
-        int num = 0;
+        int index = 0;
         foreach (Language lang in Enum.GetValues(typeof(Language)))
         {
-            GameObject gameObject = null;
-            if (num == 0)
+            GameObject entry = null;
+            if (index == 0)
             {
-                gameObject = this._entryPrefab;
+                entry = this._entryPrefab;
             }
             else
             {
-                gameObject = (GameObject)UnityEngine.Object.Instantiate(this._entryPrefab);
+                entry = (GameObject)UnityEngine.Object.Instantiate(this._entryPrefab);
             }
-            gameObject.transform.position = this._entryPrefab.transform.position;
-            gameObject.transform.parent = this._entryPrefab.transform.parent;
-            gameObject.transform.localScale = this._entryPrefab.transform.localScale;
-            UILabel componentInChildren = gameObject.GetComponentInChildren<UILabel>();
-            componentInChildren.text = this.GetNameForLang(lang);
-            UIFont fontForLang = this.GetFontForLang(lang);
-            if (fontForLang != null)
+            entry.transform.position = this._entryPrefab.transform.position;
+            entry.transform.parent = this._entryPrefab.transform.parent;
+            entry.transform.localScale = this._entryPrefab.transform.localScale;
+            UILabel label = entry.GetComponentInChildren<UILabel>();
+            label.text = this.GetNameForLang(lang);
+            UIFont font = this.GetFontForLang(lang);
+            if (font != null)
             {
-                componentInChildren.font = fontForLang;
+                label.font = font;
             }
-            ((UISprite)((Transform)gameObject.transform.FindChild("Image")).GetComponent(typeof(UISprite))).spriteName = lang.ToString();
-            if (num == 0)
+            ((UISprite)((Transform)entry.transform.FindChild("Image")).GetComponent(typeof(UISprite))).spriteName = lang.ToString();
+            if (index == 0)
             {
-                gameObject.GetComponent<UICheckbox>().isChecked = true;
+                entry.GetComponent<UICheckbox>().isChecked = true;
             }
-            num++;
+            index++;
         }
         this._grid.Reposition();
     }

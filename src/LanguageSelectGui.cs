@@ -120,7 +120,7 @@ public class LanguageSelectGui : MonoBehaviour
             {
                 label.font = font;
             }
-            ((UISprite)((Transform)entry.transform.FindChild("Image")).GetComponent(typeof(UISprite))).spriteName = lang.ToString();
+            ((UISprite)entry.transform.FindChild("Image").GetComponent(typeof(UISprite))).spriteName = lang.ToString();
             if (index == 0)
             {
                 entry.GetComponent<UICheckbox>().isChecked = true;

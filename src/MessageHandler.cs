@@ -39,13 +39,7 @@ public class MessageHandler : MonoBehaviour
 
     public void ShowMessage(string msg, string linkMsg, string linkUrl, MessageGui.OnDoneFunc onDone = null)
     {
-        Debug.Log(string.Concat(new string[]
-        {
-            "MessageHandler.ShowMessage ",
-            msg,
-            " link: ",
-            linkUrl
-        }));
+        Debug.Log("MessageHandler.ShowMessage " + msg + " link: " + linkUrl);
         this.messages.Enqueue(new MessageHandler.Message(msg, onDone, linkMsg, linkUrl));
         if (!this._messageWindow.Active)
         {

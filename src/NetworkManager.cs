@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class NetworkManager : MonoBehaviour
 {
-    private const int MaxUsers = 4;
+    public const int MaxUsers = 4;
 
     private enum Mode
     {

@@ -55,7 +55,7 @@ public class TavernMultiplayerWaiting : TavernScreen
     private void Awake()
     {
         // Four slots; _playerPreviewPositions must hold at least four entries.
-        playerPreviews = new TavernLobbyPreview[4];
+        playerPreviews = new TavernLobbyPreview[NetworkManager.MaxUsers];
         playerTargets = new Vector3[playerPreviews.Length];
         hasTarget = new bool[playerPreviews.Length];
         wizardStates = new WizardState[playerPreviews.Length];

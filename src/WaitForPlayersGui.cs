@@ -88,7 +88,7 @@ public class WaitForPlayersGui : MonoBehaviour
         int index = 0;
         // Only user indices 1 to 3 are listed; a missing user still gets a null slot so the
         // indices stay aligned.
-        for (int i = 1; i < 4; ++i)
+        for (int i = 1; i < NetworkManager.MaxUsers; ++i)
         {
             NetworkUserId id = Services.NetworkManager.GetUserId(i);
             GameObject item = null;

@@ -1159,7 +1159,7 @@ public class WizardInput : MonoBehaviour
         if (!isReloading && Services.NetworkManager.IsServerOrSingle)
         {
             bool allDead = true;
-            for (int index = 0; index < 4; ++index)
+            for (int index = 0; index < NetworkManager.MaxUsers; ++index)
             {
                 var wiz = Services.GetWizard(index);
                 if (wiz != null && !wiz.IsDead)
@@ -1302,7 +1302,7 @@ public class WizardInput : MonoBehaviour
                 int num_players = Services.NetworkManager.ConnectedUserCount + 1;
                 bw.Write((byte)num_players);
 
-                for (int i = 0; i < 4; ++i)
+                for (int i = 0; i < NetworkManager.MaxUsers; ++i)
                 {
                     IWizard wiz = Services.GetWizard(i);
                     if (wiz == null && i == Services.LocalWizardIndex)
